@@ -1,0 +1,671 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// Values are grouped in ranges: references and derived leads below 0x40, BIO from 0x40, REO
+	/// from 0x5a, scalp electrodes from 0x80, service channels near 0xff, COMPLEX from 0x1f4 and
+	/// markers near 0x3e7.
+	/// </summary>
+	public enum UID : int
+	{
+		RF		= 0x00,
+		AV		= 0x01,
+		AVL		= 0x02,
+		AVR		= 0x03,
+		AVW		= 0x04,
+		N		= 0x07,
+		N1		= 0x08,
+		N2		= 0x09,
+		A1		= 0x0A,
+		A2		= 0x0B,
+		AARF	= 0x0C, // RF = (A1 + A2)/2
+
+		/// <summary>
+		/// BIOnN is always BIOn + 0x10, for example BIO3 0x42 and BIO3N 0x52.
+		/// </summary>
+		BIO1	= 0x40,
+		BIO2	= 0x41,
+		BIO3	= 0x42,
+		BIO4	= 0x43,
+		BIO5	= 0x44,
+		BIO6	= 0x45,
+		BIO7	= 0x46,
+		BIO8	= 0x47,
+
+		BIO1N	= 0x50,
+		BIO2N	= 0x51,
+		BIO3N	= 0x52,
+		BIO4N	= 0x53,
+		BIO5N	= 0x54,
+		BIO6N	= 0x55,
+		BIO7N	= 0x56,
+		BIO8N	= 0x57,
+
+		REOB1	= 0x5a,
+		REOB2	= 0x5b,
+		REOB3	= 0x5c,
+		REOB4	= 0x5d,
+		REOB5	= 0x5e,
+		REOB6	= 0x5f,
+		REOB7	= 0x60,
+		REOB8	= 0x61,
+
+		REOD1	= 0x64,
+		REOD2	= 0x65,
+		REOD3	= 0x66,
+		REOD4	= 0x67,
+		REOD5	= 0x68,
+		REOD6	= 0x69,
+		REOD7	= 0x6a,
+		REOD8	= 0x6b,
+
+		CHR		= 0x6e,
+		SAT		= 0x6f,
+
+		/// <summary>
+		/// The scalp electrodes run without gaps from 0x80 to 0xBF, so a range check on these two
+		/// ends covers all of them.
+		/// </summary>
+		FP1		= 0x80,
+		FP2		= 0x81,
+		F7		= 0x82,
+		F3		= 0x83,
+		FZ		= 0x84,
+		F4		= 0x85,
+		F8		= 0x86,
+		T3		= 0x87,
+		C3		= 0x88,
+		CZ		= 0x89,
+		C4		= 0x8A,
+		T4		= 0x8B,
+		T5		= 0x8C,
+		P3		= 0x8D,
+		PZ		= 0x8E,
+		P4		= 0x8F,
+		T6		= 0x90,
+		O1		= 0x91,
+		O2		= 0x92,
+		FPZ		= 0x93,
+		OZ		= 0x94,
+		PG1		= 0x95,
+		PG2		= 0x96,
+		NZ		= 0x97,
+		FT7		= 0x98,
+		FC3		= 0x99,
+		FCZ		= 0x9A,
+		FC4		= 0x9B,
+		FT8		= 0x9C,
+		TP7		= 0x9D,
+		CP3		= 0x9E,
+		CPZ		= 0x9F,
+		CP4		= 0xA0,
+		TP8		= 0xA1,
+		FC5		= 0xA2,
+		FC6		= 0xA3,
+		C5		= 0xA4,
+		C1		= 0xA5,
+		C2		= 0xA6,
+		C6		= 0xA7,
+		CP5		= 0xA8,
+		CP1		= 0xA9,
+		CP2		= 0xAA,
+		CP6		= 0xAB,
+		P5		= 0xAC,
+		P1		= 0xAD,
+		P2		= 0xAE,
+		P6		= 0xAF,
+		PO7		= 0xB0,
+		PO3		= 0xB1,
+		POZ		= 0xB2,
+		PO4		= 0xB3,
+		PO8		= 0xB4,
+		AF7		= 0xB5,
+		AF3		= 0xB6,
+		AFZ		= 0xB7,
+		AF4		= 0xB8,
+		AF8		= 0xB9,
+		F5		= 0xBA,
+		F1		= 0xBB,
+		F2		= 0xBC,
+		F6		= 0xBD,
+		FC1		= 0xBE,
+		FC2		= 0xBF,
+
+		EVENT	= 0xfa,
+		INFO	= 0xfb,
+
+		AADIFF	= 0xfd, // A1 - A2
+		A1_ACT	= 0xfe,
+		A2_ACT	= 0xff,
+
+		/// <summary>
+		/// COMPLEXn is always COMPLEX0 + n, so COMPLEX127 is 0x1f4 + 127 = 0x273.
+		/// </summary>
+		COMPLEX0		= 0x1f4,
+		COMPLEX1		= 0x1f5,
+		COMPLEX2		= 0x1f6,
+		COMPLEX3		= 0x1f7,
+		COMPLEX4		= 0x1f8,
+		COMPLEX5		= 0x1f9,
+		COMPLEX6		= 0x1fa,
+		COMPLEX7		= 0x1fb,
+		COMPLEX8		= 0x1fc,
+		COMPLEX9		= 0x1fd,
+		COMPLEX10		= 0x1fe,
+		COMPLEX11		= 0x1ff,
+		COMPLEX12		= 0x200,
+		COMPLEX13		= 0x201,
+		COMPLEX14		= 0x202,
+		COMPLEX15		= 0x203,
+		COMPLEX16		= 0x204,
+		COMPLEX17		= 0x205,
+		COMPLEX18		= 0x206,
+		COMPLEX19		= 0x207,
+		COMPLEX20		= 0x208,
+		COMPLEX21		= 0x209,
+		COMPLEX22		= 0x20a,
+		COMPLEX23		= 0x20b,
+		COMPLEX24		= 0x20c,
+		COMPLEX25		= 0x20d,
+		COMPLEX26		= 0x20e,
+		COMPLEX27		= 0x20f,
+		COMPLEX28		= 0x210,
+		COMPLEX29		= 0x211,
+		COMPLEX30		= 0x212,
+		COMPLEX31		= 0x213,
+		COMPLEX32		= 0x214,
+		COMPLEX33		= 0x215,
+		COMPLEX34		= 0x216,
+		COMPLEX35		= 0x217,
+		COMPLEX36		= 0x218,
+		COMPLEX37		= 0x219,
+		COMPLEX38		= 0x21a,
+		COMPLEX39		= 0x21b,
+		COMPLEX40		= 0x21c,
+		COMPLEX41		= 0x21d,
+		COMPLEX42		= 0x21e,
+		COMPLEX43		= 0x21f,
+		COMPLEX44		= 0x220,
+		COMPLEX45		= 0x221,
+		COMPLEX46		= 0x222,
+		COMPLEX47		= 0x223,
+		COMPLEX48		= 0x224,
+		COMPLEX49		= 0x225,
+		COMPLEX50		= 0x226,
+		COMPLEX51		= 0x227,
+		COMPLEX52		= 0x228,
+		COMPLEX53		= 0x229,
+		COMPLEX54		= 0x22a,
+		COMPLEX55		= 0x22b,
+		COMPLEX56		= 0x22c,
+		COMPLEX57		= 0x22d,
+		COMPLEX58		= 0x22e,
+		COMPLEX59		= 0x22f,
+		COMPLEX60		= 0x230,
+		COMPLEX61		= 0x231,
+		COMPLEX62		= 0x232,
+		COMPLEX63		= 0x233,
+		COMPLEX64		= 0x234,
+		COMPLEX65		= 0x235,
+		COMPLEX66		= 0x236,
+		COMPLEX67		= 0x237,
+		COMPLEX68		= 0x238,
+		COMPLEX69		= 0x239,
+		COMPLEX70		= 0x23a,
+		COMPLEX71		= 0x23b,
+		COMPLEX72		= 0x23c,
+		COMPLEX73		= 0x23d,
+		COMPLEX74		= 0x23e,
+		COMPLEX75		= 0x23f,
+		COMPLEX76		= 0x240,
+		COMPLEX77		= 0x241,
+		COMPLEX78		= 0x242,
+		COMPLEX79		= 0x243,
+		COMPLEX80		= 0x244,
+		COMPLEX81		= 0x245,
+		COMPLEX82		= 0x246,
+		COMPLEX83		= 0x247,
+		COMPLEX84		= 0x248,
+		COMPLEX85		= 0x249,
+		COMPLEX86		= 0x24a,
+		COMPLEX87		= 0x24b,
+		COMPLEX88		= 0x24c,
+		COMPLEX89		= 0x24d,
+		COMPLEX90		= 0x24e,
+		COMPLEX91		= 0x24f,
+		COMPLEX92		= 0x250,
+		COMPLEX93		= 0x251,
+		COMPLEX94		= 0x252,
+		COMPLEX95		= 0x253,
+		COMPLEX96		= 0x254,
+		COMPLEX97		= 0x255,
+		COMPLEX98		= 0x256,
+		COMPLEX99		= 0x257,
+		COMPLEX100		= 0x258,
+		COMPLEX101		= 0x259,
+		COMPLEX102		= 0x25a,
+		COMPLEX103		= 0x25b,
+		COMPLEX104		= 0x25c,
+		COMPLEX105		= 0x25d,
+		COMPLEX106		= 0x25e,
+		COMPLEX107		= 0x25f,
+		COMPLEX108		= 0x260,
+		COMPLEX109		= 0x261,
+		COMPLEX110		= 0x262,
+		COMPLEX111		= 0x263,
+		COMPLEX112		= 0x264,
+		COMPLEX113		= 0x265,
+		COMPLEX114		= 0x266,
+		COMPLEX115		= 0x267,
+		COMPLEX116		= 0x268,
+		COMPLEX117		= 0x269,
+		COMPLEX118		= 0x26a,
+		COMPLEX119		= 0x26b,
+		COMPLEX120		= 0x26c,
+		COMPLEX121		= 0x26d,
+		COMPLEX122		= 0x26e,
+		COMPLEX123		= 0x26f,
+		COMPLEX124		= 0x270,
+		COMPLEX125		= 0x271,
+		COMPLEX126		= 0x272,
+		COMPLEX127		= 0x273,
+
+		/// <summary>
+		/// This is 0x273 + 2 = 0x275, so it skips 0x274; as an exclusive upper bound it takes in
+		/// 0x274 as well.
+		/// </summary>
+		COMPLEXLAST		= COMPLEX127 + 2,
+
+		/// <summary>
+		/// NOP (0x3de) to INVALID (0x3e7) lie above COMPLEXLAST, so a COMPLEX range test never
+		/// matches them.
+		/// </summary>
+		NOP			= 0x3de,
+		NOREF		= 0x3df,
+
+		SEP			= 0x3e6,
+		INVALID		= 0x3e7,
+	}
+
+	///<summary>Unified Signal Types ID</summary>
+	public enum USTID : uint
+	{
+		None				= 0,
+		Average				= 1,
+		EEGCentral			= 0x1000,
+		/// <summary>
+		/// The EEG groups carry a sphere bit (0x10000000 inner, 0x20000000 outer) plus one low
+		/// group bit, so masking with EEGSphereInner or EEGSphereOuter selects a whole shell.
+		/// </summary>
+		EEGBase				= 0x10000002,
+		EEGExt				= 0x10000004,
+		/// <summary>
+		/// EEGExt2 and BIOBase are both 0x10, so Enum.ToString and equality tests cannot tell them
+		/// apart.
+		/// </summary>
+		EEGExt2				= 0x10,
+		EEGExt3				= 0x10000020,
+		EEGExtLo			= 0x10000040,
+		EEGExtHi			= 0x10000080,
+		EEGExtOut			= 0x20000100,
+		EEGSup				= 0x20000200,
+		EEGSphereInner		= 0x10000000,
+		EEGSphereOuter		= 0x20000000,
+		BIOBase				= 0x10,
+		BIOSup				= 0x20,
+	}
+
+	/// <summary>
+	/// The type bits are single flags; EMI (0xffff) covers EEG through PULSE but not SRV or REF,
+	/// while ANY covers every bit.
+	/// </summary>
+	public enum UTID : uint
+	{
+		NOP			= 0x00000,
+		EEG			= 0x00010,
+		BIO			= 0x00020,
+		REO			= 0x00040,
+		MIO			= 0x00080,
+		PULSE		= 0x00100,
+		SRV			= 0x10000,
+		REF			= 0x20000,
+		EMI			= 0xffff,
+		ANY			= 0xffffffff,
+	}
+}
+
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// Defines the direction or type of view navigation.
+	/// </summary>
+	public enum ViewOperation : uint
+	{
+		/// <summary>
+		/// No movement or scrolling.
+		/// The view is stopped.
+		/// </summary>
+		Stop		=	0,
+
+		/// <summary>
+		/// Zero bit determine the navigation direction.
+		/// To forward in the case of Move operation.
+		/// To left in the case of Scroll operation.
+		/// To open for Switch operation.
+		/// </summary>
+		DirectionForward	= 0x01,
+
+		/// <summary>
+		/// First bit determine the navigation direction.
+		/// To backward in the case of Move operation.
+		/// To right in the case of Scroll operation.
+		/// To close for Switch operation.
+		/// </summary>
+		DirectionBackward	= 0x02,
+
+		/// <summary>
+		/// Indicates a switch to an unknown state.
+		/// </summary>
+		DirectionUndetermined	= 0x03,
+
+		/// <summary>
+		/// Bits to determine the view navigation direction.
+		/// </summary>
+		DirectionMask	= 0x0f,
+
+		/// <summary>
+		/// No operation yet.
+		/// Ideal view.
+		/// </summary>
+		Nop		= 0x000,
+
+		/// <summary>
+		/// Move (shift) the view.
+		/// </summary>
+		Move	= 0x100,
+
+		/// <summary>
+		/// Scroll (shift) the view.
+		/// </summary>
+		Scroll	= 0x200,
+
+		/// <summary>
+		/// Open or close the view.
+		/// </summary>
+		Switch	= 0x400,
+		
+		/// <summary>
+		/// Select signals or map (window).
+		/// </summary>
+		SelectChannel	= 0x800,
+
+		/// <summary>
+		/// Move view until the next/previous occurrence.
+		/// </summary>
+		Occurrence		= 0x1000,
+
+		/// <summary>
+		/// Bits of the operation type.
+		/// </summary>
+		OperationMask	= 0xff00,
+
+		/// <summary>
+		/// Move or scroll the view by the entire record.
+		/// </summary>
+		Entire	= 0x10000,
+
+		/// <summary>
+		/// Move or scroll the view by a screen.
+		/// </summary>
+		Screen	= 0x40000,
+
+		/// <summary>
+		/// Move or scroll the view by a second.
+		/// </summary>
+		Second	= 0x80000,
+
+		/// <summary>
+		/// Move or scroll the view by a tick.
+		/// </summary>
+		Tick	= 0x100000,
+		
+		/// <summary>
+		/// "Mouse" mode for Move or Scroll operation.
+		/// </summary>
+		Pixel	= 0x200000,
+
+		/// <summary>
+		/// Unit (granularity) of view moving.
+		/// </summary>
+		UnitMask				= 0xff0000,
+
+		/// <summary>
+		/// The window shifting is taking place because of naviagtion by GoTo command.
+		/// All other window should follow this movement.
+		/// </summary>
+		Exact		= 0x10000000,
+
+		/// <summary>
+		/// Broadcasting of movement.
+		/// </summary>
+		Broadcasted	= 0x20000000,
+
+		/// <summary>
+		/// Initial navigation by GoTo command.
+		/// </summary>
+		ExactInit	= 0x40000000 | Exact,
+
+		//Mouse scroll
+
+		/// <summary>
+		/// One pixel of mouse movement.
+		/// </summary>
+		StepPixel1	= 0x010000,
+
+		/// <summary>
+		/// Two pixel of mouse movement.
+		/// </summary>
+		StepPixel2	= 0x020000,
+
+		/// <summary>
+		/// Four pixels of mouse movement.
+		/// </summary>
+		StepPixel4	= 0x040000,
+
+		/// <summary>
+		/// Eight pixels of mouse movement.
+		/// </summary>
+		StepPixel8	= 0x080000,
+
+		/// <summary>
+		/// Maximum step in pixels.
+		/// </summary>
+		StepPixelMax	= 0x100000,
+
+		/// <summary>
+		/// Full page for loader or fast navigation.
+		/// </summary>
+		StepPage		= 0x200000,
+
+		/// <summary>
+		/// Type of EEG/ABR signal granularity.
+		/// </summary>
+		StepMask		= 0xff0000,
+
+		//View scroll mode
+		
+		/// <summary>
+		/// Continuous scrolling.
+		/// t = 0
+		/// </summary>
+		Continuous	= 0x1000000,
+
+		/// <summary>
+		/// Infinitive continuous scrolling.
+		/// </summary>
+		Infinitive	= 0x2000000,
+
+		//Occurrence control
+		
+		/// <summary>
+		/// Lock on the current occurrence.
+		/// </summary>
+		OccurrenceLock	= 0x010000,
+
+		//Gain and speed control
+
+		/// <summary>
+		/// Gain parameter state control.
+		/// </summary>
+		Gain	= 0x020000,
+
+		/// <summary>
+		/// Speed parameter state control.
+		/// </summary>
+		Speed	= 0x40000,
+
+		//Snap control, don't touch checked.
+
+		/// <summary>
+		/// Don't touch checked.
+		/// </summary>
+		SnapOff	= None,
+
+		/// <summary>
+		/// Don't touch unchecked.
+		/// </summary>
+		SnapOn	= 0x100000,
+
+		//Properties editing (moving, scrolling, etc)
+
+		/// <summary>
+		/// Object is not active, can't be edited or moved.
+		/// </summary>
+		None = 0x0,
+
+		/// <summary>
+		/// Object is active, may be edited or moved.
+		/// </summary>
+		Active = 0x100000,
+
+		/// <summary>
+		/// Mouse zoom on.
+		/// </summary>
+		ZoomOn = 0x200000,
+
+		/// <summary>
+		/// Mouse zoom off.
+		/// </summary>
+		ZoomOff = 0x400000,
+
+		/// <summary>
+		/// Ignore mouse scroll to locate view.
+		/// </summary>
+		Locate = 0x1000000,
+
+		/// <summary>
+		/// Ignore mouse scroll to delete view.
+		/// </summary>
+		Delete = 0x2000000,
+
+		/// <summary>
+		/// ON/OFF
+		/// </summary>
+		SwitchState = 0x4000000,
+
+		/// <summary>
+		/// Enable/disable moving of marker tail (if marker has tail)
+		/// </summary>
+		MoveTail	= 0x8000000,
+
+		/// <summary>
+		/// Operation is applied for global setting
+		/// </summary>
+		Context = 0x10000000,
+
+		/// <summary>
+		/// Moves in relation to current ViewPause
+		/// </summary>
+		PlaceInLocation = 0x0100000,
+
+		/// <summary>
+		/// Moves in relation to current time
+		/// </summary>
+		PlaceInTime = 0x00200000,
+
+		/// <summary>
+		/// Relocate exactly
+		/// </summary>
+		PlaceExact = 0x00400000,
+
+		/// <summary>
+		/// Relocate exactly and sets label at the end of the waveform
+		/// </summary>
+		PlaceMeasure = 0x00800000,
+
+		/// <summary>
+		/// ViewOperation packs three fields: bits 0-3 hold the direction, bits 8-15 the operation
+		/// type and bits 16-23 the unit or modifier. Many members below share values inside those
+		/// fields, so the meaning of a value depends on the operation type it is combined with. For
+		/// example, Entire, StepPixel1 and OccurrenceLock are all 0x10000, and SnapOff equals None
+		/// and Nop (0). Read each field through its mask before comparing. DirectionUndetermined is
+		/// Forward | Backward, so test the direction with ==, not HasFlag. Context has the same
+		/// value as Exact (0x10000000), and ExactInit is 0x50000000, which includes the Exact bit.
+		/// The Place values sit inside UnitMask, and PlaceMask (0x0f00000) covers PlaceInLocation
+		/// through PlaceMeasure.
+		/// </summary>
+		PlaceMask = 0x0f00000,
+
+		/// <summary>
+		/// The GlobalType values are a numbered field, not flags. Label 0x050000 is Probe |
+		/// MarkerLeft, Art 0x060000 is Probe | MarkerRight, and Epoch 0x070000 is Probe |
+		/// MarkersBoth. So HasFlag(GlobalTypeProbe) is also true for all three; compare (value
+		/// &amp; GlobalTypeMask) with ==.
+		/// </summary>
+		GlobalTypeMarkerLeft	= 0x010000,
+		GlobalTypeMarkerRight	= 0x020000,
+		GlobalTypeMarkersBoth	= GlobalTypeMarkerLeft | GlobalTypeMarkerRight,
+		GlobalTypeProbe			= 0x040000,
+		GlobalTypeLabel			= 0x050000,
+		GlobalTypeArt			= 0x060000,
+		GlobalTypeEpoch			= 0x070000,
+		GlobalTypeMask			= 0x0f0000,
+	}
+
+	/// <summary>
+	/// The IDs have gaps (2 to 8 are unused), so treat any other number as not defined here, and do
+	/// not index arrays with it.
+	/// </summary>
+	public enum VendorID
+	{
+		Ralvidor = 0,
+		BrainMaster = 1,
+		Windows = 9,
+		Unknown = 999,
+	}
+	
+	/// <summary>
+	/// These codes use bits 16-20 and leave the low 16 bits clear. Most of them are combinations of
+	/// several bits, not single flags. For example, WrongFORMATSignature 3&lt;&lt;16 is RIFF |
+	/// WAVE, NotSupported 5&lt;&lt;16 is RIFF | DATA, SamplingRateNotSupported 7&lt;&lt;16 is RIFF
+	/// | WAVE | DATA, and ChannelNumberNotSupported 9&lt;&lt;16 is RIFF | BitsPerSample. Use == to
+	/// test for one code; a bit test such as HasFlag(WrongRIFFSignature) also matches several other
+	/// codes.
+	/// </summary>
+	public enum WaveCoreError : uint
+	{
+		WrongRIFFSignature			= 1 << 16,
+		WrongWAVESignature			= 1 << 17,
+		WrongFORMATSignature		= 3 << 16,
+		WrongDATASignature			= 1 << 18,
+		NotSupported				= 5 << 16,
+		PCMNotSupported				= 3 << 17,
+		SamplingRateNotSupported	= 7 << 16,
+		BitsPerSampleNotSupported	= 1 << 19,
+		ChannelNumberNotSupported	= 9 << 16,
+
+		/// <summary>
+		/// This is the only code in bit 20, so it never collides with the codes above.
+		/// </summary>
+		ChunkHeaderCorrupted		= 1 << 20
+	}
+}

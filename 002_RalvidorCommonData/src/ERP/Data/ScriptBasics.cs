@@ -1,0 +1,5 @@
+using System.Xml.Serialization;
+
+namespace Ralvidor.CommonData.ERP.Data
+{
+}

@@ -1,0 +1,97 @@
+namespace Ralvidor.CommonData.ERP
+{
+    using System;
+    using System.Diagnostics;
+    using System.Linq;
+    using System.ServiceModel;
+    using System.Threading;
+    using Ralvidor.CommonData.Lan;
+
+    /// <summary>
+    /// There is one shared instance, and calls can run at the same time. TryStart and
+    /// KillERPProcess can therefore overlap.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class ERPManagerService : IERPManagerService
+    {
+        private PCData pcdata;
+
+        public ERPManagerService()
+        {
+            pcdata = new PCData { MachineName = Environment.MachineName, OS = LanComputersInfo.GetPCFriendlyName() };
+        }
+
+        #region Implementation of IERPManagerService
+
+        /// <summary>
+        /// Gets or sets the ERP path.
+        /// </summary>
+        /// <value>The ERP path.</value>
+        public string ERPPath { get; set; }
+
+        /// <summary>
+        ///  Профиль Erp может быть только один
+        /// </summary>
+        public bool TryStart()
+        {
+            // Only one ERP process is allowed. If one already runs, nothing starts and the result
+            // is false.
+            if (Process.GetProcessesByName("ERP").Any())
+            {
+                return false;
+            }
+            try
+            {
+                Process.Start(ERPPath);
+                // Polls every second until the ERP process appears, then waits 500 ms more. If the
+                // process never appears, this loop never ends.
+                while (true)
+                {
+                    if (Process.GetProcesses().Any(x => x.ProcessName == "ERP"))
+                    {
+                        Thread.Sleep(500);
+                        break;
+                    }
+                    Thread.Sleep(1000);
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            // Returns true even when Process.Start threw, so true means only that no ERP process
+            // was running beforehand.
+            return true;
+        }
+
+        public void CheckError() {}
+
+        /// <summary>
+        /// Gets the information.
+        /// </summary>
+        /// <returns>Information about PC.</returns>
+        public PCData GetInfo() { return pcdata; }
+
+        /// <summary>
+        /// Kill all ERP processes.
+        /// </summary>
+        public void KillERPProcess()
+        {
+            var processes = Process.GetProcessesByName("ERP");
+            foreach (var process in processes)
+            {
+                try
+                {
+                    // Processes that already exited or cannot be killed are skipped, so the rest
+                    // are still attempted.
+                    process.Kill();
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralvidor.CommonData.ERP
+{
+	public enum ResponseType
+	{
+		None,
+		Skip,
+		Press
+	}
+}

@@ -1,0 +1,11 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// Selects which scale a gradient is drawn against.
+	/// </summary>
+	public enum GradientScaleType
+	{
+		Standard,
+		Impedance
+	}
+}

@@ -1,0 +1,12 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// MarkersOrEntire uses markers when available, otherwise the whole record.
+	/// </summary>
+	public enum PlugInRangeMode
+	{
+		Markers,
+		Entire,
+		MarkersOrEntire
+	}
+}

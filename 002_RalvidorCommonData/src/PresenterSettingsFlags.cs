@@ -1,0 +1,27 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// Bit flags fit in 16 bits; All sets every bit, including bits no named flag uses.
+	/// </summary>
+	public enum PresenterSettingsFlags : ushort
+	{
+		None												= 0,
+		PictureEnabled										= 1 << 0,
+		PictureEffectEnabled								= 1 << 1,
+		PictureSliderEnabled								= 1 << 2,
+		PictureSelectEnabled								= 1 << 3,
+		AudioEnabled										= 1 << 4,
+		AudioEffectEnabled									= 1 << 5,
+		AudioSliderEnabled									= 1 << 6,
+		AudioSelectEnabled									= 1 << 7,
+		AudioMandatory										= 1 << 8,
+
+		TransparentRest										= 1 << 9,
+
+		/// <summary>
+		/// Composite of four flags; AudioEffect, sliders and AudioMandatory are not included.
+		/// </summary>
+		AudioAndPictureSelectEnabled						= AudioEnabled | PictureSelectEnabled | AudioSelectEnabled | PictureEnabled,
+		All													= 0xffff,
+	}
+}

@@ -1,0 +1,13 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// An index from 0 to 3. The names step in 25s up to 100.
+	/// </summary>
+	public enum StimPower
+	{
+		P25             = 0,
+		P50             = 1,
+		P75             = 2,
+		P100            = 3,
+	}
+}

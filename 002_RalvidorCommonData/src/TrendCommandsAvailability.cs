@@ -1,0 +1,28 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// Control bits sit in the low 16 bits, color selection bits in the high 16; bit 1 has no name.
+	/// </summary>
+	public enum TrendCommandsAvailability : uint
+	{
+		None											= 0x00000000,
+		ChannelSelect									= 0x00000001,
+
+		GradientScaleSelect								= 0x00000004,
+		BandSelect										= 0x00000008,
+
+		ScaleControl1									= 0x00000010,
+		ScaleControl2									= 0x00000020,
+		WidenessControl									= 0x00000040,
+		PowerAmpControl									= 0x00000080,
+		NormalizationControl							= 0x00000100,
+
+		/// <summary>
+		/// Color bits start at bit 16, so (x &gt;&gt; 16) &amp; 0xF yields the color selection set.
+		/// </summary>
+		ColorForeSelect									= 0x00010000,
+		ColorBackSelect									= 0x00020000,
+		ColorGridSelect									= 0x00040000,
+		ColorSecondarySelect							= 0x00080000,
+	}
+}

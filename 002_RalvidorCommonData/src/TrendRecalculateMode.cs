@@ -1,0 +1,16 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// Mode bits take the low byte; OnlyMono is the top bit.
+	/// </summary>
+	public enum TrendRecalculateMode : byte
+	{
+		None											= 0x00,
+		Sharded											= 0x01,
+		Separated										= 0x02,
+		SingleCalculatable								= 0x10,
+		SingleCalculatableInvariant						= 0x20,
+
+		OnlyMono										= 0x80,
+	}
+}

@@ -1,0 +1,6 @@
+using Ralvidor.Ipp;
+using System.Xml.Serialization;
+
+namespace Ralvidor.CommonData.Trends
+{
+}
