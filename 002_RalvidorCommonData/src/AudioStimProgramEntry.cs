@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Ralvidor.Essentials.Audio;
+using Ralvidor.ERP;
 
 namespace Ralvidor.CommonData
 {

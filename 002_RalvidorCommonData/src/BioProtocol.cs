@@ -96,6 +96,14 @@ namespace Ralvidor.CommonData
         /// Selects an appointment by position; this overload never creates the appointment itself,
         /// only the test and channel.
         /// </summary>
+        /// <summary>
+        /// The first appointment of any channel of the test, or null; nothing is created.
+        /// </summary>
+        public ChannelAppointment GetChannelAppointment(int TestIndex)
+        {
+            return GetChannelAppointment(TestIndex, -1, 0, false);
+        }
+
         public ChannelAppointment GetChannelAppointment(int TestIndex, int ID, int AppointmentIndex, bool CreateIfAbsent)
         {
             BioProtocolTest test = GetTest(TestIndex, CreateIfAbsent);

@@ -43,7 +43,9 @@ namespace Ralvidor.CommonData
         /// <summary>
         /// Combines the Standard and TrendExpression bits, giving 3.
         /// </summary>
-        BothExpressionAndRanges = Standard | TrendExpression
+        BothExpressionAndRanges = Standard | TrendExpression,
+        Bands = Standard,
+        Expressions = TrendExpression
     }
 
     public enum ColumnEnabledState : uint
@@ -58,7 +60,9 @@ namespace Ralvidor.CommonData
         /// <summary>
         /// Covers the low 8 bits, which includes all six defined flags.
         /// </summary>
-        Anywhere = 0x000000ff
+        Anywhere = 0x000000ff,
+        Main = 0x00000040,
+        Additional = 0x00000080
     }
 
     public enum DataValueProcessingMode : uint
@@ -82,7 +86,8 @@ namespace Ralvidor.CommonData
         TotalModeScope = 1<<6,
         DoubleWidth = 1<<12,
         Displayed = 1<<28,
-        Main = 1u << 31
+        Main = 1u << 31,
+        TestModeScope = TestModeOnly
     }
 
     public enum BackupProcessResult
@@ -239,7 +244,8 @@ namespace Ralvidor.CommonData
         BFB,
         FullEEG,
         Unknown,
-        Any
+        Any,
+        Single
     }
 
     public delegate void ChannelOperationEventHandler(object sender, ChannelOperationEventArgs e);

@@ -284,6 +284,51 @@ namespace Ralvidor.CommonData
 
 		SEP			= 0x3e6,
 		INVALID		= 0x3e7,
+		/// <summary>
+		/// Names the library uses for leads above: BIO is the first polygraphic input, TOPO_FP1/2
+		/// the frontopolar electrodes, UID_NONE no lead.
+		/// </summary>
+		BIO		= BIO1,
+		TOPO_FP1	= FP1,
+		TOPO_FP2	= FP2,
+		UID_NONE	= NOP,
+
+		/// <summary>
+		/// EEG inputs of a biofeedback device, as filtered signal and as complete data.
+		/// </summary>
+		EEG1	= 0x70,
+		EEG2	= 0x71,
+		EEG1_CompleteData = 0x72,
+		EEG2_CompleteData = 0x73,
+
+		/// <summary>
+		/// End of the single-byte lead range (references, BIO, REO, scalp and service leads).
+		/// </summary>
+		GUID_UIDEND	= 0x100,
+
+		/// <summary>
+		/// Trend slot placeholders, numbered by their decimal value: T990 is "no lead" (NOP) and
+		/// T991 "chosen automatically" (NOREF).
+		/// </summary>
+		T640SlotID	= 640,
+		T641SlotID	= 641,
+		T990SlotID	= 990,
+		T991SlotID	= 991,
+
+		/// <summary>
+		/// Placeholders in channel appointments, replaced by the device's own values when the
+		/// appointment is applied.
+		/// </summary>
+		INFO_PROPERTY_DEVICE_INDEX						= 0x300,
+		INFO_PROPERTY_BFB_DEVICE_INDEX					= 0x301,
+		INFO_PROPERTY_CHANNEL_COMMON_GROUND				= 0x302,
+		INFO_PROPERTY_CHANNEL_COMMON_MASTOIDS			= 0x303,
+		INFO_PROPERTY_CHANNEL_COMMON_REFERENCE_POSITION	= 0x304,
+
+		/// <summary>
+		/// An average-matrix line or value that applies to every lead.
+		/// </summary>
+		TO_ALL	= 0x3e0,
 	}
 
 	///<summary>Unified Signal Types ID</summary>
@@ -330,6 +375,15 @@ namespace Ralvidor.CommonData
 		REF			= 0x20000,
 		EMI			= 0xffff,
 		ANY			= 0xffffffff,
+		/// <summary>
+		/// Channel type masks of trend kinds and filters, tested with UIDDefaultsEx.BelongsUIDTypeSet.
+		/// </summary>
+		SimpleRefEEG = EEG | REF,
+		RR			= BIO | PULSE,
+		R0			= EEG | BIO,
+		FP			= EEG | BIO,
+		Impedance	= EEG | BIO | REF,
+		All			= EMI,
 	}
 }
 

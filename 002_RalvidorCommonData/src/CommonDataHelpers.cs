@@ -133,13 +133,13 @@ namespace Ralvidor.CommonData
         /// Measuring, comb and selected-interval modes need user interaction; every other mode
         /// returns false.
         /// </summary>
-        public static bool IsInteractive(this MNTG.Emb.ServiceOccurrenceMode Mode) 
+        public static bool IsInteractive(this ServiceOccurrenceMode Mode) 
         {
             switch (Mode) 
             {
-                case MNTG.Emb.ServiceOccurrenceMode.MeasureInterval:
-                case MNTG.Emb.ServiceOccurrenceMode.Comb:
-                case MNTG.Emb.ServiceOccurrenceMode.SelectedInterval:
+                case ServiceOccurrenceMode.MeasureInterval:
+                case ServiceOccurrenceMode.Comb:
+                case ServiceOccurrenceMode.SelectedInterval:
                     return true;
                 default:
                     return false;

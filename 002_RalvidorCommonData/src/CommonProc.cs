@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using System.Xml.Serialization;
 using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
 using Ralvidor;
 using Ralvidor.Win32API;
-using MNTG.Emb;
 
 namespace Ralvidor.CommonData 
 {
@@ -478,4 +478,277 @@ namespace Ralvidor.CommonData
 			return 0;
 		}
 	} // class ColorNode
+
+	/// <summary>
+	/// Helpers shared by the library: rounding, hex storage of numbers, random values, path and
+	/// string rules, little-endian byte reading and small comparisons.
+	/// </summary>
+	public static class CommonProc
+	{
+		static readonly Random random = new Random();
+
+		/// <summary>
+		/// Largest integer not above the value: 2.7 gives 2 and -2.1 gives -3. NaN gives 0, and
+		/// values beyond the int range are clamped to it.
+		/// </summary>
+		public static int FloorDown(double Value)
+		{
+			if (double.IsNaN(Value))
+				return 0;
+			double f = Math.Floor(Value);
+			if (f >= int.MaxValue)
+				return int.MaxValue;
+			if (f <= int.MinValue)
+				return int.MinValue;
+			return (int)f;
+		}
+
+		/// <summary>
+		/// Writes a number for storage. With headcode 16 it is hexadecimal behind an "x" prefix, so
+		/// 0xFF808080 gives "xFF808080"; any other headcode gives plain decimal text.
+		/// </summary>
+		public static string DWORDToStr(uint Value, uint headcode)
+		{
+			if (headcode == 16)
+				return "x" + Value.ToString("X");
+			return Value.ToString(CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// Reads what DWORDToStr writes. A leading "x" or "0x" marks hexadecimal whatever the
+		/// headcode; otherwise the text is read in base headcode (2, 8, 10 or 16; others mean 10).
+		/// Null, empty or unreadable text gives 0.
+		/// </summary>
+		public static uint StrToDWORD(string Value, uint headcode)
+		{
+			if (string.IsNullOrWhiteSpace(Value))
+				return 0;
+			string s = Value.Trim();
+			int fromBase = (headcode == 2 || headcode == 8 || headcode == 16) ? (int)headcode : 10;
+			if (s.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+			{
+				s = s.Substring(2);
+				fromBase = 16;
+			}
+			else if (s.StartsWith("x", StringComparison.OrdinalIgnoreCase))
+			{
+				s = s.Substring(1);
+				fromBase = 16;
+			}
+			try
+			{
+				return Convert.ToUInt32(s, fromBase);
+			}
+			catch (Exception)
+			{
+				return 0;
+			}
+		}
+
+		/// <summary>
+		/// Random integer from 0 up to, but not including, Max.
+		/// </summary>
+		public static int GetRandom(int Max)
+		{
+			lock (random)
+				return random.Next(Max);
+		}
+
+		/// <summary>
+		/// Random value in [Min, Max).
+		/// </summary>
+		public static float GetRandom(float Min, float Max)
+		{
+			lock (random)
+				return Min + (float)random.NextDouble() * (Max - Min);
+		}
+
+		/// <summary>
+		/// Random colour; it is opaque unless RandomAlpha is set.
+		/// </summary>
+		public static Color GetRandomColor(bool RandomAlpha)
+		{
+			lock (random)
+				return Color.FromArgb(RandomAlpha ? random.Next(256) : 255, random.Next(256), random.Next(256), random.Next(256));
+		}
+
+		/// <summary>
+		/// Adds a trailing directory separator when the path lacks one. Null or empty gives "", so
+		/// a file name appended to it stays relative.
+		/// </summary>
+		public static string IncludeSeparator(string Path)
+		{
+			if (string.IsNullOrEmpty(Path))
+				return "";
+			char last = Path[Path.Length - 1];
+			if (last == System.IO.Path.DirectorySeparatorChar || last == System.IO.Path.AltDirectorySeparatorChar)
+				return Path;
+			return Path + System.IO.Path.DirectorySeparatorChar;
+		}
+
+		/// <summary>
+		/// Removes trailing directory separators; null stays null.
+		/// </summary>
+		public static string ExcludeSeparator(string Path)
+		{
+			if (string.IsNullOrEmpty(Path))
+				return Path;
+			return Path.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
+		}
+
+		/// <summary>
+		/// Folder part of a path, up to its last separator, which is kept when KeepSeparator is
+		/// set: "a/b/c.txt" gives "a/b/" or "a/b". A path with no separator gives "", so walking up
+		/// with this ends in an empty string; null gives null.
+		/// </summary>
+		public static string ExtractPath(string Path, bool KeepSeparator)
+		{
+			if (Path == null)
+				return null;
+			int index = Path.LastIndexOfAny(new char[] { System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar });
+			if (index < 0)
+				return "";
+			return Path.Substring(0, KeepSeparator ? index + 1 : index);
+		}
+
+		/// <summary>
+		/// Tells whether the folder exists, creating it first when Create is set. A folder that
+		/// cannot be created gives false.
+		/// </summary>
+		public static bool CheckPath(string Path, bool Create)
+		{
+			if (string.IsNullOrEmpty(Path))
+				return false;
+			if (Directory.Exists(Path))
+				return true;
+			if (!Create)
+				return false;
+			try
+			{
+				Directory.CreateDirectory(Path);
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+			return Directory.Exists(Path);
+		}
+
+		/// <summary>
+		/// Makes a name fit for storage: characters that XML cannot hold are dropped and the ends
+		/// are trimmed. Null stays null.
+		/// </summary>
+		public static string ValidateString(string Value)
+		{
+			if (Value == null)
+				return null;
+			StringBuilder sb = new StringBuilder(Value.Length);
+			foreach (char c in Value)
+			{
+				if (System.Xml.XmlConvert.IsXmlChar(c) || char.IsSurrogate(c))
+					sb.Append(c);
+			}
+			return sb.ToString().Trim();
+		}
+
+		/// <summary>
+		/// Throws an exception that carries the numeric code in its Data under
+		/// EegConst.ExceptionData_Code, for example 0x00010000 for a missing "RIFF" signature.
+		/// </summary>
+		public static void RaiseEncodedException(int Code)
+		{
+			Exception e = new Exception(string.Format("Error code 0x{0:X8}", Code));
+			e.Data[EegConst.ExceptionData_Code] = Code;
+			throw e;
+		}
+
+		/// <summary>
+		/// Little-endian 32-bit value at Offset.
+		/// </summary>
+		public static uint BytesToUInt(byte[] Data, int Offset)
+		{
+			return (uint)(Data[Offset] | (Data[Offset + 1] << 8) | (Data[Offset + 2] << 16) | (Data[Offset + 3] << 24));
+		}
+
+		/// <summary>
+		/// The four ASCII characters at Offset, such as a chunk signature "RIFF".
+		/// </summary>
+		public static string BytesToString(byte[] Data, int Offset)
+		{
+			return Encoding.ASCII.GetString(Data, Offset, 4);
+		}
+
+		public static CompareListDimentionsResult CompareListDimentions<T>(List<T> List1, List<T> List2)
+		{
+			if (List1 == null && List2 == null)
+				return CompareListDimentionsResult.BothNull;
+			if (List1 == null || List2 == null)
+				return CompareListDimentionsResult.OneNull;
+			if (List1.Count != List2.Count)
+				return CompareListDimentionsResult.CountMismatch;
+			return CompareListDimentionsResult.OK;
+		}
+
+		/// <summary>
+		/// True when the two values differ by no more than Epsilon.
+		/// </summary>
+		public static bool AlmostEqual(double Value1, double Value2, double Epsilon)
+		{
+			return Math.Abs(Value1 - Value2) <= Epsilon;
+		}
+
+		/// <summary>
+		/// Seconds as "m:ss", or "h:mm:ss" from an hour on; with ShowFraction the milliseconds follow,
+		/// so 75.25 gives "1:15.250" and, without the fraction, "1:15".
+		/// </summary>
+		public static string ShowSimpleTime(double Seconds, bool ShowFraction = true)
+		{
+			string sign = Seconds < 0 ? "-" : "";
+			long ms = (long)Math.Round(Math.Abs(Seconds) * 1000.0);
+			if (!ShowFraction)
+				ms -= ms % 1000;
+			long s = ms / 1000;
+			string text = s >= 3600
+				? string.Format("{0}:{1:00}:{2:00}", s / 3600, s / 60 % 60, s % 60)
+				: string.Format("{0}:{1:00}", s / 60, s % 60);
+			if (ShowFraction)
+				text += string.Format(".{0:000}", ms % 1000);
+			return sign + text;
+		}
+
+		/// <summary>
+		/// A biofeedback success percent as a whole number, with "%" when ShowUnits is set: 45.7
+		/// gives "45%".
+		/// </summary>
+		public static string ShowBFBEdgePercent(double Percent, bool ShowUnits)
+		{
+			int K = FloorDown(Percent);
+			return ShowUnits ? string.Format("{0}%", K) : K.ToString();
+		}
+
+		/// <summary>
+		/// Clamps Value into [Min, Max].
+		/// </summary>
+		public static void Ensure(ref float Value, float Min, float Max)
+		{
+			if (Value < Min)
+				Value = Min;
+			if (Value > Max)
+				Value = Max;
+		}
+
+		/// <summary>
+		/// Largest element of a non-empty array.
+		/// </summary>
+		public static T Max<T>(T[] Values) where T : IComparable<T>
+		{
+			T result = Values[0];
+			for (int i = 1; i < Values.Length; i++)
+			{
+				if (Values[i].CompareTo(result) > 0)
+					result = Values[i];
+			}
+			return result;
+		}
+	}
 }

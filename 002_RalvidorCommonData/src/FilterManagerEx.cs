@@ -1,4 +1,5 @@
 using Ralvidor.Essentials;
+using Ralvidor.CommonData.Filtering;
 
 namespace Ralvidor.CommonData
 {

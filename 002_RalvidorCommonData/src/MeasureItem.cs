@@ -11,7 +11,7 @@ namespace Ralvidor.CommonData
     public class MeasureItem : ICloneable, IComparable
     {
         public MeasureID ID;
-        public Ralvidor.Essentials.MeasureUnits UnitsOverride;
+        public MeasureUnits UnitsOverride;
         public float Value;
         public Boolean Visible;
         public string ExpressionStr;
@@ -28,12 +28,12 @@ namespace Ralvidor.CommonData
                 case MeasureID.SamplingFreq:
                 case MeasureID.AverageFreq:
                 case MeasureID.DominationFreq:
-                    UnitsOverride = Ralvidor.Essentials.MeasureUnits.Hz;
+                    UnitsOverride = MeasureUnits.Hz;
                     break;
                 case MeasureID.Count:
                 case MeasureID.ZeroCount:
                 case MeasureID.FreqCount:
-                    UnitsOverride = Ralvidor.Essentials.MeasureUnits.Items;
+                    UnitsOverride = MeasureUnits.Items;
                     break;
                 case MeasureID.NearestForwardExtrTime:
                 case MeasureID.NearestBackwardExtrTime:
@@ -42,7 +42,7 @@ namespace Ralvidor.CommonData
                 case MeasureID.CrossBackwardTime:
                 case MeasureID.CrossForwardTime:
                 case MeasureID.CrossDiffTime:
-                    UnitsOverride = Ralvidor.Essentials.MeasureUnits.Mks;
+                    UnitsOverride = MeasureUnits.Mks;
                     break;
             }
             switch (ID)
@@ -91,7 +91,7 @@ namespace Ralvidor.CommonData
             ExpressionStr = null;
             VariableID = null;
         }
-        public MeasureItem(MeasureID ID, Ralvidor.Essentials.MeasureUnits UnitsOverride, float Value, Boolean Visible)
+        public MeasureItem(MeasureID ID, MeasureUnits UnitsOverride, float Value, Boolean Visible)
         {
             this.ID = ID;
             this.UnitsOverride = UnitsOverride;

@@ -90,6 +90,51 @@ namespace Ralvidor.CommonData
         /// </summary>
         Ratio       = 17,
 
-		Trigger     = 99
+		Trigger     = 99,
+
+		// The same units under the names the value formatter (UnitFactorConvert), the trend
+		// catalogue and the measurements use.
+		Volts       = V,
+		ohms        = Ohm,
+		hz          = Frequency,
+		Hz          = Frequency,
+		degree      = Degree,
+		Newtons     = Newton,
+		db          = Db,
+		DB          = Db,
+		Celsius     = Temperature,
+		Pascal      = Pressure,
+		Volts_squared = V_SQR,
+		percent     = Percent,
+		Percents    = Percent,
+		seconds     = Time,
+		unitless    = Ratio,
+
+		/// <summary>
+		/// Units that have no name above: formatter units from 100, trend units from 120 and
+		/// measurement units from 140.
+		/// </summary>
+		Amper       = 100,
+		BPM         = 101,
+		PhaseStab   = 102,
+		perTen_8thVolts = 103,
+		perfecVolts = 104,
+		voltPerCentimetr = 105,
+		voltPerMillimitr = 106,
+
+		V1          = 120,
+		V100        = 121,
+		Ticks1Mcs   = 122,
+		Kilohms     = 123,
+		CoherentFactor = 124,
+		SqrtWatts   = 125,
+		VoltASquared = 126,
+		Watts       = 127,
+		MixedUnits  = 128,
+		Unspecified = 129,
+		PowerPercentage = 130,
+
+		Items       = 140,
+		Mks         = 141,
     }
 }

@@ -220,6 +220,21 @@ namespace Ralvidor.CommonData.Filtering
 			this.WindowRows = WindowRows;
 			this.WindowCols = WindowCols;
 		}
+		/// <summary>
+		/// A ring of ColCount ticks by RowCount interleaved channels, with FilterCount filter groups.
+		/// </summary>
+		public FilterManager(int FilterCount, int RowCount, long ColCount) : this(RowCount, ColCount)
+		{
+			AllocateFilterGroups(FilterCount);
+		}
+		public int RowCount { get { return WindowRows; } }
+		public long ColCount { get { return WindowCols; } }
+		public virtual void Destroy()
+		{
+			filterGroup = null;
+			Channel_Count = 0;
+			FirSpec = null;
+		}
 		public void AllocateFilterGroups(int Count)
 		{
 			Channel_Count = Count;
@@ -248,7 +263,7 @@ namespace Ralvidor.CommonData.Filtering
 			if (Freq <= 0)              return null;
 			if (Freq > SamplingFrequency/2)  return null;
 
-			HighCutFilter Filter;
+			Filter Filter;
 			// Only Order 2 selects the second-order high-cut; any other value selects the
 			// first-order one.
 			switch (Order)

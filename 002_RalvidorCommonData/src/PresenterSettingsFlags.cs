@@ -23,5 +23,15 @@ namespace Ralvidor.CommonData
 		/// </summary>
 		AudioAndPictureSelectEnabled						= AudioEnabled | PictureSelectEnabled | AudioSelectEnabled | PictureEnabled,
 		All													= 0xffff,
+		/// <summary>
+		/// Names the presenters use for the flags above, and the bar and "added" flags.
+		/// </summary>
+		PictureEffect										= PictureEffectEnabled,
+		PictureVerticalSlider								= PictureSliderEnabled,
+		AudioEffect											= AudioEffectEnabled,
+		AudioVerticalSlider									= AudioSliderEnabled,
+		BarEnabled											= 1 << 10,
+		Added												= 1 << 11,
+		AudioAndPictureMandatory							= AudioMandatory | (1 << 12),
 	}
 }

@@ -136,7 +136,10 @@ namespace Ralvidor.CommonData
         Average,
         FIR,
         FIREx,
-        BW5
+        BW5,
+        RMS,
+        Min,
+        Max
     }
 
     /// <summary>
@@ -189,7 +192,14 @@ namespace Ralvidor.CommonData
         Formula,
         Bands,
         FormulaOrBands,
-        FormulaName = 8
+        FormulaName = 8,
+        /// <summary>
+        /// Flag names used when building descriptions: formulae of expression bands, names of range
+        /// bands, and the band set's name as a prefix.
+        /// </summary>
+        Formulae = Formula,
+        Names = Bands,
+        PrefixTitle = FormulaName
     }
 
     /// <summary>
@@ -239,7 +249,10 @@ namespace Ralvidor.CommonData
         /// result flags 1 to 8.
         /// </summary>
         Compiling = 0x1000u,
-        Solving = 0x2000u
+        Solving = 0x2000u,
+        CrossReferenced = 0x10u,
+        Restored = 0x20u,
+        CheckingCrossReference = 0x4000u
     }
 
     public enum ExternalApplicationMode : uint
@@ -311,50 +324,6 @@ namespace Ralvidor.CommonData
         Undetermined,
         RangeTop,
         RangeBottom
-    }
-
-    /// <summary>
-    /// The ordinal runs opposite to the gain: code 0 is the largest (700000) and the last code, 35,
-    /// is 1. Adding 1 to a code lowers the gain.
-    /// </summary>
-    public enum GainCode
-    {
-        Gain700000,
-        Gain500000,
-        Gain300000,
-        Gain200000,
-        Gain150000,
-        Gain100000,
-        Gain70000,
-        Gain50000,
-        Gain30000,
-        Gain20000,
-        Gain15000,
-        Gain10000,
-        Gain7000,
-        Gain5000,
-        Gain3000,
-        Gain2000,
-        Gain1500,
-        Gain1000,
-        Gain700,
-        Gain500,
-        Gain300,
-        Gain200,
-        Gain150,
-        Gain100,
-        Gain70,
-        Gain50,
-        Gain30,
-        Gain20,
-        Gain15,
-        Gain10,
-        Gain7,
-        Gain5,
-        Gain3,
-        Gain2,
-        Gain1_5,
-        Gain1
     }
 
     public enum GallerySelectorID
@@ -771,7 +740,8 @@ namespace Ralvidor.CommonData
         MandatoryInterval = 0x8001,
         MandatoryScreen = 0x8002,
         MandatoryEntire = 0x8003,
-        MandatoryMask = 0x8000
+        MandatoryMask = 0x8000,
+        BitChangeable = 0x20
     }
 
     public enum IntervalVisibilityState
@@ -1044,7 +1014,10 @@ namespace Ralvidor.CommonData
         CameraOnvif,
         CameraUSB,
         CameraDummy,
-        Mic
+        Mic,
+        File,
+        Camera,
+        Video
     }
 
     public enum MediaDeviceRole
@@ -1168,7 +1141,12 @@ namespace Ralvidor.CommonData
         OP_SPLITTER = 59,
         OP_EQUAL = 61,
         COMMA = 44,
-        CODE_END = byte.MaxValue
+        CODE_END = byte.MaxValue,
+        CODE_NOP = NOP,
+        /// <summary>
+        /// Above 127 like IDENT and VAR.
+        /// </summary>
+        CODE_FUNCTION = 130
     }
 
     public enum OperatorCode
@@ -1183,7 +1161,8 @@ namespace Ralvidor.CommonData
         SKIP,
         GOTO = 21,
         GOSUB,
-        RETURN
+        RETURN,
+        TEXT = 7
     }
 
     public delegate void ParametricEventHandler(object sender, ParametricEventArgs e);

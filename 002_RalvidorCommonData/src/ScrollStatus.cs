@@ -22,5 +22,9 @@ namespace Ralvidor.CommonData
 		/// Covers bits 8 to 11; (x &amp; ProgressMask) yields ManualProgress, AutoProgress or zero.
 		/// </summary>
 		ProgressMask									= 0x0F00,
+		/// <summary>
+		/// Any phase of a scroll in progress: started, or advancing manually or automatically.
+		/// </summary>
+		AnyProcess										= Start | ManualProgress | AutoProgress,
 	}
 }

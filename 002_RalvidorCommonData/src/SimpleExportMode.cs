@@ -20,5 +20,13 @@ namespace Ralvidor.CommonData
 		WinHRV											= 0x00F4,
 		ProcessByChannels								= 0x0100,
 		ProcessByTicks									= 0x0200,
+		Hidden											= 0x0400,
+		Output											= 0x0800,
+		Intervals										= 0x1000,
+		Time											= 0x2000,
+		Channels										= 0x4000,
+		ExcludeBaseLine									= 0x8000,
+		IncludeSignalBaseLine							= 0x10000,
+		Raw												= 0x20000,
 	}
 }

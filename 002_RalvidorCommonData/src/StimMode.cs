@@ -9,5 +9,6 @@ namespace Ralvidor.CommonData
 		Periodic        = 1,
 		Double          = 2,
 		Single          = 3,
+		LIFA            = 4,
 	}
 }

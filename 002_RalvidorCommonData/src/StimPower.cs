@@ -9,5 +9,9 @@ namespace Ralvidor.CommonData
 		P50             = 1,
 		P75             = 2,
 		P100            = 3,
+		/// <summary>
+		/// Index 3, the highest power.
+		/// </summary>
+		Power3          = P100,
 	}
 }

@@ -8,5 +8,9 @@ namespace Ralvidor.CommonData
 		None											= 0,
 		Display											= 1,
 		Insert											= 2,
+		/// <summary>
+		/// The text as stored, with neither part split off nor line breaks expanded.
+		/// </summary>
+		Raw												= 3,
 	}
 }

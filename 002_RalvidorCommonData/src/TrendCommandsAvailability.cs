@@ -24,5 +24,17 @@ namespace Ralvidor.CommonData
 		ColorBackSelect									= 0x00020000,
 		ColorGridSelect									= 0x00040000,
 		ColorSecondarySelect							= 0x00080000,
+		/// <summary>
+		/// Names the trend catalogue uses for the controls above.
+		/// </summary>
+		Bands											= BandSelect,
+		MouseWheel_ChgScale1							= ScaleControl1,
+		MouseWheel_ChgScale2							= ScaleControl2,
+		AllowValueMode									= PowerAmpControl,
+
+		ExtendedSet										= 0x00000200,
+		ImpedanceEdgeSelect								= 0x00000400,
+		Tokenizer										= 0x00000800,
+		Expressions										= 0x00001000,
 	}
 }

@@ -12,5 +12,11 @@ namespace Ralvidor.CommonData
 		SingleCalculatableInvariant						= 0x20,
 
 		OnlyMono										= 0x80,
+		/// <summary>
+		/// Global or Local makes recalculation available; Manual marks it as started by the user.
+		/// </summary>
+		Global											= 0x04,
+		Local											= 0x08,
+		Manual											= 0x40,
 	}
 }

@@ -685,7 +685,7 @@ namespace Ralvidor.CommonData
         public void SetRecentParameters()
         {
             if (KindPars == null) return;
-            if ((KindPars.CommandAvail & (TrendCommandFlags.AllowValueMode)) > 0)
+            if ((KindPars.CommandAvail & (TrendCommandsAvailability.AllowValueMode)) > 0)
             {
                 ValueMode = KindPars.RecentValueMode;
            }

@@ -513,9 +513,23 @@ namespace Ralvidor.CommonData
 		/// <summary>
 		/// Returns True if UID is one of the Average referents
 		/// </summary>
-		static public bool IsAverageReferent(UID uid)
+		static public bool IsAverageReferent(this UID uid)
 		{
 			return uid == UID.AV || uid == UID.AVL || uid == UID.AVR || uid == UID.AVW;
+		}
+		/// <summary>
+		/// True for the COMPLEX leads, COMPLEX0 up to (not including) COMPLEXLAST.
+		/// </summary>
+		static public bool IsComplex(this UID uid)
+		{
+			return uid >= UID.COMPLEX0 && uid < UID.COMPLEXLAST;
+		}
+		/// <summary>
+		/// True when the lead's type has a bit in the type mask; a mask of 0 (NOP) takes no lead.
+		/// </summary>
+		static public bool BelongsUIDTypeSet(UTID TypeMask, UID uid)
+		{
+			return (TypeMask & GetType(uid)) != 0;
 		}
 		static public bool IsEmitter(UTID type)
 		{
@@ -597,6 +611,23 @@ namespace Ralvidor.CommonData
 		/// <param name="uid1">Первый UID для сравнения.</param>
 		/// <param name="uid2">Второй UID для сравнения.</param>
 		/// <returns>1 — первый UID считается больше, чем второй.</returns>
+		public enum UIDOrderType
+		{
+			/// <summary>
+			/// By type (UTID) first, then by number, as Compare(uid1, uid2).
+			/// </summary>
+			OrderByType,
+			/// <summary>
+			/// All types count alike: by number only.
+			/// </summary>
+			OrderTotalyEqualized,
+		}
+		static public int Compare(UID uid1, UID uid2, UIDOrderType OrderType)
+		{
+			if (OrderType == UIDOrderType.OrderByType)
+				return Compare(uid1, uid2);
+			return ((int)uid1).CompareTo((int)uid2);
+		}
 		static public int Compare(UID uid1, UID uid2)
 		{
 			// This gives a total order, first by UTID enum value and then by UID enum value. It

@@ -70,7 +70,7 @@ namespace Ralvidor.CommonData.Audio
 
             for (bi = 0; bi < 2; bi++)
             {
-                Imp[bi].Shape = Ralvidor.Essentials.Audio.ImpulseType.None;
+                Imp[bi].Shape = Ralvidor.ERP.ImpulseType.None;
                 Imp[bi].Length = (double)m;
                 Imp[bi].Frequency = 0.0;
                 Imp[bi].Plato = 0.0;
@@ -90,7 +90,7 @@ namespace Ralvidor.CommonData.Audio
 
         public Wave wave = new Wave();
         private bool mono = true;
-        public Ralvidor.Essentials.Audio.ImpulseParameters[] Imp;
+        public Ralvidor.ERP.ImpulseParameters[] Imp;
 
         /// <summary>
         /// Only the first impulse exists by default; Read, Generate and ValidateImpulseParameters
@@ -98,8 +98,8 @@ namespace Ralvidor.CommonData.Audio
         /// </summary>
         public AggregateSound()
         {
-            Imp = new Ralvidor.Essentials.Audio.ImpulseParameters[2];
-            Imp[0] = new Ralvidor.Essentials.Audio.ImpulseParameters();
+            Imp = new Ralvidor.ERP.ImpulseParameters[2];
+            Imp[0] = new Ralvidor.ERP.ImpulseParameters();
             Imp[1] = null;
         }
 
@@ -111,15 +111,15 @@ namespace Ralvidor.CommonData.Audio
         {
             if (this.Imp == null || this.Imp.Length == 1)
             {
-                this.Imp = new Ralvidor.Essentials.Audio.ImpulseParameters[2];
+                this.Imp = new Ralvidor.ERP.ImpulseParameters[2];
             }
             if (this.Imp[0] == null)
             {
-                this.Imp[0] = new Ralvidor.Essentials.Audio.ImpulseParameters(Ralvidor.Essentials.Audio.ImpulseType.Null);
+                this.Imp[0] = new Ralvidor.ERP.ImpulseParameters(Ralvidor.ERP.ImpulseType.Null);
             }
             if (this.Imp[1] == null)
             {
-                this.Imp[1] = new Ralvidor.Essentials.Audio.ImpulseParameters(Ralvidor.Essentials.Audio.ImpulseType.Null);
+                this.Imp[1] = new Ralvidor.ERP.ImpulseParameters(Ralvidor.ERP.ImpulseType.Null);
             }
         }
 
@@ -151,8 +151,8 @@ namespace Ralvidor.CommonData.Audio
             for (bi = 0; bi < 2; bi++)
             {
                 if (Imp[bi] == null)
-                    Imp[bi] = new Ralvidor.Essentials.Audio.ImpulseParameters();
-                Imp[bi].Shape = Ralvidor.Essentials.Audio.ImpulseType.Null;
+                    Imp[bi] = new Ralvidor.ERP.ImpulseParameters();
+                Imp[bi].Shape = Ralvidor.ERP.ImpulseType.Null;
                 Imp[bi].Length = 0.0;
             }
             // Loaded files count as stereo, so Envelope treats both channels separately.
@@ -342,7 +342,7 @@ namespace Ralvidor.CommonData.Audio
                 bool DeserializationSuccess = false;
                 try
                 { 
-                    Imp[0] = (Ralvidor.Essentials.Audio.ImpulseParameters)xmlser.Deserialize(myStream);
+                    Imp[0] = (Ralvidor.ERP.ImpulseParameters)xmlser.Deserialize(myStream);
                     DeserializationSuccess = true;
                 }
                 catch (Exception)
@@ -352,11 +352,11 @@ namespace Ralvidor.CommonData.Audio
                 {
                     try
                     {
-                        Imp[1] = (Ralvidor.Essentials.Audio.ImpulseParameters)xmlser.Deserialize(myStream);
+                        Imp[1] = (Ralvidor.ERP.ImpulseParameters)xmlser.Deserialize(myStream);
                     }
                     catch (Exception)
                     {
-                        Imp[1] = Imp[0].Clone() as Ralvidor.Essentials.Audio.ImpulseParameters;
+                        Imp[1] = Imp[0].Clone() as Ralvidor.ERP.ImpulseParameters;
                     }
                 }
                 if (!DeserializationSuccess)
@@ -380,7 +380,7 @@ namespace Ralvidor.CommonData.Audio
                 if (Mode == (int)SoundWriteMode.RawAndImpulse)
                 {
                     file.Write(wave.byWaveDataOriginal, 0, wave.SoundDataSize + 44);
-                    if ((Imp[0].Shape != Ralvidor.Essentials.Audio.ImpulseType.Null) && (Imp[0].Shape != Ralvidor.Essentials.Audio.ImpulseType.None))
+                    if ((Imp[0].Shape != Ralvidor.ERP.ImpulseType.Null) && (Imp[0].Shape != Ralvidor.ERP.ImpulseType.None))
                     {
                         XmlSerializer xmlser = Ralvidor.CommonData.XmlSerialization.XmlSerializerService.GetXmlSerializer(Imp[0].GetType());
                         xmlser.Serialize(file, Imp[0]);
@@ -423,14 +423,14 @@ namespace Ralvidor.CommonData.Audio
             bool ImpulseISynched = true;
             // A second impulse is used only when it exists, is active and has a shape. Otherwise
             // it becomes a clone of the first, and the output is mono.
-            if (Imp[1] != null && Imp[1].Shape != Ralvidor.Essentials.Audio.ImpulseType.Null && Imp[1].Active)
+            if (Imp[1] != null && Imp[1].Shape != Ralvidor.ERP.ImpulseType.Null && Imp[1].Active)
             {
                 ImpulseISynched = false;
             }
 
             if (ImpulseISynched)
             {
-                this.Imp[1] = this.Imp[0].Clone() as Ralvidor.Essentials.Audio.ImpulseParameters;
+                this.Imp[1] = this.Imp[0].Clone() as Ralvidor.ERP.ImpulseParameters;
                 mono = true;
             }
             else
@@ -479,16 +479,16 @@ namespace Ralvidor.CommonData.Audio
 
                     switch (Imp[mod2].Shape)
                     {
-                        case Ralvidor.Essentials.Audio.ImpulseType.Null:
+                        case Ralvidor.ERP.ImpulseType.Null:
                             ShortD = 0.0;
                             break;
-                        case Ralvidor.Essentials.Audio.ImpulseType.Sine:
+                        case Ralvidor.ERP.ImpulseType.Sine:
                             // 32768 can exceed short range at the peak; the clamp below pulls it
                             // back to 32767.
                             ShortD = 32768.0 * Math.Sin(Angle);
                             Angle = Angle + Imp[mod2].Period;
                             break;
-                        case Ralvidor.Essentials.Audio.ImpulseType.Pulse:
+                        case Ralvidor.ERP.ImpulseType.Pulse:
                             if (Math.Sin(Angle) >= 0.0)
                             {
                                 ShortD = 32767.0;
@@ -499,7 +499,7 @@ namespace Ralvidor.CommonData.Audio
                             }
                             Angle = Angle + Imp[mod2].Period;
                             break;
-                        case Ralvidor.Essentials.Audio.ImpulseType.Triangle:
+                        case Ralvidor.ERP.ImpulseType.Triangle:
                             ShortD = 0.0;
                             // Triangle segments rise 0 to 32768, fall to -32768, then rise back to
                             // 0 over one 2π cycle.
@@ -522,7 +522,7 @@ namespace Ralvidor.CommonData.Audio
                                 Angle -= 2 * Math.PI;
                             }
                             break;
-                        case Ralvidor.Essentials.Audio.ImpulseType.Saw:
+                        case Ralvidor.ERP.ImpulseType.Saw:
                             ShortD = 65536.0 * Angle / (2.0 * Math.PI) - 32768.0;
                             Angle += Imp[mod2].Period;
                             if (Angle >= 2 * Math.PI)
@@ -530,7 +530,7 @@ namespace Ralvidor.CommonData.Audio
                                 Angle -= 2 * Math.PI;
                             }
                             break;
-                        case Ralvidor.Essentials.Audio.ImpulseType.Square:
+                        case Ralvidor.ERP.ImpulseType.Square:
                             // Plato is in milliseconds and is converted to phase. The output is
                             // high while the phase is within the plateau, otherwise silent.
                             double PlatoCorrectedF = (Imp[mod2].Plato * 2 * Math.PI * Imp[mod2].Frequency / 1000);
@@ -592,7 +592,7 @@ namespace Ralvidor.CommonData.Audio
                         if (Imp[i].SlopeNodes[k].Pos < Imp[i].SlopeNodes[j].Pos)
                         {
                             // ActiveSlopeNode follow their SlopeNode
-                            Ralvidor.Essentials.Audio.SlopeNode Chinky = Imp[i].SlopeNodes[j];
+                            SlopeNode Chinky = Imp[i].SlopeNodes[j];
                             Imp[i].SlopeNodes[j] = Imp[i].SlopeNodes[k];
                             Imp[i].SlopeNodes[k] = Chinky;
                             if (k == Imp[i].ActiveSlopeNode)

@@ -98,7 +98,7 @@ namespace Ralvidor.CommonData.Audio
                         if (Sound.Imp[0] == null)
                             return;
 
-                        if (Sound.Imp[0].Shape == ImpShapes.None)
+                        if (Sound.Imp[0].Shape == Ralvidor.ERP.ImpulseType.None)
                             return;
 
                         if (!Sound.Imp[0].Active)

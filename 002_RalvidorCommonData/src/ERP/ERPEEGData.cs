@@ -130,6 +130,6 @@ namespace Ralvidor.CommonData.ERP
 		/// names and data are parallel arrays; each names[i] goes with data[i].
 		/// </summary>
 		[OperationContract]
-		void UploadTest(Ralvidor.CommonData.ERP.ERPSessionParameters _parameters, string[] names, byte[][] data);
+		void UploadTest(Ralvidor.CommonData.ERPSessionParameters _parameters, string[] names, byte[][] data);
 	}
 }

@@ -86,7 +86,7 @@ namespace Ralvidor.CommonData.ERP
         /// <param name="test"></param>
         /// <param name="VisualDelays"></param>
         /// <param name="AudioDelays"></param>
-        public static void GetDelays(Test test, out List<DelayTuple> VisualDelays, out List<DelayTuple> AudioDelays)
+        public static void GetDelays(Ralvidor.ERP.Data.Test test, out List<DelayTuple> VisualDelays, out List<DelayTuple> AudioDelays)
         {
             // Visual and audio delays are computed by the same algorithm in two passes. Any
             // exception ends parsing silently, leaving the lists partly filled.
@@ -323,7 +323,7 @@ namespace Ralvidor.CommonData.ERP
                 otherness = 1.0;
             }
 
-            return FilterCoefficientManager.SecToHz(otherness);
+            return Filtering.FilterManager.SecToHz(otherness);
         }
     }
 }

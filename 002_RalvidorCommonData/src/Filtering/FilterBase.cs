@@ -66,7 +66,19 @@ namespace Ralvidor.CommonData.Filtering
         }
     }
 
-    class NotchFirstOrderFilter : FirstOrderFilter
+    /// <summary>
+    /// Common base of the notch (band-stop) filters, so that one reference holds either the
+    /// first-order or the cascaded high-order kind; Mode tells them apart (1, or Order * 2).
+    /// </summary>
+    public class NotchFilter : FirstOrderFilter
+    {
+        public NotchFilter(double SamplingFrequency)
+            : base(SamplingFrequency)
+        {
+        }
+    }
+
+    class NotchFirstOrderFilter : NotchFilter
     {
         public double Delta = 0;
         public const double FixedDelta = 20.0;
@@ -109,7 +121,7 @@ namespace Ralvidor.CommonData.Filtering
     /// Band-stop built as Order cascaded fourth-order sections, each set from the band edges Freq -
     /// Delta and Freq + Delta.
     /// </summary>
-    class NotchHighOrderFilter : Filter
+    class NotchHighOrderFilter : NotchFilter
     {
         public NotchHighOrderFilter(double SamplingFrequency, double Delta, int Order)
             : base(SamplingFrequency)

@@ -17,7 +17,7 @@ namespace Ralvidor.CommonData.PlayList
         public int WaitInterval = -1;
 
         [System.Xml.Serialization.XmlAttribute(AttributeName = "ListType")]
-        public CommonData.PlayListType ListType;
+        public PlayListType ListType;
 
         public const int WaitIntervalMin = 1;
         public const int WaitIntervalMax = 3600;
@@ -27,7 +27,7 @@ namespace Ralvidor.CommonData.PlayList
 
         public List<FilePlayListElement> Entries = new List<FilePlayListElement>();
 
-        public FilePlayList(CommonData.PlayListType ListType)
+        public FilePlayList(PlayListType ListType)
         {
             this.ListType = ListType;
         }

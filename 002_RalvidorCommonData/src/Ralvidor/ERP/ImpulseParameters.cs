@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Ralvidor.Essentials.Audio;
+using Ralvidor.CommonData.Audio;
 using System.Xml.Serialization;
 
 namespace Ralvidor.ERP
@@ -78,6 +78,30 @@ namespace Ralvidor.ERP
             SlopeNodes.Clear();
             ActiveSlopeNode = 0;
         }
+
+        /// <summary>
+        /// Starts from the defaults with the given waveform.
+        /// </summary>
+        public ImpulseParameters(ImpulseType Shape) : this()
+        {
+            Form = Shape;
+        }
+
+        /// <summary>
+        /// The waveform under the name the sound generator uses; it is the same value as Form.
+        /// </summary>
+        [XmlIgnore]
+        public ImpulseType Shape
+        {
+            get { return Form; }
+            set { Form = value; }
+        }
+
+        /// <summary>
+        /// An inactive impulse is neither previewed nor generated as a channel of its own.
+        /// </summary>
+        [XmlAttribute(AttributeName = "Active"), System.ComponentModel.DefaultValue(true)]
+        public bool Active = true;
 
         /// <summary>
         /// Power ratio, 10^(dB/10): -10 dB gives 10% and -20 dB gives 1%.

@@ -24,6 +24,17 @@ namespace Ralvidor.ERP
         Delta = 6,
         /// <summary>Волна</summary>
         Wave = 9,
+        /// <summary>
+        /// Meander: full-scale positive and negative half waves. The sound generators call it Pulse
+        /// or Menadr.
+        /// </summary>
+        Pulse = 5,
+        Menadr = Pulse,
+        /// <summary>Names the sound generators use for the kinds above.</summary>
+        Null = Silence,
+        Raw = Silence,
+        Sine = Sin,
+        Rectangle = Square,
     }
     #endregion ImpulseType
 }

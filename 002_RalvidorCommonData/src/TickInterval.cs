@@ -1,0 +1,17 @@
+namespace Ralvidor.CommonData
+{
+	/// <summary>
+	/// A run of Length ticks starting at tick Start.
+	/// </summary>
+	public struct TickInterval
+	{
+		public long Start;
+		public long Length;
+
+		public TickInterval(long Start, long Length)
+		{
+			this.Start = Start;
+			this.Length = Length;
+		}
+	}
+}

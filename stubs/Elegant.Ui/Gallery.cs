@@ -1,0 +1,82 @@
+// Stand-in for Elegant.Ui (commercial ribbon controls): a plain WinForms gallery with only the members the project calls.
+using System;
+using System.Collections.ObjectModel;
+using System.Windows.Forms;
+
+namespace Elegant.Ui
+{
+    /// <summary>
+    /// Ribbon gallery: a popup of items grouped in categories. Setting IsPopupOpen or HoveredItem
+    /// raises the matching change event, as opening the popup or moving the mouse over an item does.
+    /// </summary>
+    public class Gallery : Control
+    {
+        private bool isPopupOpen;
+        private object hoveredItem;
+        private readonly Collection<GalleryItemCategory> itemCategories = new Collection<GalleryItemCategory>();
+
+        public event EventHandler IsPopupOpenChanged;
+        public event EventHandler<GalleryHoveredItemChangedEventArgs> HoveredItemChanged;
+
+        public bool IsPopupOpen
+        {
+            get { return isPopupOpen; }
+            set
+            {
+                if (isPopupOpen == value)
+                    return;
+                isPopupOpen = value;
+                IsPopupOpenChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// The item under the mouse in the open popup; null when none.
+        /// </summary>
+        public object HoveredItem
+        {
+            get { return hoveredItem; }
+            set
+            {
+                if (Equals(hoveredItem, value))
+                    return;
+                hoveredItem = value;
+                HoveredItemChanged?.Invoke(this, new GalleryHoveredItemChangedEventArgs(value));
+            }
+        }
+
+        public Collection<GalleryItemCategory> ItemCategories
+        {
+            get { return itemCategories; }
+        }
+    }
+
+    public class GalleryHoveredItemChangedEventArgs : EventArgs
+    {
+        public GalleryHoveredItemChangedEventArgs(object newValue)
+        {
+            NewValue = newValue;
+        }
+
+        public object NewValue { get; private set; }
+    }
+
+    /// <summary>
+    /// A named group of gallery items with a caption shown above them.
+    /// </summary>
+    public class GalleryItemCategory
+    {
+        public GalleryItemCategory(string name, string caption, bool expandable, bool expanded)
+        {
+            Name = name;
+            Caption = caption;
+            Expandable = expandable;
+            Expanded = expanded;
+        }
+
+        public string Name { get; private set; }
+        public string Caption { get; set; }
+        public bool Expandable { get; private set; }
+        public bool Expanded { get; private set; }
+    }
+}
