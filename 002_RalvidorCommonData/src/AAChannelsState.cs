@@ -7,6 +7,12 @@ namespace Ralvidor.CommonData
     {
         Joined = 0,
         Separated = 1,
-        Splet = 2
+        Splet = 2,
+
+        /// <summary>
+        /// The ear channels joined into one reference, and split into two averaged ones.
+        /// </summary>
+        Unified = Joined,
+        DoubleAverage = Splet,
     }
 }

@@ -21,7 +21,7 @@ namespace Ralvidor.CommonData
 				_path = CommonProc.ExtractPath(_path, false);
 				// Matches only a trailing component equal to the folder name, so a longer name
 				// that merely ends with it is not matched.
-				if (_path.EndsWith(@"\" + _folderName))
+				if (_path.EndsWith(Path.DirectorySeparatorChar + _folderName))
 				{
 					_needFolder = _path;
 					return true;

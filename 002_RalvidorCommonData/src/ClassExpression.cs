@@ -657,7 +657,7 @@ namespace Ralvidor.CommonData
             //--------------
             //  SOLVE
             //--------------
-            State_ |= ExpressionState.Solving;
+            State_ |= ExpressionState.Solving | ExpressionState.CrossReferenced;
 
             iBracketDepth = 0;
             eindex = 0;
@@ -714,6 +714,9 @@ namespace Ralvidor.CommonData
         //------------------------------------
         public string GetDescription()
         {
+            if ((State_ & ExpressionState.CrossReferenced) != 0)
+                return null;
+            State_ |= ExpressionState.CrossReferenced;
             StringBuilder sb = new StringBuilder();
             if (this.ErrorCode == ExpressionCoreErrorCode.OK)
             {
@@ -745,8 +748,8 @@ namespace Ralvidor.CommonData
                                 break;
                             case OperationCode.IDENT:
                             case OperationCode.VAR:
-                                // This recurses into the referenced expression, so a cycle of
-                                // references would recurse without end.
+                                // This recurses into the referenced expression; one already
+                                // being described closes a cycle and shows as "[???]".
                                 if (entry.Exp != null)
                                 {
                                     string BracketedIdent = entry.Exp.GetDescription();
@@ -788,6 +791,7 @@ namespace Ralvidor.CommonData
             {
                 sb.AppendFormat("{0} [{1}]", ExpressionStr, ErrorCode);
             }
+            State_ &= ~ExpressionState.CrossReferenced;
             return sb.ToString();
         }
 

@@ -329,6 +329,170 @@ namespace Ralvidor.CommonData
 		/// An average-matrix line or value that applies to every lead.
 		/// </summary>
 		TO_ALL	= 0x3e0,
+
+		/// <summary>
+		/// Ear, ground and electrode inputs that are not scalp positions.
+		/// </summary>
+		E1	= 0x0D,
+		E2	= 0x0E,
+		GND	= 0x0F,
+
+		/// <summary>
+		/// Service channels, interface codes and device-specific signals of the hardware layer.
+		/// </summary>
+		RESERVED	= 0x400,
+		EMITTER_INFO_FIELD	= 0x401,
+		MAIN_SIG_REF	= 0x402,
+		OUT_EEG_PROTOTYPE	= 0x403,
+		IN_ACC	= 0x404,
+		ACCELEROMETER4	= 0x405,
+		A0108RAW_HAZ	= 0x406,
+		AW	= 0x407,
+		DC4i	= 0x408,
+		STIMULATION_REGIME_1	= 0x409,
+		Trigger	= 0x40a,
+		SyncMarker	= 0x40b,
+		Timing	= 0x40c,
+		Battery	= 0x40d,
+		InputsInformation	= 0x40e,
+		IMPEDANCE01	= 0x40f,
+		EEG_EEG_PLAY	= 0x410,
+		Signal_Direct_Farmed	= 0x411,
+		BrainMaster03	= 0x412,
+		EXTERNAL_ANALOGUE	= 0x413,
+		ZERO_PULSE	= 0x414,
+		URM300_HbT	= 0x415,
+		SpO2_Sensor	= 0x416,
+		Pulse	= 0x417,
+		PLESM	= 0x418,
+		Hemoglobin	= 0x419,
+
+		/// <summary>
+		/// Referent and bipolar inputs of particular amplifiers.
+		/// </summary>
+		DC3	= 0x440,
+		DC9	= 0x441,
+		EX8	= 0x442,
+		BIP_MARK_REF_1	= 0x443,
+		BIP_MARK_REF_2	= 0x444,
+		LE_BipolarPair19_20	= 0x445,
+		BION	= 0x446,
+		Cathode	= 0x447,
+		R2	= 0x448,
+		EMG1	= 0x449,
+
+		/// <summary>
+		/// Input groups and switched outputs of auxiliary devices.
+		/// </summary>
+		Input_A	= 0x460,
+		Input_B	= 0x461,
+		Input_C	= 0x462,
+		Input_D	= 0x463,
+		Inputs_1_16	= 0x464,
+		Inputs_17_26	= 0x465,
+		Inputs_17_32	= 0x466,
+		Inputs_21_36	= 0x467,
+		Inputs_25_40	= 0x468,
+		Refs_1_15_3_9_F_Out	= 0x469,
+		Refs_1_15_4_8_F_Out	= 0x46a,
+		Refs_5_18_3_9_F_Out	= 0x46b,
+		Refs_5_18_3_9_M_OutABC	= 0x46c,
+		Refs_5_18_4_8_F_Out	= 0x46d,
+		Refs_5_18_4_8_M_OutABC	= 0x46e,
+		Gnd_1_2_3	= 0x46f,
+		Gnd_4_5_6	= 0x470,
+		Elictrode_1_15_Exterior	= 0x471,
+		Elictrode_2_16_Exterior	= 0x472,
+		USB_DAC_A	= 0x473,
+		USB_DAC_B	= 0x474,
+		USB_DAC_C	= 0x475,
+		USB_DAC_D	= 0x476,
+		USB_Isoelectric	= 0x477,
+		USB_Trigger	= 0x478,
+
+		/// <summary>
+		/// EEG channel n of an amplifier is its n-th input, numbered like the scalp electrodes from
+		/// 0x80 on (EEG_Ch_1 is 0x80); device tables give these inputs by number.
+		/// </summary>
+		EEG_Ch_1	= FP1 + 0,
+		EEG_Ch_2	= FP1 + 1,
+		EEG_Ch_3	= FP1 + 2,
+		EEG_Ch_4	= FP1 + 3,
+		EEG_Ch_5	= FP1 + 4,
+		EEG_Ch_6	= FP1 + 5,
+		EEG_Ch_7	= FP1 + 6,
+		EEG_Ch_8	= FP1 + 7,
+		EEG_Ch_9	= FP1 + 8,
+		EEG_Ch_10	= FP1 + 9,
+		EEG_Ch_11	= FP1 + 10,
+		EEG_Ch_12	= FP1 + 11,
+		EEG_Ch_13	= FP1 + 12,
+		EEG_Ch_14	= FP1 + 13,
+		EEG_Ch_15	= FP1 + 14,
+		EEG_Ch_16	= FP1 + 15,
+		EEG_Ch_17	= FP1 + 16,
+		EEG_Ch_18	= FP1 + 17,
+		EEG_Ch_19	= FP1 + 18,
+		EEG_Ch_20	= FP1 + 19,
+		EEG_Ch_21	= FP1 + 20,
+		EEG_Ch_22	= FP1 + 21,
+
+		/// <summary>
+		/// Calibration file codes: the number in the name is the value, e.g. U064_ECG is 64.
+		/// </summary>
+		U001_UNKNOWN	= 1,
+		U002_PARTIAL_SG_PREAMPLIFIER	= 2,
+		U003_PARTIAL_TB_PREAMPLIFIER_MI_CHANNELS	= 3,
+		U004_PARTIAL_SG_PREAMPLIFIER_MI_CHANNELS	= 4,
+		U007_PARTIAL_OHM_METER	= 7,
+		U008_GEN1_INTERNAL_TEST_SIGNAL	= 8,
+		U009_PHANTOM_TEST_SIGNAL	= 9,
+		U012_PARTIAL_TB_PREAMPLIFIER	= 12,
+		U064_ECG	= 64,
+		U090_PARTIAL_REF_TB_PREAMPLIFIER	= 90,
+		U091_PARTIAL_REF_SG_PREAMPLIFIER	= 91,
+		U092_PARTIAL_REF_TB_PREAMPLIFIER_MI_CHANNELS	= 92,
+		U093_PARTIAL_REF_SG_PREAMPLIFIER_MI_CHANNELS	= 93,
+		U094_PARTIAL_REF_TB_PREAMPLIFIER	= 94,
+		U095_PARTIAL_REF_SG_PREAMPLIFIER	= 95,
+		U096_PARTIAL_REF_TB_PREAMPLIFIER_MI_CHANNELS	= 96,
+		U097_PARTIAL_REF_SG_PREAMPLIFIER_MI_CHANNELS	= 97,
+		U100_PARTIAL_TB_PREAMPLIFIER	= 100,
+		U101_PARTIAL_SG_PREAMPLIFIER	= 101,
+		U102_PARTIAL_TB_PREAMPLIFIER_MI_CHANNELS	= 102,
+		U103_PARTIAL_SG_PREAMPLIFIER_MI_CHANNELS	= 103,
+		U104_PARTIAL_TB_PREAMPLIFIER	= 104,
+		U105_PARTIAL_SG_PREAMPLIFIER	= 105,
+		U106_PARTIAL_TB_PREAMPLIFIER_MI_CHANNELS	= 106,
+		U107_PARTIAL_SG_PREAMPLIFIER_MI_CHANNELS	= 107,
+		U128_PARAMETERS	= 128,
+		U130_SPIROMETER_FLOW	= 130,
+		U134_SPIROMETER_FLOW_2	= 134,
+		U151_CB1	= 151,
+		U253_INTERNAL_TEST_PREAMPLIFIER	= 253,
+
+		/// <summary>
+		/// Other names the hardware layer uses for the leads above. Input is the input-interface
+		/// code of the programs, 990 (NOP).
+		/// </summary>
+		ECG	= BIO1,
+		EMPTY	= NOP,
+		HR_PULSE	= CHR,
+		HeartbeatRate	= CHR,
+		Input	= NOP,
+		None	= NOP,
+		Nonin_InfraPlethCHRExternal	= CHR,
+		Nonin_InfraPlethSatuarationExternal	= SAT,
+		PPG_SAT	= SAT,
+		PULSE_RATE	= CHR,
+		REF	= RF,
+		ReferentCommon	= RF,
+		ReferentLeftEar	= A1,
+		ReferentRightEar	= A2,
+		SATURATION	= SAT,
+		SpO2	= SAT,
+		SpO2_HR	= CHR,
+		SpO2_Saturation	= SAT,
 	}
 
 	///<summary>Unified Signal Types ID</summary>
@@ -384,6 +548,33 @@ namespace Ralvidor.CommonData
 		FP			= EEG | BIO,
 		Impedance	= EEG | BIO | REF,
 		All			= EMI,
+
+		/// <summary>
+		/// Channel type names of the hardware layer: a mark is a scalp electrode, a referent a
+		/// reference input, a poly channel a polygraphic input, and triggers and status words are
+		/// service channels.
+		/// </summary>
+		MARK			= EEG,
+		Mark			= EEG,
+		Referent		= REF,
+		Reference		= REF,
+		POLY_CHANNEL	= BIO,
+		PolyIn			= BIO,
+		Trigger			= SRV,
+		STATUS			= SRV,
+		SpO2			= PULSE,
+
+		/// <summary>
+		/// Device kinds a protocol names when it reconciles its emitters; single bits inside EMI
+		/// above the channel types.
+		/// </summary>
+		DEV_MA40		= 0x00200,
+		FLOW_NODE		= 0x00400,
+		Binary			= 0x00800,
+		LEADING_EDGE	= 0x01000,
+		Nonin_Streaming	= 0x02000,
+		Oxymeter		= 0x04000,
+		FlashBuffer		= 0x08000,
 	}
 }
 
@@ -686,15 +877,59 @@ namespace Ralvidor.CommonData
 	}
 
 	/// <summary>
-	/// The IDs have gaps (2 to 8 are unused), so treat any other number as not defined here, and do
-	/// not index arrays with it.
+	/// The IDs have gaps, so treat any other number as not defined here, and do not index arrays
+	/// with it. Several names of one vendor share its number; the names of no vendor share
+	/// Unknown.
 	/// </summary>
 	public enum VendorID
 	{
 		Ralvidor = 0,
 		BrainMaster = 1,
+		RalvidorInc = 2,
+		RalvidorLtd = 3,
+		RalvidorWifi = 4,
+		WifiBt = 5,
+		ElectropointGold = 6,
 		Windows = 9,
+		MKS = 10,
+		Farmed = 11,
+		NONIN = 12,
+		CSA = 13,
+		QIANG = 14,
+		NIC = 15,
+		Neromag = 16,
+		Biotrace = 17,
+		SEnSOR = 18,
+		Shimmer = 19,
+		ITL = 20,
+		MKP = 21,
+		COMBIUM = 22,
+		RENLELIA_L_STD = 23,
+		VENDORID_MW = 24,
+		VENDORID_UNICENTRE = 25,
+		VID_BlueGiga = 26,
+		Microsoft = 27,
+		MULTIMEDIA = 28,
+		Essentials = 29,
+		Flow = 30,
+		GENERAL = 31,
+		Common = 32,
+		Default = 33,
+		Dummy = 34,
+		FAKE_SELL = 35,
+		/// <summary>
+		/// Vendor of the placeholder row 0 of the version tables.
+		/// </summary>
+		Reserved = 998,
 		Unknown = 999,
+
+		RALVIDOR = Ralvidor,
+		VENDORID_MKS = MKS,
+		FARM = Farmed,
+		Undefined = Unknown,
+		Unspecified = Unknown,
+		None = Unknown,
+		NO_VENDOR = Unknown,
 	}
 	
 	/// <summary>

@@ -169,4 +169,14 @@ namespace Ralvidor.CommonData
         }
     }
 
+    public static class ListExtensions
+    {
+        /// <summary>
+        /// An element picked at random, each with the same chance.
+        /// </summary>
+        public static T GetRandomFromList<T>(this System.Collections.Generic.List<T> list)
+        {
+            return list[CommonProc.GetRandom(list.Count)];
+        }
+    }
 } // namespace Ralvidor.CommonData

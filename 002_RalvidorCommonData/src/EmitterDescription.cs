@@ -13,7 +13,7 @@ namespace Ralvidor.CommonData
 		public int DeviceIndex;					// To reference GUI device description
 		public UID UID;							// EEG Smart-cap channel description
 		public int HardwareIndex;				// Hardware channel index in MAIN Package
-		public int SamplingFrequency;			// [Hz]
+		public double SamplingFrequency;		// [Hz]
 		public int Align;						// 0 - none, 1 - left-aligned, 2 - right-aligned
 		public ReferentOperationMode RefMode;	// 0 - joined, 65536 - separate, 1048576 - reference, 1114112 - A1, 1179648 - A2, 16777216 - custom, 1376256 - joined A1A2
 		public int BytesPerSample;				// 1, 2, 3, 4
@@ -38,6 +38,13 @@ namespace Ralvidor.CommonData
 		// Dynamic CalEntry link (recreate after loading EPH file)
 		[NonSerialized]
 		public Ralvidor.Calibration.CalEntry CalEntryLink = null;
+
+		// Dynamic hardware values (recreate after loading EPH file)
+		public double ImpedancePreliminaryValue;	// impedance before averaging [kOhm]
+		public double ImpedanceResultValue;		// impedance shown [kOhm]
+		public int InfoValue;					// last service value of an info channel (pulse, saturation, accelerometer)
+		public int CodingMode;					// sample coding of the channel, 0 - plain
+		public bool NeutralAffected = true;		// the neutral electrode takes part in this channel's impedance
 
 		// Arithmetic member (for statistic in MIE mode)
 		public double Sum = 0;

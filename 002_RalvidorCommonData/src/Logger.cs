@@ -248,9 +248,9 @@ namespace Ralvidor.CommonData
 		{
 			try
 			{
-				// Splits at the last backslash. A path without one gives -1, Substring throws, and
-				// the catch returns false.
-				int iFileNameLength = strLogPath.Trim().LastIndexOf(@"\");
+				// Splits at the last directory separator. A path without one gives -1, Substring
+				// throws, and the catch returns false.
+				int iFileNameLength = strLogPath.Trim().LastIndexOf(Path.DirectorySeparatorChar);
 				string strFolderPath = strLogPath.Trim().Substring(0, iFileNameLength);
 				//Check folder exist or not
 				if (!Directory.Exists(strFolderPath))

@@ -596,9 +596,9 @@ namespace Ralvidor.CommonData.Filtering
 				for (int N = 0; N < NotchFilterCount; N++)
 				{	if (filterGroup[ChannelIndex].NotchFilter[N] != null)
 					{	if (NFO[N] != null)
-						{	double a = NFO[N].m_PrevX1 * NFO[N].m_C0;
+						{	double a = NFO[N].m_PrevX1 * NFO[N].m_D1;
 							double b = x       + a;
-							double c = b + NFO[N].m_D1 * (b - NFO[N].m_PrevY1) / 16;
+							double c = b + NFO[N].m_C0 * (b - NFO[N].m_PrevY1) / 16;
 							y		 = (float)((NFO[N].m_PrevY1 + c - a*2)/2);
 							NFO[N].m_PrevY1	= NFO[N].m_PrevX1;
 							NFO[N].m_PrevX1	= (float)c;

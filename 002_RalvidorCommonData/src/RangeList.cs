@@ -182,7 +182,7 @@ namespace Ralvidor.CommonData
         /// <summary>
         /// With LeftInclusive, the offset lands at the start of the hidden range that begins there.
         /// Otherwise it lands after that range. Example: one range [10,20) with CollapsedStart 10
-        /// maps collapsed offset 10 to 10, or to 20 when LeftInclusive is false.
+        /// maps collapsed offset 10 to 10, or to 20 when LeftInclusive is false, and 15 to 25.
         /// </summary>
         public long GetExpandedOffset(long CollapsedOffset, bool LeftInclusive)
         {
@@ -191,7 +191,7 @@ namespace Ralvidor.CommonData
             if (collapsedRangeIndex != -1)
             {
                 num += this.compactranges[collapsedRangeIndex].ComplexLength;
-                if (!LeftInclusive)
+                if (!LeftInclusive || CollapsedOffset > this.compactranges[collapsedRangeIndex].CollapsedStart)
                 {
                     num += this.compactranges[collapsedRangeIndex].Length;
                 }

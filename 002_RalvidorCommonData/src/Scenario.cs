@@ -7,5 +7,6 @@ namespace Ralvidor.CommonData
 	{
 		None											= 0,
 		UseTestTrials									= 1,
+		Demonstration									= 2,
 	}
 }

@@ -97,9 +97,8 @@ namespace Ralvidor.CommonData
             }
             else if (this.Mode == ScaleAdjustMode.Multiplicative)
             {
-                // A zero value becomes 0.1 before multiplying or dividing, so the zero checks
-                // below can never be true.
-                if (this.Value == 0)
+                // Without a zero edge, a zero value becomes 0.1 before multiplying or dividing.
+                if (this.Value == 0 && this.MultiplicativeZeroEdge == 0)
                 {
                     Value = 0.1;
                 }
@@ -134,7 +133,7 @@ namespace Ralvidor.CommonData
             }
             else if (this.Mode == ScaleAdjustMode.ReverseMultiplicative)
             {
-                if (this.Value == 0)
+                if (this.Value == 0 && this.MultiplicativeZeroEdge == 0)
                 {
                     Value = 0.1;
                 }

@@ -124,6 +124,8 @@ namespace Ralvidor.Hardware
             {
                 XmlSerializer xs = new XmlSerializer(typeof(CalibrationFile));
                 CalFile = (CalibrationFile)xs.Deserialize(s);
+                // The slices read follow the empty one the constructor adds.
+                if (CalFile.slices.Count > 1) CalFile.slices.RemoveAt(0);
                 CalFile.Resource = rc;
                 CalFile.Parameters.State = Ralvidor.Calibration.AcquiredState.LoadedFromFile;
             }

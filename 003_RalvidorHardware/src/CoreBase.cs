@@ -37,6 +37,14 @@ namespace Ralvidor.Hardware
 
         public DeviceDescription Description { get; private set; }
 
+        /// <summary>
+        /// Name that log lines give the core: the driver name of the device it serves.
+        /// </summary>
+        public string Username
+        {
+            get { return Description != null ? Description.DriverName : string.Empty; }
+        }
+
         #region Transactions
         public void ClearCommandCounter()
         {

@@ -377,7 +377,7 @@ namespace Ralvidor.Hardware
         #endregion
 
         #region ---------------- DISK INFO ----------------
-        public void SetDiskInfo(long totalClusters, long freeClusters, long bytesPerCluster, int FatType)
+        public void SetDiskInfo(long totalClusters, long freeClusters, long bytesPerCluster, int FatType = 0)
         {
             this.totalClusters = totalClusters;
             this.freeClusters = freeClusters;
@@ -554,7 +554,7 @@ namespace Ralvidor.Hardware
             Period = 0;
         }
 
-        public StimulationSettings(StimulationAuxType StimAuxType, StimMode Mode, List<Ralvidor.Essentials.Audio.ImpulseParameters> ImpParams, string WaveSoundFile, int Period)
+        public StimulationSettings(StimulationAuxType StimAuxType, StimMode Mode, List<Ralvidor.ERP.ImpulseParameters> ImpParams, string WaveSoundFile, int Period)
         {
             this.StimAuxType = StimAuxType;
             this.Mode = Mode;
@@ -567,9 +567,9 @@ namespace Ralvidor.Hardware
             {
                 // Each impulse entry is cloned so later edits by the caller do not change these
                 // settings.
-                this.ImpParams = new List<Ralvidor.Essentials.Audio.ImpulseParameters>();
-                foreach (Ralvidor.Essentials.Audio.ImpulseParameters next in ImpParams)
-                    this.ImpParams.Add(next.Clone() as Ralvidor.Essentials.Audio.ImpulseParameters);
+                this.ImpParams = new List<Ralvidor.ERP.ImpulseParameters>();
+                foreach (Ralvidor.ERP.ImpulseParameters next in ImpParams)
+                    this.ImpParams.Add(next.Clone() as Ralvidor.ERP.ImpulseParameters);
             }
             else
                 this.ImpParams = null;
@@ -588,7 +588,7 @@ namespace Ralvidor.Hardware
         public string WaveSoundFile;
         public int SamplingFrequency;
         public int Period;
-        public List<Ralvidor.Essentials.Audio.ImpulseParameters> ImpParams;
+        public List<Ralvidor.ERP.ImpulseParameters> ImpParams;
 
         // Temporary solution to workaround a timing lack
         public void Validate(Resource_Base resource)

@@ -92,7 +92,21 @@ namespace Ralvidor.Hardware
 		TimeOut,
 		VirtualFIFOCollapse,
 		ConnectionTerminated,
-		UnknownError
+		UnknownError,
+		PacketParse_InsufficentDataLength,
+		PacketParse_InvalidCRC,
+		PacketParse_InvalidData,
+		PacketParse_InvalidLength,
+		PacketParse_InvalidPacketType,
+		PacketParse_StateMachineError,
+		PacketParse_UnsupportedOptionTag,
+
+		// Names the cores use for "no error"; they all equal OK, which ClearError sets.
+		None = OK,
+		NoError = OK,
+		Success = OK,
+		Clear = OK,
+		Nothing = OK
 	}
 
     enum BLEEnumerateResult
@@ -221,15 +235,17 @@ namespace Ralvidor.Hardware
 		Unknown,
 		Switchable,
 		Restricted,
-		Mandatory
+		Mandatory,
+		Restricted2
 	}
 	
 	/// <summary>
-	/// No zero member, so an empty pattern has no name. Side and colour bits sit in the low byte,
-	/// and layout bits start at 256.
+	/// None is the empty pattern. Side and colour bits sit in the low byte, and layout bits start
+	/// at 256.
 	/// </summary>
 	public enum FlashPatternFlags : uint
 	{
+		None = 0,
 		Left = 1,
 		Right = 2,
 		Red = 4,
@@ -253,6 +269,7 @@ namespace Ralvidor.Hardware
 	{
 		Flash = 0,
 		Audio = 1,
+		EmbeddedStimulator = 2,
 		None = 255
 	}
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Ralvidor.CommonData;
 using System.IO.Ports;
-using Ralvidor.IPC;
 using Ralvidor.Hardware;
 
 namespace Ralvidor.Hardware
@@ -9,7 +8,7 @@ namespace Ralvidor.Hardware
     /// <summary>
     /// Protocol interface for COM devices.
     /// </summary>
-    internal class Protocol_COM :
+    internal class Protocol_Ralvidor_COM :
         Protocol_Base,
         IConnectable
     {   
@@ -17,7 +16,7 @@ namespace Ralvidor.Hardware
         /// Constructor.
         /// </summary>
         /// <param name="Description">Device description instance.</param>
-        public Protocol_COM(DeviceDescription Description)
+        public Protocol_Ralvidor_COM(DeviceDescription Description)
             : base(Description)
         {
             // Only the buffer size and power-up interval are set; IdleInterval and Vendor keep
@@ -34,7 +33,7 @@ namespace Ralvidor.Hardware
         /// This function should be called periodically in the device search, if the list of available devices is not empty.
         /// </summary>
         /// <returns>True, if operation is successfull otherwise false</returns>
-        bool Ralvidor.CommonData.IConnectable.Open()
+        bool IConnectable.Open()
         {
             // Nothing to open; always succeeds.
             return true;
@@ -44,7 +43,7 @@ namespace Ralvidor.Hardware
         /// Close device.
         /// </summary>
         /// <returns>True, if operation is successfull otherwise false</returns>
-        bool Ralvidor.CommonData.IConnectable.Close()
+        bool IConnectable.Close(bool ShutDown)
         {
             return true;
         }
@@ -54,7 +53,7 @@ namespace Ralvidor.Hardware
         /// </summary>
         /// <param name="Descriptions">Device description instance.</param>
         /// <returns>True if successfull, otherwise false.</returns>
-        bool Ralvidor.CommonData.IConnectable.List(ref List<DeviceDescription> Descriptions)
+        bool IConnectable.List(ref List<DeviceDescription> Descriptions)
         {
             // For COM devices it is possible to create the instance without the serial number
             return true;

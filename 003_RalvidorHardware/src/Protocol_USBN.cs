@@ -7,10 +7,10 @@ namespace Ralvidor.Hardware
     /// <summary>
     /// USB protocol whose connection operations all report success without doing anything.
     /// </summary>
-    internal class Protocol_USBN : Ralvidor.Hardware.Protocol_Base, IConnectable
+    internal class Protocol_Ralvidor_USBN : Ralvidor.Hardware.Protocol_Base, IConnectable
     {
         #region constructors and destructors
-        public Protocol_USBN(DeviceDescription Description)
+        public Protocol_Ralvidor_USBN(DeviceDescription Description)
             : base(Description)
         {
             // Buffer and timing settings apply only when the resource is multichannel.
@@ -29,7 +29,7 @@ namespace Ralvidor.Hardware
             return (true);
         }
         
-        bool IConnectable.Close()
+        bool IConnectable.Close(bool ShutDown)
         {
             return (true);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace Ralvidor.CommonData.Audio
@@ -339,10 +340,13 @@ namespace Ralvidor.CommonData.Audio
                 // parameters are derived from the samples; if only the second fails, it copies the
                 // first.
                 XmlSerializer xmlser = Ralvidor.CommonData.XmlSerialization.XmlSerializerService.GetXmlSerializer(Imp[0].GetType());
+                // One fragment reader takes both impulses: a reader reads ahead, so a second one on
+                // the same stream would find nothing left. At the end it yields null, not an error.
+                XmlReader xr = XmlReader.Create(myStream, new XmlReaderSettings { ConformanceLevel = ConformanceLevel.Fragment });
                 bool DeserializationSuccess = false;
                 try
                 { 
-                    Imp[0] = (Ralvidor.ERP.ImpulseParameters)xmlser.Deserialize(myStream);
+                    Imp[0] = (Ralvidor.ERP.ImpulseParameters)xmlser.Deserialize(xr) ?? throw new XmlException();
                     DeserializationSuccess = true;
                 }
                 catch (Exception)
@@ -352,7 +356,7 @@ namespace Ralvidor.CommonData.Audio
                 {
                     try
                     {
-                        Imp[1] = (Ralvidor.ERP.ImpulseParameters)xmlser.Deserialize(myStream);
+                        Imp[1] = (Ralvidor.ERP.ImpulseParameters)xmlser.Deserialize(xr) ?? throw new XmlException();
                     }
                     catch (Exception)
                     {
@@ -384,7 +388,8 @@ namespace Ralvidor.CommonData.Audio
                     {
                         XmlSerializer xmlser = Ralvidor.CommonData.XmlSerialization.XmlSerializerService.GetXmlSerializer(Imp[0].GetType());
                         xmlser.Serialize(file, Imp[0]);
-                        xmlser.Serialize(file, Imp[1]);
+                        // No second XML declaration: a reader rejects one after the first element.
+                        xmlser.Serialize(XmlWriter.Create(file, new XmlWriterSettings { OmitXmlDeclaration = true }), Imp[1]);
                     }
                 }
                 else

@@ -138,11 +138,11 @@ namespace Ralvidor.CommonData.BinarySerialization
 
         /// <summary>
         /// A string field is a run of maxLength bytes closed by the first endByte. If no endByte
-        /// occurs in the run, strLength stays 0 and the result is empty or null, not the full run.
+        /// occurs in the run, the string fills the whole run.
         /// </summary>
         private static string ReadString(byte[] data, int offset, int maxLength, bool nullable, Encoding enc, byte endByte)
         {
-            int strLength = 0;
+            int strLength = maxLength;
             for (int i = offset; i < offset + maxLength; i++)
                 if (data[i] == endByte)
                 {
@@ -150,8 +150,7 @@ namespace Ralvidor.CommonData.BinarySerialization
                     break;
                 }
 
-            // A terminator in the first byte and a run with no terminator both end here, so a
-            // string that fills its whole field cannot be read back.
+            // A terminator in the first byte gives an empty or null string.
             if (strLength == 0)
             {
                 if (nullable)

@@ -340,14 +340,16 @@ namespace Ralvidor.CommonData.ERP
             }
 
             VideoName = string.Empty;
-            // Unlike the other lookups, this has no try/catch, so a WMI failure propagates to the
-            // caller.
-            var mos = new ManagementObjectSearcher("Select * from Win32_VideoController");
-
-            foreach (ManagementObject mo in mos.Get())
+            try
             {
-                VideoName = mo["Name"].ToString();
+                var mos = new ManagementObjectSearcher("Select * from Win32_VideoController");
+
+                foreach (ManagementObject mo in mos.Get())
+                {
+                    VideoName = mo["Name"].ToString();
+                }
             }
+            catch { }
 
             return VideoName;
         }

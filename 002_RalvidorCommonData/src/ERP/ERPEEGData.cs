@@ -25,7 +25,16 @@ namespace Ralvidor.CommonData.ERP
     	/// <summary>
     	/// The leading letter of this name is also a Cyrillic letter.
     	/// </summary>
-    	СonstComponentsDelete = 8
+    	СonstComponentsDelete = 8,
+		None,
+		BeforeWarmup,
+		Starting,
+		Init,
+		PreCalibration,
+		PreTestEnding,
+		TestEnding,
+		OnPause,
+		Waiting
 	}
 
 	/// <summary>
@@ -39,6 +48,10 @@ namespace Ralvidor.CommonData.ERP
 		AudioFormatNotSupported,
 		AudioExclusiveModeFormatNotSupported,
 		SoundcardNotFound,
+		NoAudioDevices,
+		UnknownError,
+		AudioDeviceUnAvailible,
+		AudioDeviceInvalidationFormat
     }
 
 	/// <summary>

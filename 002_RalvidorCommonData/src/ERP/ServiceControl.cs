@@ -7,6 +7,7 @@ namespace Ralvidor.CommonData.ERP
   using Ralvidor.CommonData.Lan;
   using System.ServiceModel.Channels;
   using System.Linq;
+  using System.Net;
   using System.Net.Security;
 
   public class ServiceControl
@@ -14,7 +15,11 @@ namespace Ralvidor.CommonData.ERP
     public enum BindingType
     {
       Tcp,
-      Pipe
+      Pipe,
+      /// <summary>
+      /// The stimulus program on the same PC: TCP on the loopback address, without discovery.
+      /// </summary>
+      Embedded
     }
 
     /// <summary>
@@ -82,18 +87,23 @@ namespace Ralvidor.CommonData.ERP
           case BindingType.Pipe:
             uri = string.Format("net.pipe://localhost/" + typeof(I).Name);
             break;
+          case BindingType.Embedded:
+            uri = string.Format("net.tcp://{0}:{1}/" + typeof (I).Name, IPAddress.Loopback, port);
+            break;
         }
         serviceHost = new ServiceHost(instance, new Uri(uri));
 
         switch (type)
         {
           case BindingType.Tcp:
+          case BindingType.Embedded:
             // 1024*1024*1024 is a 1 GiB message limit, and it must match the client binding in
             // ConnectService. Windows transport security with HostNameComparisonMode.Exact means
             // clients must address the host by the same name or IP that it was opened on.
             var tcp = new NetTcpBinding()
             {
               MaxReceivedMessageSize = 1024*1024*1024,
+              ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max,
             };
             tcp.TransactionFlow = false;
             tcp.HostNameComparisonMode = HostNameComparisonMode.Exact;
@@ -102,9 +112,19 @@ namespace Ralvidor.CommonData.ERP
             tcp.Security.Mode = SecurityMode.Transport;
 
             serviceHost.AddServiceEndpoint(typeof (I), tcp, string.Empty);
+            if (type == BindingType.Embedded)
+              break;
             // Only TCP hosts announce themselves over UDP WS-Discovery. Pipe hosts are local only.
             serviceHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
-            serviceHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
+            try
+            {
+              serviceHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
+            }
+            catch (InvalidOperationException)
+            {
+              // A runtime without the discovery service (Mono) hosts without it; clients then
+              // connect by the address alone.
+            }
             break;
           case BindingType.Pipe:
             var pipe = new NetNamedPipeBinding()
@@ -144,10 +164,14 @@ namespace Ralvidor.CommonData.ERP
         case BindingType.Pipe:
           uri = string.Format("net.pipe://localhost/" + typeof(T).Name);
           break;
+        case BindingType.Embedded:
+          uri = string.Format("net.tcp://{0}:{1}/" + typeof(T).Name, IPAddress.Loopback, port);
+          break;
       }
       switch (type)
       {
         case BindingType.Tcp:
+        case BindingType.Embedded:
           binding = new NetTcpBinding()
           {
             CloseTimeout = timeout,
@@ -155,6 +179,7 @@ namespace Ralvidor.CommonData.ERP
             ReceiveTimeout = timeout,
             SendTimeout = timeout,
             MaxReceivedMessageSize = 1024 * 1024 * 1024,
+            ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max,
             TransactionFlow = false,
             Security =
             {

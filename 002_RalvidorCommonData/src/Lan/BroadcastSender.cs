@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -34,7 +35,8 @@ namespace Ralvidor.CommonData.Lan
 		{
 			UdpClient udp = new UdpClient();
 			// Uses the limited broadcast address, so the datagram stays on the local subnet.
-			IPEndPoint ip = new IPEndPoint(IPAddress.Broadcast, port);
+			// The appSettings key BroadcastAddress can name another address, such as 127.0.0.1.
+			IPEndPoint ip = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? IPAddress.Broadcast.ToString()), port);
 			udp.Send(data, data.Length, ip);
 			udp.Close();
 		}

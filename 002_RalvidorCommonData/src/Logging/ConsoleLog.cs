@@ -1,17 +1,18 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace Ralvidor.CommonData.Logging
 {
 	/// <summary>
-	/// Logger stub: its methods write nothing.
+	/// Logger that writes its lines to the console; the timing methods do nothing.
 	/// Use ConsoleLog.Default to get the instance.
 	/// </summary>
 	public class ConsoleLog : ILogger
 	{
 		/// <summary>
-		/// The setter is private and nothing in this class sets it, so ErpLogger picks NULLLogger
-		/// unless this becomes true.
+		/// Set when Default first creates the instance, so ErpLogger picks NULLLogger until the
+		/// program has taken the console log.
 		/// </summary>
 		public static bool Inited { get; private set; }
 
@@ -64,6 +65,7 @@ namespace Ralvidor.CommonData.Logging
 		/// <param name="message">This is the string that you want logged.</param>
 		public void WriteLine(string message)
 		{
+			Console.WriteLine(message);
 		}
 
 		public void WriteLine(object obj)
@@ -74,6 +76,7 @@ namespace Ralvidor.CommonData.Logging
 		/// <param name="args"></param>
 		public void WriteLine(string _format, params object[] _args)
 		{
+			Console.WriteLine(_format, _args);
 		}
 
 		public static void Clear()
@@ -98,7 +101,7 @@ namespace Ralvidor.CommonData.Logging
 		/// <summary>
 		/// Private so instances come only through Default.
 		/// </summary>
-		private ConsoleLog() { }
+		private ConsoleLog() { Inited = true; }
 		#endregion
 	}
 

@@ -17,8 +17,8 @@ namespace Ralvidor.CommonData.Logging
 				// here, so FilePath must be read before pathToFolder is used.
 				if (filePath == null)
 				{
-					pathToFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log";
-					filePath = pathToFolder + "\\Log.txt";
+					pathToFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Log");
+					filePath = Path.Combine(pathToFolder, "Log.txt");
 				}
 				return filePath;
 			}
@@ -75,7 +75,7 @@ namespace Ralvidor.CommonData.Logging
 			FileMode fileMode = FileMode.Append;
 			// Nothing is written when no folder can be taken from the path.
 			var folder = CommonProc.ExtractPath(path, true);
-			if (folder == null)
+			if (string.IsNullOrEmpty(folder))
 			{
 				return;
 			}

@@ -21,6 +21,10 @@ namespace Ralvidor.CommonData.MEFPlugin
 		/// Зарегистрированные типы: реализация -> интерфейс
 		/// </summary>
 		private static Dictionary<Type, Type> Dict = new Dictionary<Type, Type>();
+		static InstanceFactory()
+		{
+			AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
+		}
 		/// <summary>
 		/// Resolve handler. It first returns an already loaded assembly with the exact full name,
 		/// then tries Name.dll and then Name.exe in AssemblyPath. Returning null tells the runtime

@@ -112,6 +112,16 @@ namespace Ralvidor.Hardware.Common
             OutBufferSize = DataOutBufferDefaultLength;
         }
 
+        /// <summary>
+        /// Capacity of DataIn in bytes, the most that one read may take; like SetCustomLength it
+        /// takes effect at the next Deploy.
+        /// </summary>
+        public int BytesMax
+        {
+            get { return InBufferSize; }
+            set { InBufferSize = value; }
+        }
+
         internal void Deploy()
         {
             // With no length set, Deploy leaves DataIn and DataOut null.

@@ -40,6 +40,13 @@ namespace Ralvidor.Hardware.Common
 
 			List<PNPPort> mResult = new List<PNPPort>();
 
+			// The port list comes from Windows Management Instrumentation; a host without it has
+			// no Plug and Play ports to list.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				return mResult;
+			}
+
 			// That GUID is the Ports (COM and LPT) setup class, so only serial and parallel port
 			// entries are returned.
 			ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\cimv2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\"");

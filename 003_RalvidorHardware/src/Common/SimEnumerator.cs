@@ -11,12 +11,14 @@ namespace Ralvidor.Hardware.Common
 	public static class SimEnumerator
 	{
 		/// <summary>
-		/// Returns an empty list when SimDescList is null; a simulator is included when any of its
-		/// class bits overlaps hardwareClass.
+		/// Lists the default simulators until a caller assigns SimDescList; a simulator is included
+		/// when any of its class bits overlaps hardwareClass.
 		/// </summary>
 		public static List<DeviceDescription> GetList(HardwareClassID hardwareClass)
 		{
 			List<DeviceDescription> list = new List<DeviceDescription>();
+			if (SimDescList == null)
+				SimDescList = CreateDefaultSimulators();
 			if (SimDescList != null)
 			{
 				foreach (SimulatorDescription item in SimDescList)
@@ -126,7 +128,7 @@ namespace Ralvidor.Hardware.Common
 		}
 
 		/// <summary>
-		/// Stays null until the caller assigns it, and GetList returns nothing until then.
+		/// Null until a caller assigns it or GetList first fills it with the default simulators.
 		/// </summary>
 		public static List<SimulatorDescription> SimDescList = null;
 

@@ -195,7 +195,7 @@ namespace Ralvidor.Hardware.Core
 				if (playing || Perpetuum)
 				{
 					WaitAndEnlistThreadablePackets();
-					if (errorCode != HALCoreErrorCode.NoError)
+					if (errorCode != CoreErrorCode.NoError)
 					{
 						// After an error the loop goes back to idle and does not retry until a
 						// caller sets Running again.
@@ -364,14 +364,14 @@ namespace Ralvidor.Hardware.Core
 
 				// The timeout is checked only after a scan, so a timeout of 0 still does one scan
 				// before returning null.
-				if ((errorCode != HALCoreErrorCode.NoError) || (packetWaitWatch.ElapsedMilliseconds > PacketWaitTimeOut))
+				if ((errorCode != CoreErrorCode.NoError) || (packetWaitWatch.ElapsedMilliseconds > PacketWaitTimeOut))
 				{
 					break;
 				}
 
 				// Here the loop gives back the thread's share of CPU time
 				// to the driver's transmitting and receiving thread.
-				if ((!Perpetuum) && (!playing) && (errorCode == HALCoreErrorCode.NoError))
+				if ((!Perpetuum) && (!playing) && (errorCode == CoreErrorCode.NoError))
 				{
 					// Wakes the idle loop for one more transfer while the caller is still waiting;
 					// not needed in Perpetuum mode.

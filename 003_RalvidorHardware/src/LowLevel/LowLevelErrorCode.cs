@@ -132,12 +132,14 @@ namespace Ralvidor.Hardware.LowLevel
         VCOM_ERROR_WRITE_OVERLAPPED_UNKNOWN = 0x00040403,
 
         /// <summary>
-        /// 0x07xx is for invalid handles: low digit 1 FIFO read, 2 poll, 3 write; 0x071x is the
-        /// same for semaphore handles.
+        /// 0x07xx is for invalid handles: low digit 1 FIFO read, 2 poll, 3 write, 4 and 5 the
+        /// first and next step of a file search; 0x071x is the same for semaphore handles.
         /// </summary>
         VCOM_ERROR_FIFOREAD_INVALID_FILE_HANDLE = 0x00040701,
         VCOM_ERROR_POLL_INVALID_FILE_HANDLE = 0x00040702,
         VCOM_ERROR_WRITE_INVALID_FILE_HANDLE = 0x00040703,
+        VCOM_ERROR_FINDFIRSTFILE_INVALID_HANDLE = 0x00040704,
+        VCOM_ERROR_FINDNEXTFILE_INVALID_HANDLE = 0x00040705,
         VCOM_ERROR_FIFOREAD_INVALID_SEMAPHORE_HANDLE = 0x00040711,
         VCOM_ERROR_POLL_INVALID_SEMAPHORE_HANDLE = 0x00040712,
         VCOM_ERROR_WRITE_INVALID_SEMAPHORE_HANDLE = 0x00040713,

@@ -430,5 +430,35 @@ namespace Ralvidor.Hardware.LowLevel
             return LowLevelErrorCodeToCoreErrorCode((LowLevelErrorCode)(
                                         (uint)GetErrorCode((int)Mode, ID)));
         }
+
+        /// <summary>
+        /// Reads the serial number and data rate of the adapter that carries a connection.
+        /// Returns 0 on success, otherwise the failing native result, leaving both values as they
+        /// were.
+        /// </summary>
+        public unsafe static int GetAdapterParameters(int DeviceMode, int ID, ref string AdapterSerialNumber, ref int DataRate)
+        {
+            char[] buffer = new char[AdapterSerialNumberLengthMax + 1];
+            int result;
+            fixed (void* p = &buffer[0])
+            {
+                result = GetAdapterSerial(DeviceMode, ID, p);
+            }
+            if (result != 0)
+            {
+                return result;
+            }
+
+            int rate = GetDataRate(DeviceMode, ID);
+            if (rate < 0)
+            {
+                return rate;
+            }
+
+            int length = Array.IndexOf(buffer, '\0');
+            AdapterSerialNumber = new string(buffer, 0, length < 0 ? AdapterSerialNumberLengthMax : length);
+            DataRate = rate;
+            return 0;
+        }
     }
 }

@@ -414,5 +414,14 @@ namespace Ralvidor.Hardware.Protocol
 
         protected virtual void ValidateVendor_(DeviceDescription Description) { }
         #endregion
+
+        /// <summary>
+        /// In debug mode, writes the line to the console stamped with the time of day.
+        /// </summary>
+        protected void LogTime(string Text)
+        {
+            if (DebugMode)
+                System.Console.WriteLine(System.DateTime.Now.ToString("HH:mm:ss.fff") + " " + Text.TrimEnd('\r', '\n'));
+        }
     }
 }

@@ -1,16 +1,16 @@
 using System.Collections.Generic;
-namespace Ralvidor.Hardware.Protocol
+namespace Ralvidor.Hardware
 {
 	/// <summary>
 	/// Протокол работы с пустым шаблоном
 	/// </summary>
-	internal class Protocol_Dummy : Protocol_Base, IConnectable
+	internal class Protocol_Void : Protocol_Base, IConnectable
 	{
 		/// <summary>
 		/// Конструктор класса
 		/// </summary>
 		/// <param name="Description">Описание устройства</param>
-		public Protocol_Dummy(DeviceDescription Description)
+		public Protocol_Void(DeviceDescription Description)
 			: base(Description)
 		{
 		}

@@ -537,7 +537,7 @@ namespace Ralvidor.Hardware.Protocol
 
             int size = this.fifo.WholeTickSize;
 
-            int CanGrabBytes = this.fifo.AvailableBytes;
+            int CanGrabBytes = (int)this.fifo.AvailableBytes;
             int WouldGrabBytes = TicksToGrab * size;
 
             // Not enough bytes in the FIFO for the requested ticks sets ReadFail. It still returns
@@ -655,7 +655,7 @@ namespace Ralvidor.Hardware.Protocol
                 {
                     EmitterDescription ed = Resource.EmitterFactory.GetEmitterDescription(i);
                     
-                    fixed (uint* values = this.impbuf.ImpedanceValue)
+                    fixed (uint* values = &this.impbuf.ImpedanceValue.FixedElementField)
                     {
                         Resource.DataBuffer.DataOut[i] = (int)values[i];
                     }

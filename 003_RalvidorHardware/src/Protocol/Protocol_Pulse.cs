@@ -14,7 +14,7 @@ namespace Ralvidor.Hardware.Protocol
 		int DelayTickCount;
 		uint DefaultEventValue;
 
-		public EventDelayBuffer(int BufferTickLength, int DelayTickCount, uint DefaultEventValue)
+		public EventDelayBuffer(int BufferTickLength, int DelayTickCount, uint DefaultEventValue = 0)
 		{
 			this.BufferTickLength = BufferTickLength;
 			this.buf = new uint[BufferTickLength];
@@ -423,7 +423,7 @@ namespace Ralvidor.Hardware.Protocol
             int TickLength = 2000;
             // This is a ring of 2000 ticks with one analog and one digital channel. Data older
             // than 2000 ticks is overwritten.
-            Core.StreamFactory.AddStreamAccumulator(int.MaxValue, TickLength, AnalogChCount, DigitalChCount);
+            Core.StreamFactory.AddStreamAccumulator((ChannelStreamID)int.MaxValue, TickLength, AnalogChCount, DigitalChCount);
         }
 
         protected virtual void ProcessSignalPacket(Resource_MultiChannel Resource, PacketSignals p)

@@ -16,7 +16,7 @@ namespace Ralvidor.Hardware.Protocol
 		public Protocol_Ralvidor_FTDI_AUDIO(DeviceDescription Description)
 			: base(Description)
 		{
-			Description.Resource.Vendor = Essentials.VendorID.Dummy;
+			Description.Resource.Vendor = CommonData.VendorID.Dummy;
 		}
 		/// <summary>
 		/// Метод идентификации

@@ -327,7 +327,7 @@ namespace Ralvidor.Hardware.Protocol
                 for (int i = 0; i < r.EmitterFactory.EmitterCount; i++)
                 {
                     EmitterDescription Ed = r.EmitterFactory.GetEmitterDescription(i);
-                    if (Ed.UID != (UID)Ralvidor.Essentials.UID.Trigger)
+                    if (Ed.UID != (UID)Ralvidor.CommonData.UID.Trigger)
                         if (Ed.HardwareIndex >= 0)
                         {
                             LogicalCode = r.GetUIDHardwareCode((UID)Ed.UID, r.DataType);

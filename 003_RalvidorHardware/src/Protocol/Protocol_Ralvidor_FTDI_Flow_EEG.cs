@@ -20,7 +20,7 @@ namespace Ralvidor.Hardware.Protocol
 				(Description.Resource as Resource_MultiChannel).PowerUpInterval = 1000;
 				(Description.Resource as Resource_MultiChannel).IdleInterval = 500;
 				(Description.Resource as Resource_MultiChannel).DataBuffer.SetDefaultLength();
-				(Description.Resource as Resource_MultiChannel).Vendor = Ralvidor.Essentials.VendorID.Flow;
+				(Description.Resource as Resource_MultiChannel).Vendor = Ralvidor.CommonData.VendorID.Flow;
 			}
 		}
 

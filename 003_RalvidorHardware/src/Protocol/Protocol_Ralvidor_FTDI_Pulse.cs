@@ -62,7 +62,7 @@ namespace Ralvidor.Hardware.Protocol
                 (Description.Resource as Resource_MultiChannel).IdleInterval = 1500;
                 (Description.Resource as Resource_MultiChannel).DataBuffer.SetDefaultLength();
 
-                Description.Resource.Vendor = Essentials.VendorID.Ralvidor;
+                Description.Resource.Vendor = CommonData.VendorID.Ralvidor;
             }
         }
 
@@ -151,16 +151,16 @@ namespace Ralvidor.Hardware.Protocol
             bool Success = (Resource as Resource_MultiChannel).PopulateEmitterFactory(false, Resource.DataType);
 
             //Reconcile properties
-            Resource.Reconcile(Description, Essentials.UTID.Oxymeter);
+            Resource.Reconcile(Description, CommonData.UTID.Oxymeter);
 
             // Extract OUT channel indexes
-            SatExternalChannelIndex = Resource.EmitterFactory.GetHardwareIndex(Essentials.UID.Hemoglobin);
+            SatExternalChannelIndex = Resource.EmitterFactory.GetHardwareIndex(CommonData.UID.Hemoglobin);
             // GetHardwareIndex may return -1 for either channel; Transform checks for -1 before
             // writing that channel.
-            CHRExternalChannelIndex = Resource.EmitterFactory.GetHardwareIndex(Essentials.UID.HeartbeatRate);
+            CHRExternalChannelIndex = Resource.EmitterFactory.GetHardwareIndex(CommonData.UID.HeartbeatRate);
 
             //Reconfigure buffers
-            Resource.DataBuffer.BytesPerTick = Resource.Interface_GetBytesPerSample(Essentials.UID.ECG);
+            Resource.DataBuffer.BytesPerTick = Resource.Interface_GetBytesPerSample(CommonData.UID.ECG);
             // The buffer is redeployed after BytesPerTick changes, so its size follows the new
             // per-sample width.
             Resource.DataBuffer.Deploy();
@@ -478,6 +478,7 @@ namespace Ralvidor.Hardware.Protocol
             // Computed last because it covers the five trailing bytes, one of which is the payload
             // checksum written above.
             SendBuffer[Data.Length + 1-1] = controlSum(SendBuffer, Data.Length + 1, 5);
+            BytesToSend = Data.Length + 6;
 
             return SendData(true);
         }

@@ -202,13 +202,13 @@ namespace Ralvidor.Hardware.Protocol
                 Description.ProtocolClass == ProtocolClass.RALVIDOR_SMART_EEG_BT3 ||
                 Description.ProtocolClass == ProtocolClass.RALVIDOR_SMART_EEG_BT_3161)
             {
-                Description.SetPowerSupplyMode(Essentials.PowerSupplyMode.InternalBattery, true);
+                Description.SetPowerSupplyMode(CommonData.PowerSupplyMode.InternalBattery, true);
             }
             else
             {
                 // Devices without a battery are reported as mains powered with the battery shown
                 // as full.
-                Description.SetPowerSupplyMode(Essentials.PowerSupplyMode.ACNetwork, true);
+                Description.SetPowerSupplyMode(CommonData.PowerSupplyMode.ACNetwork, true);
                 if (Description.ParamStatus != null)
                     Description.ParamStatus.BatteryPercent = 100;
             }
@@ -233,7 +233,7 @@ namespace Ralvidor.Hardware.Protocol
             if (settings.StimAuxType == 0x00 || settings.StimAuxType == StimulationAuxType.None)
             {
                 byte freq = StimOperations.GetStimFreqCode(settings.Frequency);
-                byte power = StimOperations.GetStimPowerCode(settings.Power);
+                byte power = StimOperations.GetStimPowerCode(settings.Power, settings.SamplingFrequency);
                 byte mode = StimOperations.GetStimModeCode(settings.Mode);
                 byte pattern = StimOperations.GetStimPatternCode(settings.Pattern);
 

@@ -62,7 +62,7 @@ namespace Ralvidor.Hardware.Protocol
 				{
 					IsPacketValid isResponseValid = p => SmartCoreBase.PACKET_CONFIRM_OR_INFO(p, SmartConst.InfoType.FullElParams);
 					var packet = SmartCore.ExecuteCommand_(SmartConst.DeviceCommand.GET_COMMON_EL_INFO, null, isResponseValid,
-						truncate: true, silent: true, timeout: 3000, retries: 3);
+						true, true, 3000, 3);
 
 					var info = packet as PacketInfoEx;
 					if (info != null)
@@ -479,12 +479,12 @@ namespace Ralvidor.Hardware.Protocol
 			return true;
 		}
 
-		protected bool CommonFirmwareUpdateStart(SmartCoreBase SmartCore, byte[] Data)
+		protected bool CommonFirmwareUpdateStart(SmartCoreBase SmartCore, byte[] Data = null)
 		{
 			SmartConst.DeviceCommand cmd = SmartConst.DeviceCommand.CMD_START_FIRMWARE;
 
 			PacketConfirm confirm = SmartCore.ExecuteCommand_(cmd, Data, SmartCoreBase.PACKET_CONFIRM,
-				truncate: false, silent: true, timeout: 3000, retries: 3) as PacketConfirm;
+				false, true, 3000, 3) as PacketConfirm;
 
 			// A missing confirm, or a confirm for another command, counts as a command failure; a
 			// matching confirm is then judged by its status.

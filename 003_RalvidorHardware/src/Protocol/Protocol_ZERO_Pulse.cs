@@ -54,11 +54,11 @@ namespace Ralvidor.Hardware.Protocol
 		{
 			Resource_MultiChannel MultiChannelResource = Description.Resource as Resource_MultiChannel;
 			MultiChannelResource.PopulateEmitterFactory(false, MultiChannelResource.DataType);
-			MultiChannelResource.Reconcile(Description, Essentials.UTID.LEADING_EDGE);
-			MultiChannelResource.DataBuffer.BytesPerTick = MultiChannelResource.Interface_GetBytesPerSample(Essentials.UID.ZERO_PULSE);
+			MultiChannelResource.Reconcile(Description, CommonData.UTID.LEADING_EDGE);
+			MultiChannelResource.DataBuffer.BytesPerTick = MultiChannelResource.Interface_GetBytesPerSample(CommonData.UID.ZERO_PULSE);
 			MultiChannelResource.DataBuffer.Deploy();
 
-			Description.SetPowerSupplyMode(Essentials.PowerSupplyMode.DAQ_INTERNAL, true);
+			Description.SetPowerSupplyMode(CommonData.PowerSupplyMode.DAQ_INTERNAL, true);
 			return true;
 		}
 

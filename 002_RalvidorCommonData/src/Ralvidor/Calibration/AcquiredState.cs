@@ -11,5 +11,12 @@ namespace Ralvidor.Calibration
 		FromCal     = 2,
 		FromXML     = 3,
 		FromPath    = 4,
+
+		/// <summary>
+		/// Names the hardware layer uses: an XML calibration file was loaded, or the device memory
+		/// was read.
+		/// </summary>
+		LoadedFromFile = FromXML,
+		ReadFromROM    = FromMemory,
 	}
 }

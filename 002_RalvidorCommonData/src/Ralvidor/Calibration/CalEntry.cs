@@ -22,6 +22,13 @@ namespace Ralvidor.Calibration
 			this.UID = UID;
 		}
 
+		/// <summary>
+		/// For XML serialization of calibration files.
+		/// </summary>
+		public CalEntry()
+		{
+		}
+
 		public int CompareTo(CalEntry other)
 		{
 			if (other == null)

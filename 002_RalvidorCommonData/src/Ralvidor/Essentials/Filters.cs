@@ -98,6 +98,14 @@ namespace Ralvidor.Essentials
 			m_PrevY1 = Y;
 			return Y;
 		}
+
+		/// <summary>
+		/// Filters one single-precision sample.
+		/// </summary>
+		public float Apply(float X)
+		{
+			return (float)Apply((double)X);
+		}
 	}
 
 	/// <summary>

@@ -8,7 +8,8 @@ namespace Ralvidor.Win32API
 	/// Windows API calls used by the Ralvidor programs. On Windows each member calls the system;
 	/// on any other host (Environment.OSVersion.Platform != Win32NT) it answers from this machine
 	/// instead: the screen's refresh rate is taken as DefaultRefreshRate, memory comes from
-	/// /proc/meminfo, and window messages are ignored.
+	/// /proc/meminfo, window messages are ignored, the one audio output is the stand-in device,
+	/// priorities go through the runtime and the DPI comes from the screen.
 	/// </summary>
 	public static partial class Win32
 	{
@@ -157,6 +158,124 @@ namespace Ralvidor.Win32API
 			catch (Exception)
 			{
 				return false;
+			}
+		}
+
+		/// <summary>
+		/// Values of SetThreadPriority.
+		/// </summary>
+		public enum ThreadPriority
+		{
+			HighestPriority = 2,
+			TIME_CRITICAL = 15
+		}
+
+		/// <summary>
+		/// Values of SetPriorityClass.
+		/// </summary>
+		public enum PriorityClass : uint
+		{
+			HighPriority = 0x80
+		}
+
+		[DllImport("winmm.dll", EntryPoint = "waveOutGetNumDevs")]
+		private static extern int WaveOutGetNumDevs();
+
+		[DllImport("winmm.dll", EntryPoint = "timeBeginPeriod")]
+		private static extern uint TimeBeginPeriod(uint period);
+
+		[DllImport("winmm.dll", EntryPoint = "timeEndPeriod")]
+		private static extern uint TimeEndPeriod(uint period);
+
+		[DllImport("kernel32.dll")]
+		private static extern IntPtr GetCurrentThread();
+
+		[DllImport("kernel32.dll")]
+		private static extern bool SetThreadPriority(IntPtr thread, int priority);
+
+		[DllImport("kernel32.dll")]
+		private static extern IntPtr GetCurrentProcess();
+
+		[DllImport("kernel32.dll")]
+		private static extern bool SetPriorityClass(IntPtr process, uint priorityClass);
+
+		[DllImport("user32.dll")]
+		private static extern IntPtr GetDC(IntPtr hwnd);
+
+		[DllImport("user32.dll")]
+		private static extern int ReleaseDC(IntPtr hwnd, IntPtr dc);
+
+		[DllImport("gdi32.dll")]
+		private static extern int GetDeviceCaps(IntPtr dc, int index);
+
+		private const int LOGPIXELSX = 88;
+		private const int LOGPIXELSY = 90;
+
+		/// <summary>
+		/// Number of audio output devices; off Windows the one stand-in output device.
+		/// </summary>
+		public static int waveOutGetNumDevs()
+		{
+			return IsWindows ? WaveOutGetNumDevs() : 1;
+		}
+
+		/// <summary>
+		/// Asks for a system timer resolution of the given milliseconds; off Windows the timers
+		/// already have it, and 0 (no error) is returned.
+		/// </summary>
+		public static uint timeBeginPeriod(uint period)
+		{
+			return IsWindows ? TimeBeginPeriod(period) : 0;
+		}
+
+		public static uint timeEndPeriod(uint period)
+		{
+			return IsWindows ? TimeEndPeriod(period) : 0;
+		}
+
+		public static bool SetCurrentThreadPriority(ThreadPriority priority)
+		{
+			if (IsWindows)
+				return SetThreadPriority(GetCurrentThread(), (int)priority);
+			System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Highest;
+			return true;
+		}
+
+		/// <summary>
+		/// Off Windows the process priority is raised where the user may do so; false where not.
+		/// </summary>
+		public static bool SetCurrentProcessPriority(PriorityClass priorityClass)
+		{
+			if (IsWindows)
+				return SetPriorityClass(GetCurrentProcess(), (uint)priorityClass);
+			try
+			{
+				System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.High;
+				return true;
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Dots per inch of the screen.
+		/// </summary>
+		public static void RetrieveSystemDpi(ref double dpiX, ref double dpiY)
+		{
+			if (IsWindows)
+			{
+				IntPtr dc = GetDC(IntPtr.Zero);
+				dpiX = GetDeviceCaps(dc, LOGPIXELSX);
+				dpiY = GetDeviceCaps(dc, LOGPIXELSY);
+				ReleaseDC(IntPtr.Zero, dc);
+				return;
+			}
+			using (var graphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+			{
+				dpiX = graphics.DpiX;
+				dpiY = graphics.DpiY;
 			}
 		}
 	}

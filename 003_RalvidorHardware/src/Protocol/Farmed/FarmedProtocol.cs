@@ -106,6 +106,21 @@ namespace Ralvidor.Hardware.Protocol.Farmed
                 return (((uint)SampleCount1) << 16) + (((uint)SampleCount2) << 8) + ((uint)SampleCount3);
             }
         }
+
+        /// <summary>
+        /// The payload as 24 samples of 3 bytes each, big-endian like the counter and sign
+        /// extended, so FF FF FE gives -2.
+        /// </summary>
+        public int[] GetDataints()
+        {
+            int[] samples = new int[(Count - 8) / 3];
+            for (int i = 0; i < samples.Length; i++)
+            {
+                int value = (Data[3 * i] << 16) | (Data[3 * i + 1] << 8) | Data[3 * i + 2];
+                samples[i] = (value << 8) >> 8;
+            }
+            return samples;
+        }
     }
 
     internal class Farmed24_FIFOBuffer : FarmedFIFOBuffer

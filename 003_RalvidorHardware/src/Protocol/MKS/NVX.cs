@@ -12,6 +12,14 @@ namespace Ralvidor.Hardware.Protocol.MKS
         private const string LibraryName = "nvxmcs.dll";
 
         /// <summary>
+        /// Result codes of the library calls; 0 is success.
+        /// </summary>
+        public enum Errors
+        {
+            OK = 0,
+        }
+
+        /// <summary>
         /// Enumeration entry point; NVXLibraryAvailable calls it only to find out whether the
         /// native library can be loaded at all.
         /// </summary>

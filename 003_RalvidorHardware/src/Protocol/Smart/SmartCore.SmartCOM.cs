@@ -32,7 +32,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
                 // Every port found is described as a Bluetooth byte-stream device using protocol
                 // class CL_BT122_2.
                 descriptions = PNPEnumerator.PortListToDevicedescriptionList(ports, 
-                    Re.ProtocolClassID.CL_BT122_2, Re.ProtocolMode.ByteStreamBluetooth);
+                    H.ProtocolClassID.CL_BT122_2, Re.ProtocolMode.ByteStreamBluetooth);
             }
             return descriptions;
         }

@@ -23,14 +23,14 @@ namespace Ralvidor.Hardware.Protocol.Smart
         /// than SilabsCPBridge or Bt122 yields NOTHING, and Enumerate then returns null instead of
         /// a list.
         /// </summary>
-        protected Re.ProtocolClassID GetProtocolClass()
+        protected H.ProtocolClassID GetProtocolClass()
         {
             if (DeviceMode == Re.LowLevelDeviceMode.SilabsCPBridge)
-                return Re.ProtocolClassID.CL_SmartCL;
+                return H.ProtocolClassID.CL_SmartCL;
             else if (DeviceMode == Re.LowLevelDeviceMode.Bt122)
-                return Re.ProtocolClassID.CL_Bt122;
+                return H.ProtocolClassID.CL_Bt122;
             else
-                return Re.ProtocolClassID.NOTHING;
+                return H.ProtocolClassID.NOTHING;
         }
 
         internal override List<DeviceDescription> Enumerate()
@@ -45,7 +45,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
             // Преобразуем коды неудачи в более понятные
             var proto = GetProtocolClass();
             // Callers must handle null here as well as an empty list.
-            if (proto == Re.ProtocolClassID.NOTHING)
+            if (proto == H.ProtocolClassID.NOTHING)
                 return null;
             // The three failure codes are narrowed using the library's last error code, so callers
             // can tell a module fault from an adapter fault. Every other result passes through
@@ -108,20 +108,20 @@ namespace Ralvidor.Hardware.Protocol.Smart
                     // produce a description.
                     if (PM != Re.ProtocolMode.NOTHING)
                     {
-                        Re.HardwareClassID HW = Re.HardwareClassID.CL_LOWLVL_USB;
+                        H.HardwareClassID HW = H.HardwareClassID.CL_LOWLVL_USB;
                         // Only the Android Bluetooth mode is marked as a Bluetooth resource. Every
                         // other recognised mode counts as a low-level USB resource.
                         if (PM == Re.ProtocolMode.BluetoothAndroid)
-                            HW = Re.HardwareClassID.CL_BT;
-                        Re.ProtocolClassID pro = Re.ProtocolClassID.CL_SmartCL;
+                            HW = H.HardwareClassID.CL_BT;
+                        H.ProtocolClassID pro = H.ProtocolClassID.CL_SmartCL;
                         if (DeviceMode == Re.LowLevelDeviceMode.Bt122)
-                            pro = Re.ProtocolClassID.CL_Bt122;
+                            pro = H.ProtocolClassID.CL_Bt122;
 
                         var descr = new DeviceDescription(HW, pro, PM);
 
                         // Resource may be null, so the vendor is set only when one exists.
                         if(descr.Resource!=null)
-                            descr.Resource.Vendor = Re.VendorID.VID_BlueGiga;
+                            descr.Resource.Vendor = CommonData.VendorID.VID_BlueGiga;
                         descr.Address = null;
                         descr.SignalStrength = null;
 
@@ -195,7 +195,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
                             descr.DriverName = LLadr;
                             // The prefix check uses Addr, while the split uses LLadr. Both start
                             // with the same characters because the name is the first field.
-                            descr.DriverSerialNumber = Resource_Base.ValidateSerialNumberFull(Re.VendorID.VID_BlueGiga,
+                            descr.DriverSerialNumber = Resource_Base.ValidateSerialNumberFull(CommonData.VendorID.VID_BlueGiga,
                                     VSN_prefix, SNNumber);
                         }
                         else

@@ -65,7 +65,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
         /// <summary>
         /// As above for a set of subtypes; a null set matches only confirmations.
         /// </summary>
-        public static bool PACKET_CONFIRM_OR_INFO(IThreadablePacket p, SmartConst.InfoType[] infoTypes)
+        public static bool PACKET_CONFIRM_OR_INFO(IThreadablePacket p, params SmartConst.InfoType[] infoTypes)
         {
             if (p is null)
                 return false;
@@ -576,7 +576,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
         /// an earlier reply cannot be matched.
         /// </summary>
         public PacketBase ExecuteCommand_(SmartConst.DeviceCommand cmd, byte[] data, IsPacketValid isPacketValid,
-            bool AutoProcessConfirm, bool AutoReconnect = true, int TimeOut = SendCommandTimeOutDefault, int Iterations = SendCommandIterationsDefault)
+            bool AutoProcessConfirm = true, bool AutoReconnect = true, int TimeOut = SendCommandTimeOutDefault, int Iterations = SendCommandIterationsDefault)
         {
             ClearPacketList(-1);
             int k = 0;

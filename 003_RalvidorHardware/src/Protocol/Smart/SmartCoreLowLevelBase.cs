@@ -30,6 +30,15 @@ namespace Ralvidor.Hardware.Protocol.Smart
         private int WriteTimeOut = 1000;
         private int PollTimeOut = 50;
 
+        /// <summary>
+        /// ID of no connection; the wrapper also takes -1 as a connection never opened.
+        /// </summary>
+        public const int INVALID_ID = -1;
+        /// <summary>
+        /// Placeholder for a byte count not read yet.
+        /// </summary>
+        protected const int INT32_INVALID = int.MinValue;
+
         public SmartCoreLowLevelBase() : base()
         {
             ID = INVALID_ID;

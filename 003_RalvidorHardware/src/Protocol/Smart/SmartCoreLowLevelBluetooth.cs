@@ -55,7 +55,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
                 enumResult == LowLevelLibraryEnumerateResult.None)
             {
                 // check what happened
-                uint errorNum = LowLevel_LibraryWrapper.GetErrorCode((int)DeviceMode, -1);
+                uint errorNum = (uint)LowLevel_LibraryWrapper.GetErrorCode((int)DeviceMode, -1);
                 LowLevelErrorCode errorCode = (LowLevelErrorCode)errorNum;
                 switch (errorCode)
                 {

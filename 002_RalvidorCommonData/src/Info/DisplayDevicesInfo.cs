@@ -1,0 +1,47 @@
+namespace Ralvidor.CommonData.Info
+{
+	using System;
+	using System.Runtime.InteropServices;
+
+	/// <summary>
+	/// Physical facts about the display devices.
+	/// </summary>
+	public static class DisplayDevicesInfo
+	{
+		private const int HORZSIZE = 4;
+		private const int VERTSIZE = 6;
+		private const int HORZRES = 8;
+		private const int VERTRES = 10;
+
+		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateDC(string driver, string device, string output, IntPtr initData);
+
+		[DllImport("gdi32.dll")]
+		private static extern int GetDeviceCaps(IntPtr dc, int index);
+
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteDC(IntPtr dc);
+
+		/// <summary>
+		/// Pixels per millimetre of the named display, from its reported physical size. False where
+		/// the size is not known (off Windows, or a display that reports none).
+		/// </summary>
+		public static bool GetPixelsInMillimeter(string deviceName, out double pixelsInMmX, out double pixelsInMmY)
+		{
+			pixelsInMmX = pixelsInMmY = 0;
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return false;
+			IntPtr dc = CreateDC("DISPLAY", deviceName, null, IntPtr.Zero);
+			if (dc == IntPtr.Zero)
+				return false;
+			int widthMm = GetDeviceCaps(dc, HORZSIZE), heightMm = GetDeviceCaps(dc, VERTSIZE);
+			if (widthMm > 0 && heightMm > 0)
+			{
+				pixelsInMmX = GetDeviceCaps(dc, HORZRES) / (double)widthMm;
+				pixelsInMmY = GetDeviceCaps(dc, VERTRES) / (double)heightMm;
+			}
+			DeleteDC(dc);
+			return pixelsInMmX > 0;
+		}
+	}
+}

@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using Ralvidor.CommonData;
+using Ralvidor.Essentials;
+using Ralvidor.Hardware;
+using Xunit;
+
+namespace Hardware.Tests
+{
+	/// <summary>
+	/// The HAL core as its callers drive it: enumeration routing, the simulated devices through
+	/// DeviceInput, calibration linking and impedance conversion.
+	/// </summary>
+	public class HalCoreTests
+	{
+		static DeviceDescription FirstSimulated(DeviceBase device, HardwareClassID hw)
+		{
+			var l = new List<DeviceDescription>();
+			Assert.True(device.Enumerate(VendorID.Ralvidor, hw, ProtocolClassID.PROTOCOL_SIMULATOR, ref l));
+			// The simulator opens a listed device by its exact class.
+			return l.First(d => d.HardwareClass == hw);
+		}
+
+		// Scans and grabs until data arrives, as HALTEST's worker does.
+		static void Stream(DeviceInput device, Resource_MultiChannel r)
+		{
+			var sw = Stopwatch.StartNew();
+			while (sw.ElapsedMilliseconds < 5000)
+			{
+				if (device.Scan() && device.Grab() && r.DataBuffer.TicksReceived > 0)
+					return;
+				System.Threading.Thread.Sleep(10);
+			}
+			Assert.True(false, "no data from the simulator");
+		}
+
+		static Resource_MultiChannel OpenAndStart(DeviceInput device, DeviceDescription d)
+		{
+			Assert.True(device.Open(d));
+			Assert.True(device.PowerOn());
+			Assert.True(device.Identify());
+			var r = (Resource_MultiChannel)device.ActiveDeviceDescription.Resource;
+			Assert.True(device.Start(), device.HALError.Code.ToString());
+			return r;
+		}
+
+		static void StopAndClose(DeviceInput device)
+		{
+			Assert.True(device.Stop());
+			Assert.True(device.PowerOff());
+			Assert.True(device.Close());
+			Assert.False(device.IsOpened);
+		}
+
+		[Fact]
+		public void RealDeviceProtocols_FindNoDevicesOnThisMachine_WithoutThrowing()
+		{
+			var classes = new[]
+			{
+				ProtocolClassID.PROTOCOL_VOID, ProtocolClassID.PROTOCOL_RALVIDOR_FTDI, ProtocolClassID.PROTOCOL_BRAINMASTER_FTDI,
+				ProtocolClassID.PROTOCOL_MKS_EEG, ProtocolClassID.PROTOCOL_MKS_FLASH, ProtocolClassID.PROTOCOL_SMART_USB,
+				ProtocolClassID.PROTOCOL_SMART_WINUSB, ProtocolClassID.PROTOCOL_SMART_REMOTE, ProtocolClassID.PROTOCOL_SMART_REMOTE_USB,
+				ProtocolClassID.PROTOCOL_SMART_REMOTE_BLE, ProtocolClassID.PROTOCOL_SMART_BLE, ProtocolClassID.PROTOCOL_SMART_BLE2,
+				ProtocolClassID.PROTOCOL_NONIN_BLE, ProtocolClassID.PROTOCOL_NONIN_BLE2, ProtocolClassID.PROTOCOL_MKS_EMG_BLE,
+				ProtocolClassID.PROTOCOL_RALVIDOR_USBN, ProtocolClassID.PROTOCOL_RALVIDOR_COM,
+			};
+			foreach (var pc in classes)
+			{
+				var device = new DeviceInput();
+				var l = new List<DeviceDescription>();
+				device.Enumerate(pc, ref l);
+				Assert.True(l == null || l.Count == 0, pc.ToString());
+			}
+		}
+
+		[Fact]
+		public void EnumerationRouting_BothProgramsReachTheSimulator_AndSelectTheFirstEEGDevice()
+		{
+			// HALTEST asks for class 0x00010000 and keeps PhysiologyVisualization devices, bemitsar
+			// asks for LPT and keeps EEG devices; both get the simulator's list.
+			foreach (var pc in new[] { (ProtocolClassID)0x00010000, ProtocolClassID.LPT })
+			{
+				var l = new List<DeviceDescription>();
+				Assert.True(new DeviceInput().Enumerate(pc, ref l));
+				Assert.Equal(10, l.Count);
+				Assert.All(l, d => Assert.Equal(DeviceState.Detected, d.State));
+				var eeg = l.First(d => d.HardwareClass == HardwareClassID.PhysiologyVisualization);
+				Assert.Same(eeg, l.First(d => d.HardwareClass == HardwareClassID.EEG));
+				Assert.Equal("sim093", eeg.DriverName);
+				Assert.Equal(ProtocolClassID.PROTOCOL_SIMULATOR, eeg.ProtocolClass);
+			}
+			Assert.Equal(HALErrorCode.OK, HALErrorCode.ErrorNone);
+			Assert.Equal(InputMode.Demand, default(InputMode));
+			Assert.Equal(0, OperationModeVersion.Unknown);
+			Assert.True(HardwareClassID.EEG.IsMaster());
+			Assert.False(HardwareClassID.DEVICE_PULSE.IsMaster());
+			Assert.False(ProtocolClassID.PROTOCOL_SIMULATOR.RequiresFTDILibrary() || ProtocolClassID.PROTOCOL_SIMULATOR.RequiresBTHLELibrary());
+		}
+
+		[Fact]
+		public void SimulatedEEG_EnumerateOpenPowerIdentifyStartScanGrabStopClose()
+		{
+			var device = new DeviceInput();
+			int v = 0, vv = 0;
+			device.GetHALVersion(ref v, ref vv);
+			Assert.Equal(17, v);
+			var l = new List<DeviceDescription>();
+			device.Enumerate(ProtocolClassID.LPT, ref l);
+			var r = OpenAndStart(device, l.First(d => d.HardwareClass == HardwareClassID.EEG));
+
+			Assert.Equal(100, r.Version);
+			Assert.Equal("SIMX", r.SerialNumber);
+			Assert.Equal("SmartBCI x24", r.GetDeviceName());
+			Assert.Equal(500, r.CarrierSamplingFrequency);
+			Assert.Equal(24, r.InputHardwareChannelCountExternal);
+			Assert.Equal(3, r.DataBuffer.BytesPerTick);
+			// FP1 and FP2 take the test signal on the left and on the right.
+			Assert.Equal(new[] { 1, 2 }, new[] { r.EmitterList.GetEmitterDescription(0).Align, r.EmitterList.GetEmitterDescription(1).Align });
+
+			Stream(device, r);
+			int nc = r.InputHardwareChannelCountExternal;
+			int[] tick = r.DataBuffer.DataOut.Skip(nc).Take(nc).ToArray();
+			// Every channel carries the 50 uV sine in counts of the interface.
+			double amplitude = 50 / r.EmitterList.GetEmitterDescription(0).UnitsPerSample;
+			Assert.All(tick, x => Assert.InRange(Math.Abs(x), 1, amplitude + 1));
+			Assert.Equal(HALErrorCode.OK, device.HALError.Code);
+			StopAndClose(device);
+		}
+
+		[Fact]
+		public void SimulatedPolyAndPulse_StreamGeneratedData()
+		{
+			var poly = new DeviceInput();
+			var pr = OpenAndStart(poly, FirstSimulated(poly, HardwareClassID.DEVICE_ANY_POLY));
+			Assert.True(pr is Resource_Poly);
+			Stream(poly, pr);
+			Assert.Equal(UID.BIO1, pr.EmitterList.GetEmitterDescription(0).UID);
+			StopAndClose(poly);
+
+			var pulse = new DeviceInput();
+			var d = FirstSimulated(pulse, HardwareClassID.DEVICE_ANY_PULSE);
+			Assert.Equal("pulseA", d.DriverName);
+			var r = OpenAndStart(pulse, d);
+			Stream(pulse, r);
+			int nc = r.InputHardwareChannelCountExternal;
+			Assert.InRange(r.DataBuffer.DataOut[nc + r.EmitterFactory.GetHardwareIndex(UID.CHR)], 67, 73);
+			Assert.InRange(r.DataBuffer.DataOut[nc + r.EmitterFactory.GetHardwareIndex(UID.SAT)], 94, 100);
+			StopAndClose(pulse);
+		}
+
+		[Fact]
+		public void StartedDevice_LinksItsCalibrationToTheEmitters()
+		{
+			var device = new DeviceInput();
+			var l = new List<DeviceDescription>();
+			device.Enumerate(ProtocolClassID.PROTOCOL_SIMULATOR, ref l);
+			Assert.True(device.Open(l.First(d => d.Resource.ReservedVersion == 73)));
+			device.PowerOn();
+			device.Identify();
+			var desc = device.ActiveDeviceDescription;
+			var r = (Resource_MultiChannel)desc.Resource;
+			Assert.True(r.IsROMSupported());
+
+			// A memory image: gains stored as reciprocals, offsets, impedance gains and offsets.
+			var ms = new System.IO.MemoryStream();
+			var w = new System.IO.BinaryWriter(ms);
+			w.Write((short)0); w.Write(1f); w.Write(new byte[33]);
+			for (int j = 0; j < 33; j++) w.Write(j == 0 ? 0.5f : 1f);
+			for (int j = 0; j < 33; j++) w.Write(j == 0 ? 10f : 0f);
+			for (int j = 0; j < 33; j++) w.Write(1f);
+			for (int j = 0; j < 33; j++) w.Write((short)0);
+			w.Write((short)0); w.Write(1f); w.Write(new byte[4]);
+			byte[] memory = ms.ToArray().Concat(new byte[1]).ToArray();
+			memory[memory.Length - 1] = (byte)memory.Take(memory.Length - 1).Sum(b => b);
+			Assert.Equal(r.GetROMParameters().BufferLength, memory.Length);
+			Assert.Equal(0, CalibrationProfile.Read(ref desc.Calibration, r, memory));
+
+			Assert.True(device.Start());
+			var fp1 = r.EmitterList.GetEmitterDescription(0);
+			Assert.Equal(UID.FP1, fp1.UID);
+			Assert.Equal(2f, fp1.CalEntryLink.Gain);
+			Assert.Equal(10f, fp1.CalEntryLink.Offset);
+			StopAndClose(device);
+		}
+
+		[Fact]
+		public void ImpedanceMode_ConvertsValuesByTheVersionsModel()
+		{
+			var device = new DeviceInput();
+			var l = new List<DeviceDescription>();
+			device.Enumerate(ProtocolClassID.LPT, ref l);
+			device.Open(l[0]);
+			device.PowerOn();
+			device.Identify();
+			var r = (Resource_MultiChannel)device.ActiveDeviceDescription.Resource;
+			r.Mode = InputMode.Potency;
+			Assert.True(r.GetImpedanceCalculationModel() is ImpedanceModelPrecious);
+			// The parametric model of the SmartBCI: 400000 / x - 10.15.
+			Assert.Equal(400000.0 / 4000 - 10.15, device.ValueToImpedance(4000), 3);
+			Assert.True(device.Start());
+			Assert.Equal(InputDataType.Impedance, r.DataType);
+			StopAndClose(device);
+		}
+
+		[Fact]
+		public void SimulatedAuxiliaryDevices_OpenThroughDeviceAuxAndDeviceStim()
+		{
+			// The phono and sensor simulators answer the audio and smart auxiliary classes.
+			foreach (var hw in new[] { HardwareClassID.DEVICE_RALVIDOR_AUDIO_FTDI, HardwareClassID.DEVICE_RALVIDOR_SMART_AUX })
+			{
+				var aux = new DeviceAux();
+				var d = FirstSimulated(aux, hw);
+				Assert.True(aux.Open(d) && aux.PowerOn() && aux.Identify());
+				Assert.True(aux.Play(1));
+				// The simulator has neither a player nor device memory.
+				Assert.False(aux.SetVolume(100, 100));
+				Assert.False(aux.WriteMemory(new byte[4], 4, 0));
+				Assert.True(aux.Close());
+
+				var stim = new DeviceStim();
+				Assert.True(stim.Open(FirstSimulated(stim, hw)) && stim.PowerOn() && stim.Play(0));
+				Assert.False(stim.WriteMemory(new byte[4], 4, 0));
+				Assert.True(stim.Close());
+			}
+			Assert.True(DeviceDescription.CreateResource(HardwareClassID.DEVICE_RALVIDOR_AUDIO_FTDI) is Resource_Audio);
+		}
+
+		[Fact]
+		public void Depository_KeepsFindsUpdatesExtractsAndRemovesDescriptions()
+		{
+			var dep = new DeviceDescriptionDepository();
+			var d = new DeviceDescription(HardwareClassID.EEG, ProtocolClassID.net_LAN, ProtocolMode.ProtocolMode_N) { DriverSerialNumber = "123", Address = "127.0.0.1" };
+			Assert.True(dep.AddNewDeviceDescription(d));
+			Assert.False(dep.AddNewDeviceDescription((DeviceDescription)d.Clone()));
+
+			var update = (DeviceDescription)d.Clone();
+			update.Resource.Version = 99;
+			dep.UpdateDeviceDescription(update);
+			Assert.Equal(99, dep.GetDeviceDescription(d).Resource.Version);
+
+			var xs = new System.Xml.Serialization.XmlSerializer(typeof(DeviceDescriptionDepository));
+			var sw = new System.IO.StringWriter();
+			xs.Serialize(sw, dep);
+			var back = (DeviceDescriptionDepository)xs.Deserialize(new System.IO.StringReader(sw.ToString()));
+			var list = new List<DeviceDescription>();
+			Assert.True(back.ExtractDevices(ProtocolClassID.net_LAN, ref list));
+			Assert.True(list.Single().IsEquivalent(d, true));
+			Assert.True(list.Single().Resource is Resource_EEG);
+
+			Assert.True(dep.RemoveDeviceDescription(d));
+			Assert.Empty(dep.List);
+		}
+
+		[Fact]
+		public void CalibrationFile_ReadsBackWhatItWrote()
+		{
+			var cal = new CalibrationFile();
+			cal.GetCalEntry(UID.FP1, true).Gain = 2;
+			string file = System.IO.Path.GetTempFileName() + ".calx";
+			CalibrationFile.WriteXML(cal, file);
+			var read = new CalibrationFile();
+			Assert.True(CalibrationFile.Read(ref read, file));
+			System.IO.File.Delete(file);
+			Assert.Equal(2f, read.GetCalEntry(UID.FP1).Gain);
+			Assert.Equal(Ralvidor.Calibration.AcquiredState.LoadedFromFile, read.Parameters.State);
+		}
+	}
+}
