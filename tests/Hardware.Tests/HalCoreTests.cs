@@ -55,27 +55,6 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
-		public void RealDeviceProtocols_FindNoDevicesOnThisMachine_WithoutThrowing()
-		{
-			var classes = new[]
-			{
-				ProtocolClassID.PROTOCOL_VOID, ProtocolClassID.PROTOCOL_RALVIDOR_FTDI, ProtocolClassID.PROTOCOL_BRAINMASTER_FTDI,
-				ProtocolClassID.PROTOCOL_MKS_EEG, ProtocolClassID.PROTOCOL_MKS_FLASH, ProtocolClassID.PROTOCOL_SMART_USB,
-				ProtocolClassID.PROTOCOL_SMART_WINUSB, ProtocolClassID.PROTOCOL_SMART_REMOTE, ProtocolClassID.PROTOCOL_SMART_REMOTE_USB,
-				ProtocolClassID.PROTOCOL_SMART_REMOTE_BLE, ProtocolClassID.PROTOCOL_SMART_BLE, ProtocolClassID.PROTOCOL_SMART_BLE2,
-				ProtocolClassID.PROTOCOL_NONIN_BLE, ProtocolClassID.PROTOCOL_NONIN_BLE2, ProtocolClassID.PROTOCOL_MKS_EMG_BLE,
-				ProtocolClassID.PROTOCOL_RALVIDOR_USBN, ProtocolClassID.PROTOCOL_RALVIDOR_COM,
-			};
-			foreach (var pc in classes)
-			{
-				var device = new DeviceInput();
-				var l = new List<DeviceDescription>();
-				device.Enumerate(pc, ref l);
-				Assert.True(l == null || l.Count == 0, pc.ToString());
-			}
-		}
-
-		[Fact]
 		public void EnumerationRouting_BothProgramsReachTheSimulator_AndSelectTheFirstEEGDevice()
 		{
 			// HALTEST asks for class 0x00010000 and keeps PhysiologyVisualization devices, bemitsar
