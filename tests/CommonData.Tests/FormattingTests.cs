@@ -27,8 +27,8 @@ namespace CommonData.Tests
 		public void UnitFactorConvert_PicksPrefixWithinUnitLimits()
 		{
 			Func<double, string> F2 = v => v.ToString("F2");
-			Assert.Equal(" " + F2(1.5) + " " + CommonStrings.Milli + CommonStrings.Volt, " " + UnitFactorConvert.ShowValue(1500));
-			Assert.Equal(F2(0.95) + " " + CommonStrings.Milli + CommonStrings.Volt, UnitFactorConvert.ShowValue(-950).TrimStart('-'));
+			Assert.Equal(F2(1.5) + " " + CommonStrings.Milli + CommonStrings.Volt, UnitFactorConvert.ShowValue(1500));
+			Assert.Equal(F2(-0.95) + " " + CommonStrings.Milli + CommonStrings.Volt, UnitFactorConvert.ShowValue(-950));
 			Assert.Equal(F2(5) + " " + CommonStrings.Kilo + CommonStrings.Volt, UnitFactorConvert.ShowValue(5e9));
 			Assert.Equal(F2(0) + " " + uV, UnitFactorConvert.ShowValue(1e-12));
 			Assert.Equal(" ∞" + CommonStrings.Volt, UnitFactorConvert.ShowValue(2e20));
