@@ -411,43 +411,45 @@ namespace Ralvidor.CommonData
 		USB_Trigger	= 0x478,
 
 		/// <summary>
-		/// EEG channel n of an amplifier is its n-th input, numbered like the scalp electrodes from
-		/// 0x80 on (EEG_Ch_1 is 0x80); device tables give these inputs by number.
+		/// EEG channel n of an amplifier is its n-th input, whichever electrode is put on it; the
+		/// inputs follow the scalp electrodes from 0xC0 on (EEG_Ch_1 is 0xC0).
 		/// </summary>
-		EEG_Ch_1	= FP1 + 0,
-		EEG_Ch_2	= FP1 + 1,
-		EEG_Ch_3	= FP1 + 2,
-		EEG_Ch_4	= FP1 + 3,
-		EEG_Ch_5	= FP1 + 4,
-		EEG_Ch_6	= FP1 + 5,
-		EEG_Ch_7	= FP1 + 6,
-		EEG_Ch_8	= FP1 + 7,
-		EEG_Ch_9	= FP1 + 8,
-		EEG_Ch_10	= FP1 + 9,
-		EEG_Ch_11	= FP1 + 10,
-		EEG_Ch_12	= FP1 + 11,
-		EEG_Ch_13	= FP1 + 12,
-		EEG_Ch_14	= FP1 + 13,
-		EEG_Ch_15	= FP1 + 14,
-		EEG_Ch_16	= FP1 + 15,
-		EEG_Ch_17	= FP1 + 16,
-		EEG_Ch_18	= FP1 + 17,
-		EEG_Ch_19	= FP1 + 18,
-		EEG_Ch_20	= FP1 + 19,
-		EEG_Ch_21	= FP1 + 20,
-		EEG_Ch_22	= FP1 + 21,
+		EEG_Ch_1	= 0xC0 + 0,
+		EEG_Ch_2	= 0xC0 + 1,
+		EEG_Ch_3	= 0xC0 + 2,
+		EEG_Ch_4	= 0xC0 + 3,
+		EEG_Ch_5	= 0xC0 + 4,
+		EEG_Ch_6	= 0xC0 + 5,
+		EEG_Ch_7	= 0xC0 + 6,
+		EEG_Ch_8	= 0xC0 + 7,
+		EEG_Ch_9	= 0xC0 + 8,
+		EEG_Ch_10	= 0xC0 + 9,
+		EEG_Ch_11	= 0xC0 + 10,
+		EEG_Ch_12	= 0xC0 + 11,
+		EEG_Ch_13	= 0xC0 + 12,
+		EEG_Ch_14	= 0xC0 + 13,
+		EEG_Ch_15	= 0xC0 + 14,
+		EEG_Ch_16	= 0xC0 + 15,
+		EEG_Ch_17	= 0xC0 + 16,
+		EEG_Ch_18	= 0xC0 + 17,
+		EEG_Ch_19	= 0xC0 + 18,
+		EEG_Ch_20	= 0xC0 + 19,
+		EEG_Ch_21	= 0xC0 + 20,
+		EEG_Ch_22	= 0xC0 + 21,
 
 		/// <summary>
-		/// Calibration file codes: the number in the name is the value, e.g. U064_ECG is 64.
+		/// Calibration file codes. A code that names a lead is that lead's value (U064_ECG + i is
+		/// BIO(i+1), U090-U097 are REOB1-8, U100-U107 REOD1-8); the others are no lead and take
+		/// values of their own from 0xE0 on, so an FP1 line is no parameters line.
 		/// </summary>
-		U001_UNKNOWN	= 1,
-		U002_PARTIAL_SG_PREAMPLIFIER	= 2,
-		U003_PARTIAL_TB_PREAMPLIFIER_MI_CHANNELS	= 3,
-		U004_PARTIAL_SG_PREAMPLIFIER_MI_CHANNELS	= 4,
-		U007_PARTIAL_OHM_METER	= 7,
-		U008_GEN1_INTERNAL_TEST_SIGNAL	= 8,
-		U009_PHANTOM_TEST_SIGNAL	= 9,
-		U012_PARTIAL_TB_PREAMPLIFIER	= 12,
+		U001_UNKNOWN	= 0xE0,
+		U002_PARTIAL_SG_PREAMPLIFIER	= 0xE1,
+		U003_PARTIAL_TB_PREAMPLIFIER_MI_CHANNELS	= 0xE2,
+		U004_PARTIAL_SG_PREAMPLIFIER_MI_CHANNELS	= 0xE3,
+		U007_PARTIAL_OHM_METER	= 0xE4,
+		U008_GEN1_INTERNAL_TEST_SIGNAL	= 0xE5,
+		U009_PHANTOM_TEST_SIGNAL	= 0xE6,
+		U012_PARTIAL_TB_PREAMPLIFIER	= 0xE7,
 		U064_ECG	= 64,
 		U090_PARTIAL_REF_TB_PREAMPLIFIER	= 90,
 		U091_PARTIAL_REF_SG_PREAMPLIFIER	= 91,
@@ -465,11 +467,11 @@ namespace Ralvidor.CommonData
 		U105_PARTIAL_SG_PREAMPLIFIER	= 105,
 		U106_PARTIAL_TB_PREAMPLIFIER_MI_CHANNELS	= 106,
 		U107_PARTIAL_SG_PREAMPLIFIER_MI_CHANNELS	= 107,
-		U128_PARAMETERS	= 128,
-		U130_SPIROMETER_FLOW	= 130,
-		U134_SPIROMETER_FLOW_2	= 134,
-		U151_CB1	= 151,
-		U253_INTERNAL_TEST_PREAMPLIFIER	= 253,
+		U128_PARAMETERS	= 0xE8,
+		U130_SPIROMETER_FLOW	= 0xE9,
+		U134_SPIROMETER_FLOW_2	= 0xEA,
+		U151_CB1	= 0xEB,
+		U253_INTERNAL_TEST_PREAMPLIFIER	= 0xEC,
 
 		/// <summary>
 		/// Other names the hardware layer uses for the leads above. Input is the input-interface

@@ -515,6 +515,13 @@ namespace Ralvidor.Hardware
                                 m = new Hardware.Protocol.Protocol_SIM_Aux(Description);
                                 break;
 
+                            // the stimulators it lists: flash, phono and MCS
+                            case HardwareClassID.SIMULATION:
+                            case HardwareClassID.PHONO:
+                            case HardwareClassID.MCS:
+                                m = new Hardware.Protocol.Protocol_SIM_STIM(Description);
+                                break;
+
                             case HardwareClassID.DEVICE_NONIN_BLE:
                                 m = new Protocol_Void(Description);
                                 break;
@@ -1473,6 +1480,21 @@ namespace Ralvidor.Hardware
             }
             // Protocols without impedance support always report Failed.
             return SwitchImpedanceResult.Failed;
+        }
+
+        /// <summary>
+        /// Задание режима стимуляции (встроенный или отдельный стимулятор)
+        /// </summary>
+        /// <param name="Settings">Параметры стимуляции</param>
+        /// <returns>Признак возможности выполнить команду</returns>
+        public bool SetStimulation(StimulationSettings Settings)
+        {
+            if (!opened)
+            {
+                return SetError(HALErrorCode.NotOpened, ActiveDeviceDescription);
+            }
+            var prot = Protocol as IStimulationController;
+            return (prot != null) && prot.SetStimulation(Settings);
         }
 
         /// <summary>

@@ -19,8 +19,7 @@ namespace Ralvidor.Hardware
 
         #region Access To Device Description
         /// <summary>
-        /// Matches on hardware class, protocol class, protocol mode and address. The first entry
-        /// that matches these but has a different driver serial stops the search and returns null.
+        /// Matches on hardware class, protocol class, protocol mode, address and driver serial.
         /// </summary>
         public DeviceDescription GetDeviceDescription(DeviceDescription DevDesc)
         {
@@ -37,7 +36,7 @@ namespace Ralvidor.Hardware
                     continue;
 
                 if (pair.DriverSerialNumber != DevDesc.DriverSerialNumber)
-                    break;
+                    continue;
                 Result = pair;
                 break;
             }

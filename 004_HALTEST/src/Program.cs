@@ -38,15 +38,16 @@ namespace HALTEST
                     Console.WriteLine("</Device>");
                 }
 
-                // Only list entries are printed before this check, so an empty list writes an
-                // empty Devices element before exiting.
+                // Devices is closed before this check, so an empty list writes an empty Devices
+                // element and the document is closed before exiting.
+                Console.WriteLine("</Devices>");
                 if (l.Count == 0)
                 {
                     Console.WriteLine("<FAIL>no devices. exitting</FAIL>");
                     Console.WriteLine("</Information>");
+                    Console.WriteLine("</Ralvidor>");
                     return;
                 }
-                Console.WriteLine("</Devices>");
 
                 DeviceDescription test = null;
                 foreach (DeviceDescription d in l)
@@ -63,19 +64,21 @@ namespace HALTEST
                 {
                     Console.WriteLine("<FAIL>no EEG devices. exitting</FAIL>");
                     Console.WriteLine("</Information>");
+                    Console.WriteLine("</Ralvidor>");
 				    return;
                 }
 
                 bool b;
                 b = device.Open(test);
-                // On each failed step the HAL error code is printed and the Information element is
-                // closed before returning, so finally cleans up only what has been set up.
+                // On each failed step the HAL error code is printed and the Information and Ralvidor
+                // elements are closed before returning, so finally cleans up only what has been set up.
                 if (!b)
                 {
                     Console.WriteLine("<FAIL>");
                     Console.WriteLine("Open fail. exitting Error Code "+device.HALError.Code.ToString());
                     Console.WriteLine("</FAIL>");
                     Console.WriteLine("</Information>");
+                    Console.WriteLine("</Ralvidor>");
 				    return;
                 }
 
@@ -86,6 +89,7 @@ namespace HALTEST
                     Console.WriteLine("Power fail. exitting Error Code " + device.HALError.Code.ToString());
                     Console.WriteLine("</FAIL>");
                     Console.WriteLine("</Information>");
+                    Console.WriteLine("</Ralvidor>");
                     return;
                 }
                 Console.WriteLine("<Power>ON</Power>");
@@ -97,6 +101,7 @@ namespace HALTEST
                     Console.WriteLine("Identify fail. exitting Error Code " + device.HALError.Code.ToString());
                     Console.WriteLine("</FAIL>");
                     Console.WriteLine("</Information>");
+                    Console.WriteLine("</Ralvidor>");
                     return;
                 }
                 // A Version of 0 after a successful Identify is treated as unknown hardware. The
@@ -108,6 +113,7 @@ namespace HALTEST
                     Console.WriteLine("Error Code " + device.HALError.Code.ToString());
                     Console.WriteLine("</FAIL>");
                     Console.WriteLine("</Information>");
+                    Console.WriteLine("</Ralvidor>");
                     return;
                 }
 
@@ -204,6 +210,7 @@ namespace HALTEST
                     Console.WriteLine("Error Code " + device.HALError.Code.ToString());
                     Console.WriteLine("</FAIL>");
                     Console.WriteLine("</Information>");
+                    Console.WriteLine("</Ralvidor>");
                     return;
                 }
 

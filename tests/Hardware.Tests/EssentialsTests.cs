@@ -231,7 +231,7 @@ namespace Hardware.Tests
 		[Fact]
 		public void ElectrodeBitArrays_InputBitsPerVersion_InvalidOffInputs_ShortsInverted()
 		{
-			var rba = new ReferentBitArray(new[] { UID.EEG_Ch_1, UID.EEG_Ch_10 }, 100);
+			var rba = new ReferentBitArray(new[] { UID.FP1, UID.CZ }, 100);
 			Assert.True(rba.Valid);
 			Assert.Equal(new byte[] { 0x01, 0x02, 0x00, 0x00 }, rba.GetByteArray());
 			Assert.Equal(8, new ElectrodeBitArray().GetByteCount(98));
@@ -240,8 +240,8 @@ namespace Hardware.Tests
 			Assert.False(new ReferentBitArray(UID.A1, 100).Valid);
 			Assert.Equal(new byte[4], new ReferentBitArray(UID.EMPTY, 100).GetByteArray());
 			Assert.True(rba.TheSameAs((ElectrodeBitArray)rba.Clone()));
-			Assert.False(rba.TheSameAs(new ReferentBitArray(UID.EEG_Ch_1, 100)));
-			Assert.Equal(new byte[] { 0xFE, 0xFF, 0xFF, 0xFF }, new ShortsBitArray(new[] { UID.EEG_Ch_1 }, 96).GetInvertedByteArray());
+			Assert.False(rba.TheSameAs(new ReferentBitArray(UID.FP1, 100)));
+			Assert.Equal(new byte[] { 0xFE, 0xFF, 0xFF, 0xFF }, new ShortsBitArray(new[] { UID.FP1 }, 96).GetInvertedByteArray());
 		}
 
 		[Fact]

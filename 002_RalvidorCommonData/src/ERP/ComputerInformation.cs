@@ -182,10 +182,11 @@ namespace Ralvidor.CommonData.ERP
             var res = new StringBuilder();
 
             // Processes are grouped by name and their private memory is summed in MB, each rounded
-            // to 2 decimals. The list is sorted with the largest first.
-            var processesByName = (from x in Process.GetProcesses() group x by x.ProcessName into g select new {
+            // to 2 decimals. The list is sorted with the largest first. A process that ends while
+            // it is read is left out.
+            var processesByName = (from x in Process.GetProcesses().Select(ReadProcess).Where(x => x != null) group x by x.Item1 into g select new {
                 Name = g.Key,
-                MemoryUsage = g.Sum(y => Math.Round(y.PrivateMemorySize64 / 1024.0 / 1024.0, 2)) }).OrderByDescending(x => x.MemoryUsage).ToArray();
+                MemoryUsage = g.Sum(y => Math.Round(y.Item2 / 1024.0 / 1024.0, 2)) }).OrderByDescending(x => x.MemoryUsage).ToArray();
 
             if (SystemPerformanceCounterValid)
             {
@@ -413,6 +414,21 @@ namespace Ralvidor.CommonData.ERP
             return sb.ToString();
         }
         #region HelperFunctions
+
+        /// <summary>
+        /// Name and private memory of a process; null when it has ended meanwhile.
+        /// </summary>
+        private static Tuple<string, long> ReadProcess(Process process)
+        {
+            try
+            {
+                return Tuple.Create(process.ProcessName, process.PrivateMemorySize64);
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
 
         /// <summary>
         /// Returns "DeviceName-----&gt;DriverVersion" for the last signed driver in the given

@@ -56,7 +56,8 @@ namespace Ralvidor.Hardware
                 return SetError(HALErrorCode.NotPowered, Description);
             }
             IConveyor conveyor = Protocol as IConveyor;
-            if (conveyor == null)
+            // only a multichannel resource has the data buffer that the conveyor fills
+            if (conveyor == null || !(Description.Resource is Resource_MultiChannel))
             {
                 return SetError(HALErrorCode.StartFail, Description);
             }

@@ -4,7 +4,7 @@ using Ralvidor.CommonData;
 namespace Ralvidor.Calibration
 {
 	/// <summary>
-	/// Calibration of one input, identified by UID: data are corrected as (x - Offset) * Gain and
+	/// Calibration of one input, identified by UID: data are corrected as (x + Offset) * Gain and
 	/// impedance-test data as (x - ITOffset) * ITGain. A new entry is the identity. Entries sort by
 	/// UID.
 	/// </summary>
