@@ -6,13 +6,13 @@ using System.Windows.Forms;
 namespace Elegant.Ui
 {
     /// <summary>
-    /// Ribbon gallery: a popup of items grouped in categories. Setting IsPopupOpen or HoveredItem
-    /// raises the matching change event, as opening the popup or moving the mouse over an item does.
+    /// Ribbon gallery: a popup of items grouped in categories. Setting IsPopupOpen raises
+    /// IsPopupOpenChanged, as opening the popup does; HoveredItemChanged is raised by the real control
+    /// when the mouse moves over an item, which this stand-in never does.
     /// </summary>
     public class Gallery : Control
     {
         private bool isPopupOpen;
-        private object hoveredItem;
         private readonly Collection<GalleryItemCategory> itemCategories = new Collection<GalleryItemCategory>();
 
         public event EventHandler IsPopupOpenChanged;
@@ -27,21 +27,6 @@ namespace Elegant.Ui
                     return;
                 isPopupOpen = value;
                 IsPopupOpenChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        /// <summary>
-        /// The item under the mouse in the open popup; null when none.
-        /// </summary>
-        public object HoveredItem
-        {
-            get { return hoveredItem; }
-            set
-            {
-                if (Equals(hoveredItem, value))
-                    return;
-                hoveredItem = value;
-                HoveredItemChanged?.Invoke(this, new GalleryHoveredItemChangedEventArgs(value));
             }
         }
 
@@ -70,13 +55,9 @@ namespace Elegant.Ui
         {
             Name = name;
             Caption = caption;
-            Expandable = expandable;
-            Expanded = expanded;
         }
 
         public string Name { get; private set; }
         public string Caption { get; set; }
-        public bool Expandable { get; private set; }
-        public bool Expanded { get; private set; }
     }
 }
