@@ -12,6 +12,7 @@ using System.Threading;
 using NAudio.CoreAudioApi;
 using Ralvidor.Win32API;
 using Ralvidor.ERP.Sound;
+using WasapiOut = NAudio.Output.WasapiOut;
 
 namespace Ralvidor.ERP
 {
@@ -67,6 +68,7 @@ namespace Ralvidor.ERP
                             continue;
                         }
                         inputStream = currentSound.Stream;
+                        inputStream.Rewind();
                         // A zero-length sound still plays for the minimum stimulus length; on four
                         // channels its first two channels are silenced.
                         if (currentSound.SoundLengthInMilliseconds == 0)

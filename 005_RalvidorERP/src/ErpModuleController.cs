@@ -5,7 +5,6 @@ namespace Ralvidor.ERP
     using Ralvidor.CommonData.ERP.Data;
     using Ralvidor.CommonData.Lan;
     using Ralvidor.CommonData.Logging;
-    using Ralvidor.CommonData.Protocol;
     using Ralvidor.ERP.Data;
     using Ralvidor.ERP.Data.Commands;
     using Ralvidor.ERP.ErrorHandling;
@@ -21,10 +20,10 @@ namespace Ralvidor.ERP
     using System.ServiceModel.Channels;
     using System.ServiceModel.Description;
     using System.ServiceModel.Dispatcher;
-    using System.ServiceModel.Faults;
     using System.Windows.Forms;
     using System.Xml.Serialization;
     using System.Threading;
+    using Test = Ralvidor.ERP.Data.Test;
 
     /// <summary>
     /// Singleton that drives one session: it checks the audio output, starts the control service,
@@ -238,7 +237,7 @@ namespace Ralvidor.ERP
                 while (true)
                 {
                     Thread.Sleep(100);
-                    if (this.Timer.ElapsedMilliseconds > 30000)
+                    if (this.Timer.ElapsedMilliseconds > 30000 && this.Window != null)
                     {
                         this.Window.Exit();
                     }
@@ -276,8 +275,9 @@ namespace Ralvidor.ERP
         }
 
         /// <summary>
-        /// In separate-PC mode the service listens over TCP on the physical network address;
-        /// otherwise it uses the embedded binding. A null return means no address was found.
+        /// In separate-PC mode the service listens over TCP on the ListenAddress setting, or on the
+        /// physical network address where it is empty; otherwise it uses the embedded binding. A
+        /// null return means no address was found.
         /// </summary>
         private ServiceHost StartService()
         {
@@ -285,7 +285,9 @@ namespace Ralvidor.ERP
 
             if (this.SeparatePC)
             {
-                var ipAdress = IpAdressHelper.GetPhysicalIPAdress();
+                var ipAdress = System.Configuration.ConfigurationManager.AppSettings["ListenAddress"];
+                if (string.IsNullOrEmpty(ipAdress))
+                    ipAdress = IpAdressHelper.GetPhysicalIPAdress();
                 if (string.IsNullOrEmpty(ipAdress))
                 {
                     MessageBox.Show("Error", "Network card not found", MessageBoxButtons.OK, MessageBoxIcon.Hand);

@@ -39,7 +39,7 @@ namespace Ralvidor.ERP
 		private readonly int dh;
 		private readonly int dw;
 		private bool calibrationDraw;
-		private bool canStart;
+		protected bool canStart;
 		private GraphicsDeviceManager graphics;
 
 		#endregion
@@ -132,7 +132,7 @@ namespace Ralvidor.ERP
 
 			// Images are layered in this order: background, then zero, then random exposition, so
 			// later images cover earlier ones.
-			if (controller.State.ERPState == ERPState.InExposition || controller.State.ERPState == ERPState.WaitingStimuli)
+			if (controller.State.ERPState == ERPState.TestEnding || controller.State.ERPState == ERPState.PreCalibration)
 			{
 				// background
 				if (Background != null)
@@ -146,7 +146,7 @@ namespace Ralvidor.ERP
 				if (NonZeroExposition != null)
 					DrawImage(NonZeroExposition, Scale);
 			}
-			else if (controller.State.ERPState == ERPState.ReadyToSend || controller.State.ERPState == ERPState.WaitingForInitiateExposition)
+			else if (controller.State.ERPState == ERPState.Init || controller.State.ERPState == ERPState.OnPause)
 			{
 				// background		
 				if (Background != null)
@@ -286,12 +286,12 @@ namespace Ralvidor.ERP
 
 		private void SaveImgToFile(Texture2D img)
 		{
-			string folder = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\errors\\";
+			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "errors");
 			if (!Directory.Exists(folder))
 				Directory.CreateDirectory(folder);
 
 			string file = DateTime.Now.Ticks.ToString();
-			Stream screenshotStream = File.Create(folder + file + ".png");
+			Stream screenshotStream = File.Create(Path.Combine(folder, file + ".png"));
 			int sizeX = GraphicsDevice.PresentationParameters.BackBufferWidth;
 			int sizeY = GraphicsDevice.PresentationParameters.BackBufferHeight;
 			img.SaveAsPng(screenshotStream, sizeX, sizeY);

@@ -18,8 +18,10 @@ using Ralvidor.ERP.ErrorHandling;
 using Ralvidor.ERP.Services;
 using Ralvidor.Win32API;
 using NAudio.Wave.SampleProviders;
-using ErrorEventHandler = Ralvidor.ERP.ErrorHandling.ErrorEventHandler;
 using SystemEvents = Ralvidor.CommonData.EventServices.EventRiser;
+using ErpService = Ralvidor.ERP.Services.ErpService;
+using Test = Ralvidor.ERP.Data.Test;
+using Trial = Ralvidor.ERP.Data.Trial;
 
 namespace Ralvidor.ERP
 {
@@ -130,7 +132,7 @@ namespace Ralvidor.ERP
 				int loaded = 0;
 
 				controller.State.ERPState = ERPState.BeforeWarmup;
-				FileInfo info = new FileInfo(controller.Params.FileName);
+				FileInfo info = string.IsNullOrEmpty(controller.Params.FileName) ? null : new FileInfo(controller.Params.FileName);
 				// RealTest is copied before the demonstration commands are inserted, so it keeps
 				// the protocol without them.
 				controller.RealTest = CloneService.DeepCopy(controller.Test);
@@ -181,7 +183,7 @@ namespace Ralvidor.ERP
 				//..... Then the rest
 				foreach (var soundStimulus in controller.Test.Sounds)
 				{
-					this.sounds_new[soundStimulus.ID] = TestBuilder.BuildWasap(info.DirectoryName + "\\" + soundStimulus.Path);
+					this.sounds_new[soundStimulus.ID] = TestBuilder.BuildWasap(Path.Combine(info.DirectoryName, soundStimulus.Path));
 					OnLoading(loaded, total);
 					loaded++;
 				}
@@ -194,7 +196,7 @@ namespace Ralvidor.ERP
 				}
 				foreach (var fileImage in controller.Test.Images)
 				{
-					this.images[fileImage.ID] = TestBuilder.BuildImage(this.GraphicsDevice, info.DirectoryName + "\\" + fileImage.Path);
+					this.images[fileImage.ID] = TestBuilder.BuildImage(this.GraphicsDevice, Path.Combine(info.DirectoryName, fileImage.Path));
 					OnLoading(loaded, total);
 					loaded++;
 				}
@@ -643,7 +645,8 @@ namespace Ralvidor.ERP
 
 		private void WaitCanStart()
 		{
-
+			if (canStart)
+				RealResume(ERPState.TestEnding);
 		}
 		#endregion
 	}

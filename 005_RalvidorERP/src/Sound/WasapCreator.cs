@@ -4,6 +4,7 @@ namespace Ralvidor.ERP.Sound
 	using System.Linq;
 	using NAudio.CoreAudioApi;
 	using NAudio.Wave;
+	using WasapiOut = NAudio.Output.WasapiOut;
 
 	class WasapCreator
 	{
