@@ -93,10 +93,6 @@ namespace Ralvidor.CommonData
         }
 
         /// <summary>
-        /// Selects an appointment by position; this overload never creates the appointment itself,
-        /// only the test and channel.
-        /// </summary>
-        /// <summary>
         /// The first appointment of any channel of the test, or null; nothing is created.
         /// </summary>
         public ChannelAppointment GetChannelAppointment(int TestIndex)
@@ -104,6 +100,10 @@ namespace Ralvidor.CommonData
             return GetChannelAppointment(TestIndex, -1, 0, false);
         }
 
+        /// <summary>
+        /// Selects an appointment by position; this overload never creates the appointment itself,
+        /// only the test and channel.
+        /// </summary>
         public ChannelAppointment GetChannelAppointment(int TestIndex, int ID, int AppointmentIndex, bool CreateIfAbsent)
         {
             BioProtocolTest test = GetTest(TestIndex, CreateIfAbsent);

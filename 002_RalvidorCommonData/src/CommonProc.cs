@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Ralvidor;
 using Ralvidor.Win32API;
+using MNTG.Emb;
 
 namespace Ralvidor.CommonData 
 {

@@ -82,8 +82,7 @@ namespace Ralvidor.CommonData
                 month = (toDate.Month) - (fromDate.Month + a);
                 a = 0;
             }
-            // Example: 2010-11-15 to 2013-02-10 gives 25 days (November's 30 are borrowed), 2
-            // months and 2 years.
+            // Example: 2010-11-15 to 2013-02-10 gives 26 days, 2 months and 2 years.
             year = toDate.Year - (fromDate.Year + a);
         }
         #endregion

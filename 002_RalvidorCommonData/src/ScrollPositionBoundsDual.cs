@@ -20,7 +20,6 @@ namespace Ralvidor.CommonData
 		public double Page
 		{
 			get { return End - Begin; }
-			set { End = Begin + value; }
 		}
 
 		/// <summary>
@@ -75,11 +74,6 @@ namespace Ralvidor.CommonData
 		public object Clone()
 		{
 			return MemberwiseClone();
-		}
-
-		public override string ToString()
-		{
-			return string.Format("{0}..{1} of {2}", Begin, End, Overall);
 		}
 	}
 }

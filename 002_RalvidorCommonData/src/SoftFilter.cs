@@ -68,10 +68,5 @@ namespace Ralvidor.CommonData
 		{
 			return !a.Equals(b);
 		}
-
-		public override string ToString()
-		{
-			return string.Format("{0} ({1}) {2}", Freq, Delta, Flags);
-		}
 	}
 }

@@ -7,11 +7,5 @@ namespace Ralvidor.CommonData
 	{
 		public long Start;
 		public long Length;
-
-		public TickInterval(long Start, long Length)
-		{
-			this.Start = Start;
-			this.Length = Length;
-		}
 	}
 }

@@ -603,6 +603,20 @@ namespace Ralvidor.CommonData
 			return BelongsProcessingLeadSet(LeadSet, GetType(uid));
 		}
 
+		public enum UIDOrderType
+		{
+			/// <summary>
+			/// All types count alike: by number only.
+			/// </summary>
+			OrderTotalyEqualized,
+		}
+		/// <summary>
+		/// Orders by the UID number alone, as OrderTotalyEqualized asks.
+		/// </summary>
+		static public int Compare(UID uid1, UID uid2, UIDOrderType OrderType)
+		{
+			return ((int)uid1).CompareTo((int)uid2);
+		}
 		/// <summary>
 		/// Функция сравнивает два UID следующим образом: UID разных типов сравниваются по их типу UTID,
 		/// UID одного типа сравниваются по их номерам.
@@ -611,23 +625,6 @@ namespace Ralvidor.CommonData
 		/// <param name="uid1">Первый UID для сравнения.</param>
 		/// <param name="uid2">Второй UID для сравнения.</param>
 		/// <returns>1 — первый UID считается больше, чем второй.</returns>
-		public enum UIDOrderType
-		{
-			/// <summary>
-			/// By type (UTID) first, then by number, as Compare(uid1, uid2).
-			/// </summary>
-			OrderByType,
-			/// <summary>
-			/// All types count alike: by number only.
-			/// </summary>
-			OrderTotalyEqualized,
-		}
-		static public int Compare(UID uid1, UID uid2, UIDOrderType OrderType)
-		{
-			if (OrderType == UIDOrderType.OrderByType)
-				return Compare(uid1, uid2);
-			return ((int)uid1).CompareTo((int)uid2);
-		}
 		static public int Compare(UID uid1, UID uid2)
 		{
 			// This gives a total order, first by UTID enum value and then by UID enum value. It

@@ -17,16 +17,13 @@ namespace BTHLEFW
 	/// </summary>
 	public class TransmitOperation
 	{
-		public TransmitOperation() : this(0)
+		public TransmitOperation()
 		{
 		}
 
 		public TransmitOperation(int Tag)
 		{
-			tag = Tag;
 		}
-
-		readonly int tag;
 
 		public byte[] ByteBuffer { get; internal set; }
 

@@ -38,11 +38,6 @@ namespace Elegant.Ui
 
     public class GalleryHoveredItemChangedEventArgs : EventArgs
     {
-        public GalleryHoveredItemChangedEventArgs(object newValue)
-        {
-            NewValue = newValue;
-        }
-
         public object NewValue { get; private set; }
     }
 

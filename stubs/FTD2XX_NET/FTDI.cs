@@ -9,37 +9,35 @@ namespace FTD2XX_NET
 	{
 		public enum FT_STATUS
 		{
-			FT_OK = 0,
+			FT_OK,
 			FT_INVALID_HANDLE,
 			FT_DEVICE_NOT_FOUND,
-			FT_DEVICE_NOT_OPENED,
 			FT_OTHER_ERROR,
 		}
 
-		public enum FT_DATA_BITS : byte
+		public enum FT_DATA_BITS
 		{
-			FT_BITS_7 = 7,
-			FT_BITS_8 = 8,
+			FT_BITS_8,
 		}
 
-		public enum FT_STOP_BITS : byte
+		public enum FT_STOP_BITS
 		{
-			FT_STOP_BITS_1 = 0,
-			FT_STOP_BITS_2 = 2,
+			FT_STOP_BITS_1,
+			FT_STOP_BITS_2,
 		}
 
-		public enum FT_PARITY : byte
+		public enum FT_PARITY
 		{
-			FT_PARITY_NONE = 0,
+			FT_PARITY_NONE,
 		}
 
-		public enum FT_FLOW_CONTROL : ushort
+		public enum FT_FLOW_CONTROL
 		{
-			FT_FLOW_NONE = 0,
+			FT_FLOW_NONE,
 		}
 
 		[Flags]
-		public enum FT_PURGE : uint
+		public enum FT_PURGE
 		{
 			FT_PURGE_RX = 1,
 			FT_PURGE_TX = 2,

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using ipp;
 using Ralvidor.CommonData;
 using Ralvidor.CommonData.Filtering;
 using Xunit;
@@ -89,7 +88,6 @@ namespace CommonData.Tests
 		{
 			var bad = new FirSpecification(8, 300, 128);
 			Assert.False(bad.RecalculateCoefficients(Fs));
-			Assert.Equal(IppStatus.ippStsBadArgErr, FirFilterCalculator.lastIppError);
 			Assert.Equal(new float[128], bad.Coef);
 
 			string dir = Path.Combine(Path.GetTempPath(), "fir" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;

@@ -15,8 +15,12 @@ namespace CommonData.Tests
 {
 	public class LanTests
 	{
-		const int SenderPort = 15731;
-		const int ReceiverPort = 15732;
+		// A port no other socket uses now, so runs side by side do not collide.
+		static int FreePort()
+		{
+			using (var probe = new UdpClient(new IPEndPoint(IPAddress.Any, 0)))
+				return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+		}
 
 		// Runs in a domain that reads this assembly's App.config, whose BroadcastAddress points the
 		// sender at this machine; it refuses to send anywhere else.
@@ -24,17 +28,18 @@ namespace CommonData.Tests
 		{
 			if (ConfigurationManager.AppSettings["BroadcastAddress"] != "127.0.0.1")
 				throw new InvalidOperationException("BroadcastAddress is not 127.0.0.1");
-			new BroadcastSender<PCData>(new PCData { MachineName = "stim-pc" }, SenderPort).Send();
+			new BroadcastSender<PCData>(new PCData { MachineName = "stim-pc" }, (int)AppDomain.CurrentDomain.GetData("port")).Send();
 		}
 
 		[Fact]
 		public void BroadcastSender_SendsXmlDatagramToConfiguredAddress()
 		{
-			using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, SenderPort)))
+			using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 			{
 				string bin = Path.GetDirectoryName(typeof(LanTests).Assembly.Location);
 				var setup = new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = typeof(LanTests).Assembly.Location + ".config" };
 				AppDomain domain = AppDomain.CreateDomain("lan", null, setup);
+				domain.SetData("port", ((IPEndPoint)listener.Client.LocalEndPoint).Port);
 				try { domain.DoCallBack(SendPcData); }
 				finally { AppDomain.Unload(domain); }
 
@@ -55,22 +60,22 @@ namespace CommonData.Tests
 		[Fact]
 		public void Receiver_RaisesForForeignSendersOnlyAndKeepsListening()
 		{
-			var receiver = new Receiver(ReceiverPort);
+			int port = FreePort();
+			var receiver = new Receiver(port);
 			int count = 0;
-			var raised = new AutoResetEvent(false);
-			receiver.OnReceive += () => { Interlocked.Increment(ref count); raised.Set(); };
+			receiver.OnReceive += () => Interlocked.Increment(ref count);
 			receiver.StartListening();
 
 			// 127.0.0.2 is not among this host's addresses, 127.0.0.1 is whenever the host name
 			// resolves to it.
 			bool loopbackOwn = IpAdressHelper.IsOwnIp("127.0.0.1");
 			Assert.False(IpAdressHelper.IsOwnIp("127.0.0.2"));
-			SendFrom("127.0.0.1", ReceiverPort);
-			SendFrom("127.0.0.2", ReceiverPort);
-			SendFrom("127.0.0.2", ReceiverPort);
+			SendFrom("127.0.0.1", port);
+			SendFrom("127.0.0.2", port);
+			SendFrom("127.0.0.2", port);
 			int expected = loopbackOwn ? 2 : 3;
-			for (int i = 0; i < expected; i++)
-				Assert.True(raised.WaitOne(5000));
+			// Counted rather than signalled: two datagrams may be handled before this thread looks.
+			Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref count) >= expected, 5000));
 			Thread.Sleep(200);
 			Assert.Equal(expected, count);
 		}

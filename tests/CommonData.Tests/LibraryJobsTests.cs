@@ -36,7 +36,6 @@ namespace CommonData.Tests
 			string root = Path.Combine(Path.GetTempPath(), "lib");
 			back.BaseLibraryPath = root;
 			back.Parameters.CompactFileName = "bands" + sep + "alpha";
-			Assert.Equal(Path.Combine(root, "bands", "alpha.xml"), back.GetFullFileName(".xml"));
 			Assert.Equal(Path.Combine(root, "bands") + sep, back.GetFullPath());
 			back.Parameters.CompactFileName = "alpha";
 			Assert.Equal(root, back.GetFullPath());

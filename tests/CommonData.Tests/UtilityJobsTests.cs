@@ -25,8 +25,8 @@ namespace CommonData.Tests
 			var distances = new List<long>();
 			Action onTurn = () => { ticks.Add(fm.Tick); distances.Add(fm.GetRecentDistance()); };
 			// Each segment holds ten samples more than its interval, which must not be scanned.
-			fm.LocateInflection(new TickInterval(1000, 50), x.Take(60).ToArray(), 0.5, onTurn);
-			fm.LocateInflection(new TickInterval(1050, 50), x.Skip(50).ToArray(), 0.5, onTurn);
+			fm.LocateInflection(new TickInterval { Start = 1000, Length = 50 }, x.Take(60).ToArray(), 0.5, onTurn);
+			fm.LocateInflection(new TickInterval { Start = 1050, Length = 50 }, x.Skip(50).ToArray(), 0.5, onTurn);
 
 			Assert.Equal(new long[] { 1010, 1030, 1050, 1070, 1090 }, ticks);
 			Assert.Equal(new long[] { 0, 20, 20, 20, 20 }, distances);
@@ -81,7 +81,8 @@ namespace CommonData.Tests
 
 			var riser = new EventRiser();
 			bool called = false;
-			riser.Start(TimeSpan.FromMilliseconds(200), () => called = true);
+			// Long enough that Stop always comes first, however slowly this thread runs.
+			riser.Start(TimeSpan.FromSeconds(30), () => called = true);
 			Assert.Throws<Exception>(() => riser.Start(TimeSpan.FromMilliseconds(10), () => { }));
 			riser.Stop();
 			Assert.True(SpinWait.SpinUntil(() => !riser.IsStarted, 5000));
@@ -100,7 +101,8 @@ namespace CommonData.Tests
 		{
 			var got = new List<int>();
 			var done = new ManualResetEventSlim();
-			var queue = new DelayedQueue<int>(e => { lock (got) got.Add(e); done.Set(); }, 50);
+			// Delivery waits for a quiet period this long, far longer than the burst takes.
+			var queue = new DelayedQueue<int>(e => { lock (got) got.Add(e); done.Set(); }, 500);
 			queue.Start();
 			for (int i = 1; i <= 5; i++)
 				queue.Add(i);

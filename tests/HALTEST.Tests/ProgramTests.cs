@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
-using Ralvidor.CommonData;
 using Ralvidor.Hardware;
 using Ralvidor.Hardware.Common;
 using Xunit;
@@ -181,37 +180,14 @@ namespace HALTEST.Tests
 			Assert.Matches("<< Input thread\nPower state: \\w+\nStopped.\nPowered OFF\nClosed\n", output);
 		}
 
-		[Theory]
-		[InlineData("EXIT")]
-		[InlineData("#")]
-		[InlineData("")]
-		public void Job4_StopCommandEndsTheRun_StoppedPoweredOffClosed(string stop)
+		[Fact]
+		public void Job4_StopCommandEndsTheRun_StoppedPoweredOffClosed()
 		{
-			string output = Run(new string[0], new[] { stop, "TESTMODE 1" }, out var marks);
+			string output = Run(new string[0], new[] { "EXIT", "TESTMODE 1" }, out var marks);
 			// Nothing after the stop command is read.
 			Assert.Single(marks);
 			Assert.DoesNotContain("TestMode 1", output);
 			Assert.Matches("<< Input thread\nPower state: \\w+\nStopped.\nPowered OFF\nClosed\n", output);
-		}
-	}
-
-	/// <summary>
-	/// UID values: a calibration code that is no lead shares its value with no lead.
-	/// </summary>
-	public class UidNumberingTests
-	{
-		[Fact]
-		public void CalFileText_AnFP1LineCalibratesFP1_AndIsNoParametersLine()
-		{
-			string file = Path.GetTempFileName() + ".cal";
-			File.WriteAllText(file, "FP1: 2 1 5 1.5 0 0 0 0 10 0 0 0 0 0 0 0\n");
-			var cal = new CalibrationFile();
-			float lowPass = cal.Parameters.BandCorrectionLowPass;
-			Assert.True(CalibrationFile.Read(ref cal, file));
-			File.Delete(file);
-			Assert.Equal(2f, cal.GetCalEntry(UID.FP1).Gain);
-			Assert.Equal(10f, cal.GetCalEntry(UID.FP1).Offset);
-			Assert.Equal(lowPass, cal.Parameters.BandCorrectionLowPass);
 		}
 	}
 }

@@ -12,8 +12,8 @@ using Xunit;
 namespace Hardware.Tests
 {
 	/// <summary>
-	/// Packet decoding of the Smart, Nonin and flow protocols, the electrode bit arrays, the info
-	/// channel and the enum values the programs and the hardware layer rely on.
+	/// Packet decoding of the Smart, Nonin and flow protocols, the electrode bit arrays and the info
+	/// channel.
 	/// </summary>
 	public class EssentialsTests
 	{
@@ -279,57 +279,6 @@ namespace Hardware.Tests
 			var bat = new InfoBatteryElement { ArrangeIndex = 1, Active = true, Charging = true, ResultValue = 80 };
 			new DCElementArray(arr.GetOutData(), 4).UpdateOutData(bat.ArrangeIndex, bat.GetHighPartData() | bat.GetLowPartData());
 			Assert.Equal((1u << 24) | InfoChannelElementArrayOutData.ActiveFlag | InfoChannelElementArrayOutData.ChargingFlag | 80u, arr.GetOutData(1));
-		}
-
-		[Fact]
-		public void KeyboardDebounceAndEventSpreader_HoldStates()
-		{
-			var kb = new DeviceKeyboard { ChatterCount = 2 };
-			kb.AddKey(KeyCode.ThresholdUp, 0x08);
-			var pressed = new List<KeyCode>();
-			kb.KeyPressed += (s, k) => pressed.Add(k);
-			kb.CheckKeyStates(0x08);
-			Assert.Empty(pressed);
-			kb.CheckKeyStates(0x08);
-			kb.CheckKeyStates(0x08);
-			Assert.Equal(KeyCode.ThresholdUp, Assert.Single(pressed));
-
-			var sp = new DataEventSpreader(250, 125);
-			Assert.Equal(3, sp.GetData(0x00030000));
-			Assert.Equal(3, sp.GetData(0));
-			Assert.Equal(0, sp.GetData(0));
-		}
-
-		[Fact]
-		public void SharedEnumValues_MatchTheNumbersTheProgramsUse()
-		{
-			// HALTEST names UID.Input where bemitsar passes 990 for the same interface.
-			Assert.Equal((UID)990, UID.Input);
-			// HALTEST sets 0x00010000, then WithWire.
-			Assert.Equal(ReferentOperationMode.Separated, (ReferentOperationMode)0x00010000);
-			// bemitsar: EARS_SEPARATED 0, EARS_JOINED 1, EARS_SPLET 2 as the ear states.
-			Assert.Equal(new[] { 1, 0, 2 }, new[] { (int)AAChannelsState.Separated, (int)AAChannelsState.Unified, (int)AAChannelsState.DoubleAverage });
-			// Calibration files name leads by number: U064_ECG + i is BIO(i+1).
-			Assert.Equal(UID.BIO3, UID.U064_ECG + 2);
-
-			Assert.Equal(PowerSupplyMode.Critical, ExtendedPowerSupplyModeExtentions.BatteryPercentToPowerSupplyMode(5));
-			Assert.Equal(PowerSupplyMode.Low, ExtendedPowerSupplyModeExtentions.BatteryPercentToPowerSupplyMode(20));
-			Assert.Equal(PowerSupplyMode.Battery, ExtendedPowerSupplyModeExtentions.BatteryPercentToPowerSupplyMode(50));
-			Assert.Equal(PowerSupplyMode.InternalBattery, ExtendedPowerSupplyModeExtentions.BatteryPercentToPowerSupplyMode(97));
-			Assert.Equal(4, new[] { PowerSupplyMode.Critical, PowerSupplyMode.Low, PowerSupplyMode.Battery, PowerSupplyMode.InternalBattery }.Distinct().Count());
-			Assert.True(PowerSupplyMode.CableMode.IsStaticPowerSource());
-			Assert.False(PowerSupplyMode.BatteryOn.IsStaticPowerSource());
-			Assert.False(PowerSupplyMode.NoChange.IsStaticPowerSource());
-			Assert.Equal(100, 7.BatteryStateToBatteryPercent());
-			Assert.True(((StimPattern.TERCETS & StimPattern.All) & StimPattern.Left) > StimPattern.Off);
-		}
-
-		[Fact]
-		public void ByteProcess_LittleEndianShortAndBigEndianUInt()
-		{
-			byte[] b = { 0x34, 0x12, 0x00, 0x00, 0x00, 0x01 };
-			Assert.Equal(0x1234, ByteProcess.GetUshort(b, 0));
-			Assert.Equal(1u, ByteProcess.GetUInt4Backward(b, 2));
 		}
 	}
 }

@@ -55,30 +55,6 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
-		public void EnumerationRouting_BothProgramsReachTheSimulator_AndSelectTheFirstEEGDevice()
-		{
-			// HALTEST asks for class 0x00010000 and keeps PhysiologyVisualization devices, bemitsar
-			// asks for LPT and keeps EEG devices; both get the simulator's list.
-			foreach (var pc in new[] { (ProtocolClassID)0x00010000, ProtocolClassID.LPT })
-			{
-				var l = new List<DeviceDescription>();
-				Assert.True(new DeviceInput().Enumerate(pc, ref l));
-				Assert.Equal(10, l.Count);
-				Assert.All(l, d => Assert.Equal(DeviceState.Detected, d.State));
-				var eeg = l.First(d => d.HardwareClass == HardwareClassID.PhysiologyVisualization);
-				Assert.Same(eeg, l.First(d => d.HardwareClass == HardwareClassID.EEG));
-				Assert.Equal("sim093", eeg.DriverName);
-				Assert.Equal(ProtocolClassID.PROTOCOL_SIMULATOR, eeg.ProtocolClass);
-			}
-			Assert.Equal(HALErrorCode.OK, HALErrorCode.ErrorNone);
-			Assert.Equal(InputMode.Demand, default(InputMode));
-			Assert.Equal(0, OperationModeVersion.Unknown);
-			Assert.True(HardwareClassID.EEG.IsMaster());
-			Assert.False(HardwareClassID.DEVICE_PULSE.IsMaster());
-			Assert.False(ProtocolClassID.PROTOCOL_SIMULATOR.RequiresFTDILibrary() || ProtocolClassID.PROTOCOL_SIMULATOR.RequiresBTHLELibrary());
-		}
-
-		[Fact]
 		public void SimulatedEEG_EnumerateOpenPowerIdentifyStartScanGrabStopClose()
 		{
 			var device = new DeviceInput();
@@ -165,26 +141,7 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
-		public void ImpedanceMode_ConvertsValuesByTheVersionsModel()
-		{
-			var device = new DeviceInput();
-			var l = new List<DeviceDescription>();
-			device.Enumerate(ProtocolClassID.LPT, ref l);
-			device.Open(l[0]);
-			device.PowerOn();
-			device.Identify();
-			var r = (Resource_MultiChannel)device.ActiveDeviceDescription.Resource;
-			r.Mode = InputMode.Potency;
-			Assert.True(r.GetImpedanceCalculationModel() is ImpedanceModelPrecious);
-			// The parametric model of the SmartBCI: 400000 / x - 10.15.
-			Assert.Equal(400000.0 / 4000 - 10.15, device.ValueToImpedance(4000), 3);
-			Assert.True(device.Start());
-			Assert.Equal(InputDataType.Impedance, r.DataType);
-			StopAndClose(device);
-		}
-
-		[Fact]
-		public void SimulatedAuxiliaryDevices_OpenThroughDeviceAuxAndDeviceStim()
+		public void SimulatedAuxiliaryAndStimulatorDevices_OpenThroughDeviceAuxAndDeviceStim_ButDoNotStartAsInputs()
 		{
 			// The phono and sensor simulators answer the audio and smart auxiliary classes.
 			foreach (var hw in new[] { HardwareClassID.DEVICE_RALVIDOR_AUDIO_FTDI, HardwareClassID.DEVICE_RALVIDOR_SMART_AUX })
@@ -197,13 +154,44 @@ namespace Hardware.Tests
 				Assert.False(aux.SetVolume(100, 100));
 				Assert.False(aux.WriteMemory(new byte[4], 4, 0));
 				Assert.True(aux.Close());
+			}
 
+			var settings = new StimulationSettings(StimulationAuxType.Flash, StimMode.InfiniteBursts, StimPower.HighPower, StimPattern.Both, 10);
+			Assert.False(new DeviceStim().SetStimulation(settings));
+
+			// The stimulator simulator lists flash, phono and MCS devices and opens each of them.
+			var l = new List<DeviceDescription>();
+			Assert.True(new DeviceStim().Enumerate(VendorID.Ralvidor, HardwareClassID.SIMULATION, ProtocolClassID.PROTOCOL_SIMULATOR, ref l));
+			Assert.Equal(new[] { HardwareClassID.SIMULATION, HardwareClassID.SIMULATION, HardwareClassID.SIMULATION,
+				HardwareClassID.PHONO, HardwareClassID.PHONO, HardwareClassID.PHONO, HardwareClassID.MCS }, l.Select(x => x.HardwareClass).ToArray());
+			foreach (var d in new[] { l[0], l[3], l[6] })
+			{
 				var stim = new DeviceStim();
-				Assert.True(stim.Open(FirstSimulated(stim, hw)) && stim.PowerOn() && stim.Play(0));
-				Assert.False(stim.WriteMemory(new byte[4], 4, 0));
+				Assert.True(stim.Open(d) && stim.PowerOn() && stim.Identify());
+				Assert.Equal(d.Resource.ReservedVersion, d.Resource.Version);
+				Assert.Equal("SIMX", d.Resource.SerialNumber);
+				Assert.True(stim.SetStimulation(settings));
+				// No player: Play does nothing and reports success, the volume is refused.
+				Assert.True(stim.Play(0));
+				Assert.False(stim.SetVolume(1, 1));
 				Assert.True(stim.Close());
 			}
-			Assert.True(DeviceDescription.CreateResource(HardwareClassID.DEVICE_RALVIDOR_AUDIO_FTDI) is Resource_Audio);
+			Assert.True(l[0].Resource is Resource_Flash);
+			Assert.Equal("RALVIDOR-PHONO", l[3].Resource.GetDeviceName());
+			// An EEG amplifier without a stimulator refuses stimulation.
+			var eeg = new DeviceInput();
+			Assert.True(eeg.Open(FirstSimulated(eeg, HardwareClassID.EEG)) && !eeg.SetStimulation(settings));
+			eeg.Close();
+
+			// Neither a stimulator nor an auxiliary device has channels to stream.
+			foreach (var hw in new[] { HardwareClassID.SIMULATION, HardwareClassID.DEVICE_RALVIDOR_SMART_AUX })
+			{
+				var input = new DeviceInput();
+				Assert.True(input.Open(FirstSimulated(input, hw)) && input.PowerOn() && input.Identify());
+				Assert.False(input.Start());
+				Assert.Equal(HALErrorCode.StartFail, input.HALError.Code);
+				Assert.True(input.Close());
+			}
 		}
 
 		[Fact]

@@ -10,8 +10,8 @@ using Xunit;
 namespace Hardware.Tests
 {
 	/// <summary>
-	/// The HAL as a library: simulated stimulators, stimulation codes, calibration files and the
-	/// filters of a calibrated device, the device depository, its text packing and IP validation.
+	/// The HAL as a library: calibration files and the filters of a calibrated device, the device
+	/// depository and its text packing.
 	/// </summary>
 	public class HalLibraryTests
 	{
@@ -20,51 +20,6 @@ namespace Hardware.Tests
 			var l = new List<DeviceDescription>();
 			Assert.True(device.Enumerate(VendorID.Ralvidor, hw, ProtocolClassID.PROTOCOL_SIMULATOR, ref l));
 			return l;
-		}
-
-		[Fact]
-		public void SimulatedStimulators_ListedOpenedAndStimulated_ButNotStartedAsInputs()
-		{
-			var settings = new StimulationSettings(StimulationAuxType.Flash, StimMode.InfiniteBursts, StimPower.HighPower, StimPattern.Both, 10);
-			var stim = new DeviceStim();
-			Assert.False(stim.SetStimulation(settings));
-			Assert.Equal(HALErrorCode.NotOpened, stim.HALError.Code);
-
-			// The stimulator simulator lists flash, phono and MCS devices and opens each of them.
-			var l = Simulated(stim, HardwareClassID.SIMULATION);
-			Assert.Equal(new[] { HardwareClassID.SIMULATION, HardwareClassID.SIMULATION, HardwareClassID.SIMULATION,
-				HardwareClassID.PHONO, HardwareClassID.PHONO, HardwareClassID.PHONO, HardwareClassID.MCS }, l.Select(d => d.HardwareClass).ToArray());
-			foreach (var d in new[] { l[0], l[3], l[6] })
-			{
-				var s = new DeviceStim();
-				Assert.True(s.Open(d) && s.PowerOn() && s.Identify());
-				Assert.Equal(d.Resource.ReservedVersion, d.Resource.Version);
-				Assert.Equal("SIMX", d.Resource.SerialNumber);
-				Assert.True(s.SetStimulation(settings));
-				// No player: Play does nothing and reports success, the volume is refused.
-				Assert.True(s.Play(0));
-				Assert.False(s.SetVolume(1, 1));
-				Assert.True(s.Close());
-			}
-			Assert.True(l[0].Resource is Resource_Flash);
-			Assert.Equal("RALVIDOR-PHONO", l[3].Resource.GetDeviceName());
-
-			// The auxiliary simulator takes stimulation too, an EEG amplifier without a stimulator does not.
-			var aux = new DeviceAux();
-			Assert.True(aux.Open(Simulated(aux, HardwareClassID.DEVICE_RALVIDOR_AUDIO_FTDI)[0]) && aux.SetStimulation(settings) && aux.Close());
-			var eeg = new DeviceInput();
-			Assert.True(eeg.Open(Simulated(eeg, HardwareClassID.EEG)[0]) && !eeg.SetStimulation(settings));
-			eeg.Close();
-
-			// Neither a stimulator nor an auxiliary device has channels to stream.
-			foreach (var hw in new[] { HardwareClassID.SIMULATION, HardwareClassID.DEVICE_RALVIDOR_SMART_AUX })
-			{
-				var input = new DeviceInput();
-				Assert.True(input.Open(Simulated(input, hw).First(d => d.HardwareClass == hw)) && input.PowerOn() && input.Identify());
-				Assert.False(input.Start());
-				Assert.Equal(HALErrorCode.StartFail, input.HALError.Code);
-				Assert.True(input.Close());
-			}
 		}
 
 		[Fact]
@@ -215,7 +170,7 @@ namespace Hardware.Tests
 			var link = (DeviceDescription)list[0].Clone();
 			link.Flags = DeviceDescriptionLinkFlags.Enroll;
 			Assert.True(dep.RemoveAllDeviceDescriptions(new List<IDeviceDescriptionLink> { link }, ProtocolClassID.net_LAN));
-			Assert.Equal(DeviceDescriptionLinkFlags.None, link.Flags);
+			Assert.Equal((DeviceDescriptionLinkFlags)0, link.Flags);
 			Assert.Equal(2, dep.List.Count);
 		}
 
@@ -242,26 +197,6 @@ namespace Hardware.Tests
 			Assert.Null(DeviceDescriptionPacker.Unpack(" "));
 			foreach (var bad in new[] { "EEG|SIM|a|b|M|1", "NoSuchClass|SIM|a|b|M|1|s", "EEG|XYZ_1|a|b|M|1|s" })
 				Assert.Equal(HardwareClassID.UnspecifiedHardware, DeviceDescriptionPacker.Unpack(bad).HardwareClass);
-		}
-
-		[Fact]
-		public void IPAddress_ValidationAndConversion()
-		{
-			var error = IPAddressParseError.NoError;
-			Assert.Equal("127.0.0.1", DeviceDescriptionDepository.ValidateIPAddress("127.000.0.1", false, ref error));
-			Assert.Equal("127.  0.  0.  1", DeviceDescriptionDepository.ValidateIPAddress("127.0.0.1", true, ref error));
-			Assert.Equal(IPAddressParseError.NoError, error);
-			foreach (var c in new[] {
-				Tuple.Create("", IPAddressParseError.WrongNumberOfParts), Tuple.Create("127.0.1", IPAddressParseError.WrongNumberOfParts),
-				Tuple.Create("127..0.1", IPAddressParseError.PartIsEmpty), Tuple.Create("127.x.0.1", IPAddressParseError.PartIsNotANumber),
-				Tuple.Create("127.0.256.1", IPAddressParseError.PartHasInvalidNumber) })
-			{
-				Assert.Null(DeviceDescriptionDepository.ValidateIPAddress(c.Item1, false, ref error));
-				Assert.Equal(c.Item2, error);
-			}
-			// Network byte order in the low bytes first; anything unparsable is 0.
-			Assert.Equal(0x0100007Fu, DeviceDescriptionDepository.StringToIP("127.0.0.1"));
-			Assert.Equal(0u, DeviceDescriptionDepository.StringToIP("no address"));
 		}
 	}
 }

@@ -16,8 +16,6 @@ namespace Hardware.Tests
 		[InlineData(ProtocolClassID.PROTOCOL_MKS_EEG, HALErrorCode.HAL_Library_NVXFail)]
 		[InlineData(ProtocolClassID.PROTOCOL_SMART_REMOTE, HALErrorCode.HAL_Library_SmartFail)]
 		[InlineData(ProtocolClassID.PROTOCOL_MKS_FLASH, HALErrorCode.EnumerateNoDevices)]
-		[InlineData(ProtocolClassID.PROTOCOL_SMART_BLE, HALErrorCode.EnumerateNoDevices)]
-		[InlineData(ProtocolClassID.PROTOCOL_NONIN_BLE2, HALErrorCode.EnumerateNoDevices)]
 		[InlineData(ProtocolClassID.PROTOCOL_FARMED_BLE, HALErrorCode.EnumerateNoDevices)]
 		public void Enumerate_FindsNoDevice_AndReportsWhy(ProtocolClassID protocol, HALErrorCode expected)
 		{

@@ -32,13 +32,6 @@ namespace Ralvidor.CommonData.RtfExport
 	{
 		StreamWriter writer;
 
-		public string FileName { get; private set; }
-
-		public bool IsOpen
-		{
-			get { return writer != null; }
-		}
-
 		public RTFFileError Open(string FileName)
 		{
 			if (writer != null)
@@ -46,7 +39,6 @@ namespace Ralvidor.CommonData.RtfExport
 			try
 			{
 				writer = new StreamWriter(FileName, false, Encoding.ASCII);
-				this.FileName = FileName;
 				writer.Write("{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Arial;}}\\viewkind4\\uc1\\f0\\fs20\n");
 				return RTFFileError.OK;
 			}

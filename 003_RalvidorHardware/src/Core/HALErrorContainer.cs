@@ -16,11 +16,6 @@ namespace Ralvidor.Hardware
         public HALCoreErrorCode CoreCode { get; private set; } = HALCoreErrorCode.OK;
 
         /// <summary>
-        /// Описание устройства, к которому относится ошибка
-        /// </summary>
-        public DeviceDescription Description { get; private set; }
-
-        /// <summary>
         /// Код успешного выполнения
         /// </summary>
         public HALErrorCode OK
@@ -34,7 +29,6 @@ namespace Ralvidor.Hardware
         /// </summary>
         public void Assign(DeviceDescription Description, HALErrorCode Code)
         {
-            this.Description = Description;
             this.Code = Code;
             if (Code == HALErrorCode.OK)
                 CoreCode = HALCoreErrorCode.OK;

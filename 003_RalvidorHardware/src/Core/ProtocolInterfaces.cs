@@ -69,22 +69,6 @@ namespace Ralvidor.Hardware
     }
 
     /// <summary>
-    /// Встроенный стимулятор
-    /// </summary>
-    public interface IStimulator
-    {
-        void SetStimulationMode(byte Mode, byte Freq, byte Power, byte Mask);
-    }
-
-    /// <summary>
-    /// Управление индикаторами устройства
-    /// </summary>
-    public interface ILedFlasher
-    {
-        void SetLedState();
-    }
-
-    /// <summary>
     /// Ссылка на описание устройства
     /// </summary>
     public interface IDeviceDescriptionLink

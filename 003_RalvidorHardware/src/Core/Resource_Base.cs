@@ -78,8 +78,6 @@ namespace Ralvidor.Hardware
         public PowerSupplyMode PowerMode { get; set; }
         [XmlIgnore]
         public bool ExternalPowerProvided { get; set; }
-        [XmlIgnore]
-        public string DevicePassKey { get; set; }
         /// <summary>
         /// Режим ввода
         /// </summary>

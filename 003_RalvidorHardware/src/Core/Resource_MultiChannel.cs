@@ -61,7 +61,6 @@ namespace Ralvidor.Hardware
         public int DeviceIndex
         {
             get { return emitterFactory.DeviceIndex; }
-            set { emitterFactory.DeviceIndex = value; }
         }
 
         /// <summary>

@@ -266,7 +266,6 @@ namespace Ralvidor.Essentials
 	[System.Flags]
 	public enum DeviceDescriptionLinkFlags
 	{
-		None = 0,
 		/// <summary>
 		/// The description waits to be enrolled into the depository.
 		/// </summary>

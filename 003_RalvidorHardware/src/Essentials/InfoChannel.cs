@@ -124,15 +124,12 @@ namespace Ralvidor.Essentials
 	{
 		private readonly List<ImpedanceElement> elements = new List<ImpedanceElement>();
 
-		public List<Electrode> ElectrodeList { get; private set; }
-
 		/// <param name="ElectrodeList">The montage, or null.</param>
 		/// <param name="Arrange">Slots of the electrodes by UID, or null to arrange them later.</param>
 		/// <param name="Period">Ticks of the info channel cycle.</param>
 		public ImpedanceElementArray(List<Electrode> ElectrodeList, UIDArrange[] Arrange, int Period)
 			: base(Period)
 		{
-			this.ElectrodeList = ElectrodeList;
 			if (Arrange != null)
 			{
 				foreach (UIDArrange a in Arrange)
@@ -229,12 +226,9 @@ namespace Ralvidor.Essentials
 	/// </summary>
 	public class DCElementArray : InfoChannelElementArrayOutData
 	{
-		public int SamplingFrequency { get; private set; }
-
 		public DCElementArray(uint[] SharedOutData, int SamplingFrequency)
 			: base(SharedOutData)
 		{
-			this.SamplingFrequency = SamplingFrequency;
 		}
 	}
 

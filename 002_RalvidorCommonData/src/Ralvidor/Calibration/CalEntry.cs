@@ -9,7 +9,7 @@ namespace Ralvidor.Calibration
 	/// UID.
 	/// </summary>
 	[Serializable]
-	public class CalEntry : IComparable<CalEntry>, IComparable
+	public class CalEntry : IComparable<CalEntry>
 	{
 		public UID UID;
 		public float Gain = 1;
@@ -34,11 +34,6 @@ namespace Ralvidor.Calibration
 			if (other == null)
 				return 1;
 			return ((int)UID).CompareTo((int)other.UID);
-		}
-
-		int IComparable.CompareTo(object obj)
-		{
-			return CompareTo(obj as CalEntry);
 		}
 
 		public override string ToString()

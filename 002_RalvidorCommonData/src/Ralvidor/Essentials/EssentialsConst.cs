@@ -29,7 +29,6 @@ namespace Ralvidor.Essentials
 	/// </summary>
 	public static class EnabledState
 	{
-		public const int Disabled = 0;
 		public const int Enabled = 1;
 	}
 }

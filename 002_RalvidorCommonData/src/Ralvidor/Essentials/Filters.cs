@@ -3,11 +3,10 @@ using System;
 namespace Ralvidor.Essentials
 {
 	/// <summary>
-	/// A filter whose coefficients are computed for a cut-off frequency.
+	/// Either of the low-pass filters below, as BFBFilter holds them.
 	/// </summary>
 	public interface IFilter
 	{
-		void Compute(double Freq);
 	}
 
 	/// <summary>
@@ -39,13 +38,11 @@ namespace Ralvidor.Essentials
 		public double m_PrevX1, m_PrevX2, m_PrevY1, m_PrevY2;
 
 		readonly double SamplingFrequency;
-		readonly LowPassCoefficientMode CoefMode;
 		FilterState State = FilterState.Frustrated;
 
 		public LowPassSecondOrderFilter_double(double SamplingFrequency, LowPassCoefficientMode Mode)
 		{
 			this.SamplingFrequency = SamplingFrequency;
-			CoefMode = Mode;
 		}
 
 		/// <summary>

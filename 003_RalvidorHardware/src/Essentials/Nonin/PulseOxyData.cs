@@ -87,23 +87,17 @@ namespace Ralvidor.Essentials.Nonin
 		public int BunchEValueIndex = 2;
 		public int BunchEDValueIndex = 3;
 
-		/// <summary>
-		/// Length of a frame block in ticks, as set by ResetShort.
-		/// </summary>
-		public int FramePeriod { get; private set; }
-
 		private BunchValueShort chr = new BunchValueShort(4);
 		private BunchValueShort sat = new BunchValueShort(4);
 
 		/// <summary>
-		/// Starts new heart-rate and saturation sets of the given lengths for blocks of
-		/// FramePeriod ticks; every value reads 0 until the first Actualize.
+		/// Starts new heart-rate and saturation sets of the given lengths; every value reads 0
+		/// until the first Actualize.
 		/// </summary>
 		public void ResetShort(int CHRLength, int SatLength, int FramePeriod)
 		{
 			chr = new BunchValueShort(CHRLength);
 			sat = new BunchValueShort(SatLength);
-			this.FramePeriod = FramePeriod;
 		}
 
 		public BunchValueShort GetCHRBunchValueShort()
