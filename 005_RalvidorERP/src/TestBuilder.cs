@@ -114,14 +114,14 @@ namespace Ralvidor.ERP
 
             // The fixed names in LocalApplicationData are shared by all the builder methods, so
             // calls must not overlap.
-            string signalsound = Path.Combine(app_data, "2Ch_Temp_Service_Signal.wav");
+            string signalsound = app_data + "\\2Ch_Temp_Service_Signal.wav";
             AggregateSoundEx.Generate_2Ch_Rect_Service_Signal(wavFileReader.WaveFormat.SampleRate, wavFileReader.WaveFormat.BitsPerSample, signalsound, 100);
             var signal = new WaveFileReader(signalsound);
 
             // Four output channels hold the two stimulus channels followed by the two
             // service-signal channels.
             var multiplex = new MultiplexingWaveProvider(new[] {wavFileReader, signal}, 4);
-            string str   = Path.Combine(app_data, "4Merge_test.wav");
+            string str   = app_data + "\\4Merge_test.wav";
 
             WaveFileWriter.CreateWaveFile(str, multiplex);
             wavFileReader.Close();
@@ -205,8 +205,8 @@ namespace Ralvidor.ERP
         public static SoundDescription BuildTestSound(float[] matrix)
         {
             string app_data = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            string signalsound = Path.Combine(app_data, "2Ch_Temp_Service_Signal.wav");
-            string signalsound2 = Path.Combine(app_data, "2Ch_Temp_Service_Signal2.wav");
+            string signalsound = app_data + "\\2Ch_Temp_Service_Signal.wav";
+            string signalsound2 = app_data + "\\2Ch_Temp_Service_Signal2.wav";
 
             // Both service signals are generated with the same last argument, 100. In
             // BuildTestSoundWasap the first one gets 0.
@@ -218,7 +218,7 @@ namespace Ralvidor.ERP
             // The four-channel layout is the same as for real sounds, with signal2 in the place of
             // the stimulus.
             var multiplex = new MultiplexingWaveProvider(new[] { signal2, signal }, 4);
-            string str = Path.Combine(app_data, "4Merge_test.wav");
+            string str = app_data + "\\4Merge_test.wav";
 
             WaveFileWriter.CreateWaveFile(str, multiplex);
             signal.Close();

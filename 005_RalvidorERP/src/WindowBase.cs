@@ -286,12 +286,12 @@ namespace Ralvidor.ERP
 
 		private void SaveImgToFile(Texture2D img)
 		{
-			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "errors");
+			string folder = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\errors\\";
 			if (!Directory.Exists(folder))
 				Directory.CreateDirectory(folder);
 
 			string file = DateTime.Now.Ticks.ToString();
-			Stream screenshotStream = File.Create(Path.Combine(folder, file + ".png"));
+			Stream screenshotStream = File.Create(folder + file + ".png");
 			int sizeX = GraphicsDevice.PresentationParameters.BackBufferWidth;
 			int sizeY = GraphicsDevice.PresentationParameters.BackBufferHeight;
 			img.SaveAsPng(screenshotStream, sizeX, sizeY);

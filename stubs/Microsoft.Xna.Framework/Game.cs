@@ -47,15 +47,12 @@ namespace Microsoft.Xna.Framework
 			form.Show();
 			Initialize();
 			clock.Start();
-			TimeSpan last = TimeSpan.Zero;
 			while (!exitRequested)
 			{
 				Application.DoEvents();
 				if (exitRequested)
 					break;
-				TimeSpan now = clock.Elapsed;
-				Draw(new GameTime(now, now - last));
-				last = now;
+				Draw(new GameTime(clock.Elapsed));
 				EndDraw();
 			}
 			form.Close();
@@ -99,7 +96,7 @@ namespace Microsoft.Xna.Framework
 		{
 			if (!graphicsManager.SynchronizeWithVerticalRetrace)
 				return;
-			long period = Stopwatch.Frequency / GraphicsDevice.Adapter.CurrentDisplayMode.RefreshRate;
+			long period = Stopwatch.Frequency / DisplayMode.RefreshRate;
 			long next = (clock.ElapsedTicks / period + 1) * period;
 			long left;
 			while ((left = next - clock.ElapsedTicks) > 0)
@@ -132,15 +129,12 @@ namespace Microsoft.Xna.Framework
 
 	public class GameTime
 	{
-		public GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
+		public GameTime(TimeSpan totalGameTime)
 		{
 			TotalGameTime = totalGameTime;
-			ElapsedGameTime = elapsedGameTime;
 		}
 
 		public TimeSpan TotalGameTime { get; private set; }
-
-		public TimeSpan ElapsedGameTime { get; private set; }
 	}
 
 	/// <summary>
@@ -176,7 +170,6 @@ namespace Microsoft.Xna.Framework
 			var info = new GraphicsDeviceInformation
 			{
 				Adapter = GraphicsAdapter.Adapters[0],
-				GraphicsProfile = GraphicsProfile,
 				PresentationParameters = new PresentationParameters
 				{
 					BackBufferWidth = PreferredBackBufferWidth,
@@ -216,8 +209,6 @@ namespace Microsoft.Xna.Framework
 	public class GraphicsDeviceInformation
 	{
 		public GraphicsAdapter Adapter { get; set; }
-
-		public GraphicsProfile GraphicsProfile { get; set; }
 
 		public PresentationParameters PresentationParameters { get; set; }
 	}

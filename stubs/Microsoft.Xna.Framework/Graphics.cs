@@ -1,7 +1,6 @@
 // Stand-in for XNA 4.0's graphics types (Microsoft.Xna.Framework.Graphics): adapters from the
 // WinForms screens, a GDI+ back buffer presented onto the game's form, bitmap textures and a
 // sprite batch that draws them.
-using System;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -15,8 +14,7 @@ namespace Microsoft.Xna.Framework.Graphics
 {
 	public enum GraphicsProfile
 	{
-		Reach,
-		HiDef
+		Reach
 	}
 
 	public enum PresentInterval
@@ -49,11 +47,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class DisplayMode
 	{
-		internal DisplayMode(int width, int height, int refreshRate)
+		internal DisplayMode(int width, int height)
 		{
 			Width = width;
 			Height = height;
-			RefreshRate = refreshRate;
 		}
 
 		public int Width { get; private set; }
@@ -61,9 +58,10 @@ namespace Microsoft.Xna.Framework.Graphics
 		public int Height { get; private set; }
 
 		/// <summary>
-		/// Frames per second the game loop is paced at.
+		/// Frames per second the game loop is paced at: Xvfb has no refresh of its own, and 60 Hz
+		/// is the rate the program is told for a screen off Windows.
 		/// </summary>
-		internal int RefreshRate { get; private set; }
+		internal const int RefreshRate = 60;
 	}
 
 	/// <summary>
@@ -96,31 +94,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public DisplayMode CurrentDisplayMode
 		{
-			get { return new DisplayMode(Screen.Bounds.Width, Screen.Bounds.Height, GetRefreshRate(Screen.DeviceName)); }
-		}
-
-		private const int VREFRESH = 116;
-
-		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
-		private static extern IntPtr CreateDC(string driver, string device, string output, IntPtr initData);
-
-		[DllImport("gdi32.dll")]
-		private static extern int GetDeviceCaps(IntPtr hdc, int index);
-
-		[DllImport("gdi32.dll")]
-		private static extern bool DeleteDC(IntPtr hdc);
-
-		/// <summary>
-		/// The screen's vertical refresh rate on Windows; elsewhere (Xvfb has no refresh) 60 Hz.
-		/// </summary>
-		private static int GetRefreshRate(string deviceName)
-		{
-			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-				return 60;
-			IntPtr dc = CreateDC("DISPLAY", deviceName, null, IntPtr.Zero);
-			int rate = GetDeviceCaps(dc, VREFRESH);
-			DeleteDC(dc);
-			return rate > 1 ? rate : 60;
+			get { return new DisplayMode(Screen.Bounds.Width, Screen.Bounds.Height); }
 		}
 	}
 
@@ -222,8 +196,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	/// <summary>
 	/// Draws textures onto the device's back buffer, alpha-blended and stretched to the target
-	/// rectangle, tinted by the given color. Stretching uses the nearest texel: GDI+ filters
-	/// with what lies outside a texture, which would fade a small texture stretched large.
+	/// rectangle; the game draws untinted (white) only. Stretching uses the nearest texel: GDI+
+	/// filters with what lies outside a texture, which would fade a small texture stretched large.
 	/// </summary>
 	public class SpriteBatch
 	{
@@ -242,16 +216,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color)
 		{
 			var dest = new System.Drawing.Rectangle(destinationRectangle.X, destinationRectangle.Y, destinationRectangle.Width, destinationRectangle.Height);
-			if (color.R == 255 && color.G == 255 && color.B == 255 && color.A == 255)
-			{
-				device.Target.DrawImage(texture.Bitmap, dest);
-				return;
-			}
-			using (var attributes = new ImageAttributes())
-			{
-				attributes.SetColorMatrix(new ColorMatrix { Matrix00 = color.R / 255f, Matrix11 = color.G / 255f, Matrix22 = color.B / 255f, Matrix33 = color.A / 255f });
-				device.Target.DrawImage(texture.Bitmap, dest, 0, 0, texture.Width, texture.Height, GraphicsUnit.Pixel, attributes);
-			}
+			device.Target.DrawImage(texture.Bitmap, dest);
 		}
 
 		public void End()

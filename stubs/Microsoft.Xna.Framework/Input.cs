@@ -41,7 +41,7 @@ namespace Microsoft.Xna.Framework.Input
 	{
 		private readonly Keys[] keys;
 
-		public KeyboardState(params Keys[] keys)
+		internal KeyboardState(params Keys[] keys)
 		{
 			this.keys = keys;
 		}

@@ -3,36 +3,26 @@ namespace Microsoft.Xna.Framework
 {
 	public struct Color
 	{
-		public Color(int r, int g, int b, int a)
-			: this()
+		private readonly System.Drawing.Color value;
+
+		private Color(System.Drawing.Color value)
 		{
-			R = (byte)r;
-			G = (byte)g;
-			B = (byte)b;
-			A = (byte)a;
+			this.value = value;
 		}
-
-		public byte R { get; private set; }
-
-		public byte G { get; private set; }
-
-		public byte B { get; private set; }
-
-		public byte A { get; private set; }
 
 		public static Color Black
 		{
-			get { return new Color(0, 0, 0, 255); }
+			get { return new Color(System.Drawing.Color.Black); }
 		}
 
 		public static Color White
 		{
-			get { return new Color(255, 255, 255, 255); }
+			get { return new Color(System.Drawing.Color.White); }
 		}
 
 		internal System.Drawing.Color ToDrawing()
 		{
-			return System.Drawing.Color.FromArgb(A, R, G, B);
+			return value;
 		}
 	}
 

@@ -15,15 +15,10 @@ namespace SlimDX.Multimedia
 {
 	public class WaveFormat
 	{
-		public short Channels { get; set; }
-
-		public int SamplesPerSecond { get; set; }
-
-		public short BitsPerSample { get; set; }
 	}
 
 	/// <summary>
-	/// The sample data of a RIFF WAV file, with the format from its fmt chunk.
+	/// The sample data of a RIFF WAV file.
 	/// </summary>
 	public class WaveStream : MemoryStream
 	{
@@ -37,12 +32,7 @@ namespace SlimDX.Multimedia
 				int size = reader.ReadInt32();
 				byte[] chunk = reader.ReadBytes(size + (size & 1));
 				if (id == "fmt ")
-					Format = new WaveFormat
-					{
-						Channels = BitConverter.ToInt16(chunk, 2),
-						SamplesPerSecond = BitConverter.ToInt32(chunk, 4),
-						BitsPerSample = BitConverter.ToInt16(chunk, 14)
-					};
+					Format = new WaveFormat();
 				else if (id == "data")
 				{
 					Write(chunk, 0, size);

@@ -4,6 +4,8 @@ namespace Ralvidor.ERP.Tests
 	using System.Diagnostics;
 	using System.Drawing;
 	using System.IO;
+	using System.Linq;
+	using System.Net;
 	using System.Net.Sockets;
 	using System.Runtime.InteropServices;
 	using System.ServiceModel;
@@ -14,17 +16,27 @@ namespace Ralvidor.ERP.Tests
 
 	/// <summary>
 	/// RalvidorERP.exe started as its host starts it, with the session XML as argument, and the
-	/// embedded control service connected once the window has made its first Resume.
+	/// embedded control service connected once the window has made its first Resume; or, separate,
+	/// with no argument, and the session and the protocol's files handed over by UploadTest on TCP.
 	/// </summary>
 	sealed class ErpProcess : IDisposable
 	{
 		static readonly string Folder = Path.GetDirectoryName(typeof(ErpProcess).Assembly.Location);
 		public static readonly string Protocol = Path.Combine(Folder, "protocol", "protocol.xml");
 
+		// The service port is fixed, so test runs on one machine at the same time would drive each
+		// other's program; holding a listener on the next port makes them take turns.
+		readonly TcpListener turn = Until(() =>
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 8001);
+			listener.Start();
+			return listener;
+		});
+
 		public readonly Process Process;
 		public readonly IManagerService Service;
 
-		public ErpProcess(string protocol, Scenario scenario = Scenario.None)
+		public ErpProcess(string protocol, Scenario scenario = Scenario.None, bool separate = false)
 		{
 			var parameters = new ERPSessionParameters
 			{
@@ -39,9 +51,30 @@ namespace Ralvidor.ERP.Tests
 			};
 			string exe = "\"" + Path.Combine(Folder, "RalvidorERP.exe") + "\"";
 			string xml = "\"" + parameters.ToString().Replace("\"", "\\\"") + "\"";
-			Process = Process.Start(new ProcessStartInfo("mono", exe + " " + xml) { UseShellExecute = false });
-			Service = Until(() => ServiceControl.ConnectService<IManagerService>(ServiceControl.BindingType.Embedded, TimeSpan.FromSeconds(30)));
-			Until(() => Service.State == ERPState.Starting);
+			Process = Process.Start(new ProcessStartInfo("mono", separate ? exe : exe + " " + xml) { UseShellExecute = false });
+			try
+			{
+				Service = Until(() => separate ? Upload(parameters, protocol)
+					: ServiceControl.ConnectService<IManagerService>(ServiceControl.BindingType.Embedded, TimeSpan.FromSeconds(30)));
+				Until(() => Service.State == ERPState.Starting);
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// The service at the program's ListenAddress setting (127.0.0.1), once it has taken the
+		/// session and every file of the protocol's folder.
+		/// </summary>
+		static IManagerService Upload(ERPSessionParameters parameters, string protocol)
+		{
+			var service = ServiceControl.ConnectService<IManagerService>(ServiceControl.BindingType.Tcp, TimeSpan.FromSeconds(30), "127.0.0.1");
+			string[] files = Directory.GetFiles(Path.GetDirectoryName(protocol));
+			service.UploadTest(parameters, files.Select(Path.GetFileName).ToArray(), files.Select(File.ReadAllBytes).ToArray());
+			return service;
 		}
 
 		/// <summary>
@@ -97,6 +130,7 @@ namespace Ralvidor.ERP.Tests
 		{
 			if (!Process.WaitForExit(15000))
 				Process.Kill();
+			turn.Stop();
 		}
 
 		[DllImport("libX11.so.6")]

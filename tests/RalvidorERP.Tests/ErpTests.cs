@@ -132,19 +132,28 @@ namespace Ralvidor.ERP.Tests
 			}
 		}
 
-		// Separate-PC mode: UploadTest writes the files into the local test folder and points the
-		// session at the protocol there; a name leading out of the folder is refused.
+		// Job 16: started with no argument, the program takes the session and the protocol's files
+		// through UploadTest on TCP at 127.0.0.1 and runs them.
 		[Fact]
-		public void UploadTestWritesIntoTheTestFolderAndRefusesNamesOutsideIt()
+		public void SeparatePcModeRunsTheProtocolUploadedOverTcp()
+		{
+			using (var erp = new ErpProcess(ErpProcess.Protocol, separate: true))
+			{
+				IManagerService service = erp.Service;
+				Assert.Equal("Example", service.GetTestDescription().Name);
+				service.Init();
+				service.Resume();
+				ErpProcess.Until(() => service.GetShownTrialsCount() == 4);
+				service.Stop();
+			}
+		}
+
+		[Fact]
+		public void UploadTestRefusesAFileNameLeadingOutOfTheTestFolder()
 		{
 			var service = new ManagerService();
 			service.SetController(ErpModuleController.Instance);
 			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ERP");
-			service.UploadTest(new ERPSessionParameters { FileName = "/elsewhere/protocol.xml" }, new[] { "protocol.xml" }, new[] { new byte[] { 1 } });
-			Assert.True(service.TestLoaded);
-			Assert.Equal(Path.Combine(folder, "protocol.xml"), ErpModuleController.Instance.Params.FileName);
-			Assert.True(File.Exists(Path.Combine(folder, "protocol.xml")));
-
 			int errors = ErpModuleController.Instance.ExceptionList.Count;
 			service.UploadTest(new ERPSessionParameters(), new[] { "../escaped.xml" }, new[] { new byte[] { 1 } });
 			Assert.False(File.Exists(Path.Combine(folder, "..", "escaped.xml")));
