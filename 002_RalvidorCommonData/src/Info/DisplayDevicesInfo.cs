@@ -2,6 +2,7 @@ namespace Ralvidor.CommonData.Info
 {
 	using System;
 	using System.Runtime.InteropServices;
+	using Ralvidor.Win32API;
 
 	/// <summary>
 	/// Physical facts about the display devices.
@@ -17,9 +18,6 @@ namespace Ralvidor.CommonData.Info
 		private static extern IntPtr CreateDC(string driver, string device, string output, IntPtr initData);
 
 		[DllImport("gdi32.dll")]
-		private static extern int GetDeviceCaps(IntPtr dc, int index);
-
-		[DllImport("gdi32.dll")]
 		private static extern bool DeleteDC(IntPtr dc);
 
 		/// <summary>
@@ -29,16 +27,16 @@ namespace Ralvidor.CommonData.Info
 		public static bool GetPixelsInMillimeter(string deviceName, out double pixelsInMmX, out double pixelsInMmY)
 		{
 			pixelsInMmX = pixelsInMmY = 0;
-			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			if (!Win32.IsWindows)
 				return false;
 			IntPtr dc = CreateDC("DISPLAY", deviceName, null, IntPtr.Zero);
 			if (dc == IntPtr.Zero)
 				return false;
-			int widthMm = GetDeviceCaps(dc, HORZSIZE), heightMm = GetDeviceCaps(dc, VERTSIZE);
+			int widthMm = Win32.GetDeviceCaps(dc, HORZSIZE), heightMm = Win32.GetDeviceCaps(dc, VERTSIZE);
 			if (widthMm > 0 && heightMm > 0)
 			{
-				pixelsInMmX = GetDeviceCaps(dc, HORZRES) / (double)widthMm;
-				pixelsInMmY = GetDeviceCaps(dc, VERTRES) / (double)heightMm;
+				pixelsInMmX = Win32.GetDeviceCaps(dc, HORZRES) / (double)widthMm;
+				pixelsInMmY = Win32.GetDeviceCaps(dc, VERTRES) / (double)heightMm;
 			}
 			DeleteDC(dc);
 			return pixelsInMmX > 0;

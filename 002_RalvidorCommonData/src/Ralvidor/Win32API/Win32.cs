@@ -206,7 +206,7 @@ namespace Ralvidor.Win32API
 		private static extern int ReleaseDC(IntPtr hwnd, IntPtr dc);
 
 		[DllImport("gdi32.dll")]
-		private static extern int GetDeviceCaps(IntPtr dc, int index);
+		internal static extern int GetDeviceCaps(IntPtr dc, int index);
 
 		private const int LOGPIXELSX = 88;
 		private const int LOGPIXELSY = 90;
