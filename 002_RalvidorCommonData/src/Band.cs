@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Globalization;
-using System.Text;
 using System.Xml.Serialization;
 
 namespace Ralvidor.CommonData
@@ -161,9 +160,7 @@ namespace Ralvidor.CommonData
 
 		public override string ToString()
 		{
-			StringBuilder sb = new StringBuilder();
-			sb.AppendFormat("{0} [{1}] {2}", Name, VariableID, GetDescription(false));
-			return sb.ToString();
+			return string.Format("{0} [{1}] {2}", Name, VariableID, GetDescription(false));
 		}
 	}
 }

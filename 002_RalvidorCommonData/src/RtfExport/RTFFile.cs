@@ -87,9 +87,8 @@ namespace Ralvidor.CommonData.RtfExport
 			try
 			{
 				byte[] data;
-				int width, height;
-				width = Rotated ? Bmp.Height : Bmp.Width;
-				height = Rotated ? Bmp.Width : Bmp.Height;
+				int width = Rotated ? Bmp.Height : Bmp.Width;
+				int height = Rotated ? Bmp.Width : Bmp.Height;
 				using (Bitmap pic = new Bitmap(width, height, PixelFormat.Format24bppRgb))
 				{
 					using (Graphics g = Graphics.FromImage(pic))
@@ -103,8 +102,6 @@ namespace Ralvidor.CommonData.RtfExport
 						}
 						g.DrawImage(Bmp, 0, 0, Bmp.Width, Bmp.Height);
 					}
-					width = pic.Width;
-					height = pic.Height;
 					using (MemoryStream ms = new MemoryStream())
 					{
 						pic.Save(ms, Format == RTFImageFormat.Jpeg ? ImageFormat.Jpeg : ImageFormat.Png);
