@@ -76,19 +76,19 @@ namespace Ralvidor.CommonData.ERP
       instance = new T();
       try
       {
+        if (type == BindingType.Embedded)
+          ip = IPAddress.Loopback.ToString();
         string uri = null;
         switch (type)
         {
           case BindingType.Tcp:
+          case BindingType.Embedded:
             // The ip is used as given. With a null ip the host part of the address is empty and
             // building the Uri throws, which makes the method return null.
             uri = string.Format("net.tcp://{0}:{1}/" + typeof (I).Name, ip, port);
             break;
           case BindingType.Pipe:
             uri = string.Format("net.pipe://localhost/" + typeof(I).Name);
-            break;
-          case BindingType.Embedded:
-            uri = string.Format("net.tcp://{0}:{1}/" + typeof (I).Name, IPAddress.Loopback, port);
             break;
         }
         serviceHost = new ServiceHost(instance, new Uri(uri));
@@ -154,18 +154,18 @@ namespace Ralvidor.CommonData.ERP
     /// </summary>
     public static T ConnectService<T>(BindingType type, TimeSpan timeout, string ip = null, int port = 8000)
     {
+      if (type == BindingType.Embedded)
+        ip = IPAddress.Loopback.ToString();
       string uri = null;
       Binding binding = null;
       switch (type)
       {
         case BindingType.Tcp:
+        case BindingType.Embedded:
           uri = string.Format("net.tcp://{0}:{1}/" + typeof(T).Name, ip, port);
           break;
         case BindingType.Pipe:
           uri = string.Format("net.pipe://localhost/" + typeof(T).Name);
-          break;
-        case BindingType.Embedded:
-          uri = string.Format("net.tcp://{0}:{1}/" + typeof(T).Name, IPAddress.Loopback, port);
           break;
       }
       switch (type)
