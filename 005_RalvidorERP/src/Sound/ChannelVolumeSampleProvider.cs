@@ -36,7 +36,7 @@ namespace NAudio.Wave.SampleProviders
 		{
 			int read = source.Read( buffer, offset, count );
 			for( int i = 0; i < read; i++ )
-				buffer[ offset + i ] *= ChannelsVolumes[ i % Channels ];
+				buffer[ offset + i ] *= ChannelsVolumes[ i % ChannelsVolumes.Length ];
 			return read;
 		}
 
