@@ -44,6 +44,7 @@ namespace Ralvidor.CommonData
         {
             Queue = new List<T>();
             ThreadInitialized = false;
+            terminated = false;
             try
             {
                 qtask = Task.Factory.StartNew<bool>(() => { return Process(); }, TaskCreationOptions.PreferFairness | TaskCreationOptions.LongRunning);
@@ -104,7 +105,6 @@ namespace Ralvidor.CommonData
         }
         private bool Process()
         {
-            terminated = false;
             do 
 	        {   
                 CautiousSleep(DetectSleepValue);

@@ -260,9 +260,9 @@ namespace Ralvidor.CommonData
                         var text = sr.ReadToEnd();
 
                         // Pulls every number-like token out of the text, so separators, line
-                        // breaks and surrounding words do not matter. Tokens that fail to parse
-                        // are skipped, not treated as errors.
-                        var m = Regex.Matches(text, @"((?!0)|[-+]|(?=0+\.))(\d*\.)?\d+(e(|[-+]|(?=0+\.))\d+)?");
+                        // breaks and surrounding words do not matter; a bare 0 is a number too.
+                        // Tokens that fail to parse are skipped, not treated as errors.
+                        var m = Regex.Matches(text, @"((?!0)|[-+]|(?=0+\.)|(?=0(?!\d)))(\d*\.)?\d+(e(|[-+]|(?=0+\.))\d+)?");
                         if (m.Count > 0)
                         {
                             foreach (Match match in m)
@@ -509,7 +509,7 @@ namespace Ralvidor.CommonData
 
             if (Coef != null)
             {
-                Array.Copy(Coef, firspec.Coef, Coef.Length);
+                firspec.Coef = (float[])Coef.Clone();
             }
             else
             {
@@ -517,7 +517,7 @@ namespace Ralvidor.CommonData
             }
             if (preloadedCoef != null)
             {
-                Array.Copy(preloadedCoef, firspec.preloadedCoef, preloadedCoef.Length);
+                firspec.preloadedCoef = (double[])preloadedCoef.Clone();
             }
             else
             {

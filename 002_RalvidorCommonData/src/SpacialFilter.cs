@@ -224,7 +224,7 @@ namespace Ralvidor.CommonData
 
         /// <summary>
         /// Both arrays are walked by the length of adata, so wdata must be at least that long;
-        /// Enabled and Dummy are not stored.
+        /// Dummy is not stored.
         /// </summary>
         public SpacialFilter(int[] MatrixIndex, double[] wdata, double[] adata, bool Enabled, bool Dummy)
         {
@@ -248,6 +248,7 @@ namespace Ralvidor.CommonData
             this.MatrixIndex = MatrixIndex;
             this.Wdata = wdata;
             this.Adata = adata;
+            this.Enabled = Enabled;
         }
 
         private static void Swap<T>(ref T a, ref T b)

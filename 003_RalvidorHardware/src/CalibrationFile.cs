@@ -8,6 +8,7 @@ using System.Windows.Forms;
 namespace Ralvidor.Hardware
 {
     [Serializable]
+    [XmlInclude(typeof(CalibrationProfile))]
     public class CalibrationFile
     {
         [XmlElement]
@@ -325,9 +326,9 @@ namespace Ralvidor.Hardware
                                 break;
                             }
 
-                            // When a line has more than 18 fields, field 19 overrides the ITGain
+                            // When a line has field 19 (20 fields or more), it overrides the ITGain
                             // taken from field 2.
-                            if (SplittedString.Count > 18)
+                            if (SplittedString.Count > 19)
                             {
                                 if (!ExtractFloatValue(SplittedString[19], ref CE.ITGain, nfi, -1000, BandCorrectionLowPassMax))
                                 {

@@ -92,12 +92,17 @@ namespace CommonData.Tests
 
 			string dir = Path.Combine(Path.GetTempPath(), "fir" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory(dir);
-			File.WriteAllText(dir + "coef.txt", "0.25; 0.5\n-0.125 end");
+			File.WriteAllText(dir + "coef.txt", "0.25; 0 0.5\n-0.125 end");
 			var loaded = new FirSpecification { BaseLibraryPath = dir, CoeffFilename = "coef.txt" };
 			loaded.ValidateParameters();
-			Assert.Equal(3, loaded.Order);
+			Assert.Equal(4, loaded.Order);
 			Assert.True(loaded.RecalculateCoefficients(Fs));
-			Assert.Equal(new[] { 0.25f, 0.5f, -0.125f }, loaded.Coef);
+			Assert.Equal(new[] { 0.25f, 0f, 0.5f, -0.125f }, loaded.Coef);
+			// A clone's taps are its own.
+			var copy = (FirSpecification)loaded.Clone();
+			copy.Coef[0] = 1;
+			copy.preloadedCoef[0] = 1;
+			Assert.Equal(new[] { 0.25, 0.25 }, new[] { loaded.Coef[0], loaded.preloadedCoef[0] });
 
 			var missing = new FirSpecification { BaseLibraryPath = dir, CoeffFilename = "none.txt" };
 			missing.ValidateParameters();

@@ -29,6 +29,7 @@ namespace CommonData.Tests
 			float[] w = { 2, 1, 1, 1 };
 			float[] a = new MF(2, 2, (float[])w.Clone()).Invert().data;
 			var sf = new SpacialFilter(new[] { 0, -1, 1 }, w, a, true, false);
+			Assert.True(sf.Enabled);
 			Assert.False(sf.Validate(2));
 			Assert.True(sf.Validate(3));
 			Assert.Equal(2, sf.ValidComponentCount);

@@ -174,6 +174,8 @@ namespace CommonData.Tests
 			ElectrodeGroup stored = electrodes.AddNew(red);
 			red.GlyphLetter = "X";
 			Assert.Equal("R", stored.GlyphLetter);
+			var copy = new ElectrodeGroup(stored);
+			Assert.Equal(new object[] { 0x120, "R", stored.LineColor.ToUint() }, new object[] { copy.ID, copy.GlyphLetter, copy.LineColor.ToUint() });
 			Assert.Equal("?", electrodes.GetExistingGroup(0x340, true, -1).BaseName);
 			Assert.Null(electrodes.GetExistingGroup(0, true, -1));
 

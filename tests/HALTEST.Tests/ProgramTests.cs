@@ -14,7 +14,7 @@ using Xunit;
 namespace HALTEST.Tests
 {
 	/// <summary>
-	/// HALTEST's jobs through its own Main, with standard input and output redirected, on the HAL's
+	/// HALTEST run through its own Main, with standard input and output redirected, on the HAL's
 	/// simulated devices.
 	/// </summary>
 	public class ProgramTests
@@ -84,7 +84,7 @@ namespace HALTEST.Tests
 		}
 
 		[Fact]
-		public void Job1_PrintsHalVersionAndSimulatedDeviceListAsXml()
+		public void PrintsHalVersionAndSimulatedDeviceListAsXml()
 		{
 			XElement doc = Document(Run(new string[0], new[] { "EXIT" }, out _));
 			Assert.Equal("17.88", (string)doc.Element("HAL").Element("Version"));
@@ -97,7 +97,7 @@ namespace HALTEST.Tests
 		}
 
 		[Fact]
-		public void Job1_NoDeviceFound_SaysSoInAWholeDocumentAndStops()
+		public void NoDeviceFound_SaysSoInAWholeDocumentAndStops()
 		{
 			// A HAL caller that lists no simulators leaves enumeration nothing to find.
 			SimEnumerator.SimDescList = new List<SimulatorDescription>();
@@ -117,7 +117,7 @@ namespace HALTEST.Tests
 		}
 
 		[Fact]
-		public void Job2_StartsFirstEEGDevice_PrintsDeviceEmittersAndConfiguration()
+		public void StartsFirstEEGDevice_PrintsDeviceEmittersAndConfiguration()
 		{
 			XElement doc = Document(Run(new string[0], new[] { "EXIT" }, out _));
 			XElement info = doc.Element("Information");
@@ -139,7 +139,7 @@ namespace HALTEST.Tests
 		}
 
 		[Fact]
-		public void Job3_DemandModePrintsOneDataLinePerTick_OneValuePerEmitter()
+		public void DemandModePrintsOneDataLinePerTick_OneValuePerEmitter()
 		{
 			string[] lines = Run(new string[0], new string[0], out _).Split('\n');
 			// The simulator's 50 uV sine in counts of 0.044736 uV.
@@ -167,7 +167,7 @@ namespace HALTEST.Tests
 		}
 
 		[Fact]
-		public void Job4_TestModeCommandsSwitchTheTestSignal_OkChangesNothing_EndOfInputStops()
+		public void TestModeCommandsSwitchTheTestSignal_OkChangesNothing_EndOfInputStops()
 		{
 			string output = Run(new[] { "TestMode" }, new[] { "TESTMODE 0", "OK", "TESTMODE 1" }, out var marks);
 			string[] TestModeLines(int from, int to) => Regex.Matches(output.Substring(from, to - from), "^TestMode .*$", RegexOptions.Multiline)
@@ -181,7 +181,7 @@ namespace HALTEST.Tests
 		}
 
 		[Fact]
-		public void Job4_StopCommandEndsTheRun_StoppedPoweredOffClosed()
+		public void StopCommandEndsTheRun_StoppedPoweredOffClosed()
 		{
 			string output = Run(new string[0], new[] { "EXIT", "TESTMODE 1" }, out var marks);
 			// Nothing after the stop command is read.

@@ -131,6 +131,13 @@ namespace Hardware.Tests
 			memory[memory.Length - 1] = (byte)memory.Take(memory.Length - 1).Sum(b => b);
 			Assert.Equal(r.GetROMParameters().BufferLength, memory.Length);
 			Assert.Equal(0, CalibrationProfile.Read(ref desc.Calibration, r, memory));
+			// The profile read from memory is saved and read back as a calibration file.
+			string file = System.IO.Path.GetTempFileName() + ".calx";
+			Assert.True(CalibrationFile.WriteXML(desc.Calibration, file));
+			var saved = new CalibrationFile();
+			Assert.True(CalibrationFile.Read(ref saved, file));
+			System.IO.File.Delete(file);
+			Assert.Equal(2f, saved.GetCalEntry(UID.FP1).Gain);
 
 			Assert.True(device.Start());
 			var fp1 = r.EmitterList.GetEmitterDescription(0);

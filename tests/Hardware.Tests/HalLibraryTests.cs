@@ -67,14 +67,15 @@ namespace Hardware.Tests
 		public void CalibrationFile_TextAndMemoryReadersRules()
 		{
 			// Text lines: name, gain, impedance gain, offset in field 9; legacy BIOn count from
-			// BIO1; a twentieth field replaces the impedance gain; unknown names are skipped.
+			// BIO1; a twentieth field replaces the impedance gain, a nineteenth does not; unknown
+			// names are skipped.
 			var cal = new CalibrationFile();
-			Assert.True(ReadCal(cal, CalLine("FP1:", "2", "3", "-5"), CalLine("BIO0", "4", "1", "0"), CalLine("XYZ", "0", "0", "0"), CalLine("O2", "1", "3", "0", 20)));
+			Assert.True(ReadCal(cal, CalLine("FP1:", "2", "3", "-5"), CalLine("BIO0", "4", "1", "0"), CalLine("XYZ", "0", "0", "0"), CalLine("O2", "1", "3", "0", 20), CalLine("O1", "1", "3", "0", 19)));
 			var fp1 = cal.GetCalEntry(UID.FP1);
 			Assert.Equal(new[] { 2f, 3f, -5f }, new[] { fp1.Gain, fp1.ITGain, fp1.Offset });
 			Assert.Equal(4f, cal.GetCalEntry(UID.BIO1).Gain);
-			Assert.Equal(7f, cal.GetCalEntry(UID.O2).ITGain);
-			Assert.Equal(3, cal.slices[0].entries.Count);
+			Assert.Equal(new[] { 7f, 3f }, new[] { cal.GetCalEntry(UID.O2).ITGain, cal.GetCalEntry(UID.O1).ITGain });
+			Assert.Equal(4, cal.slices[0].entries.Count);
 			// A short line, a zero gain or an offset out of range fails the file.
 			Assert.False(ReadCal(new CalibrationFile(), "FP1 1 1"));
 			Assert.False(ReadCal(new CalibrationFile(), CalLine("FP1", "0", "1", "0")));

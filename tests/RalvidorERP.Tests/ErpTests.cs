@@ -12,7 +12,7 @@ namespace Ralvidor.ERP.Tests
 
 	public class ErpTests
 	{
-		// Job 12: embedded start with no protocol file loads the built-in calibration protocol,
+		// Embedded start with no protocol file loads the built-in calibration protocol,
 		// hosts the service and opens the window, and the run ends by itself.
 		[Fact]
 		public void EmbeddedStartWithoutProtocolFileRunsTheBuiltInCalibrationProtocol()
@@ -29,7 +29,7 @@ namespace Ralvidor.ERP.Tests
 			}
 		}
 
-		// Job 13: calibration, then the trials in protocol order after the demonstration trial,
+		// Calibration, then the trials in protocol order after the demonstration trial,
 		// the two demonstration pauses, image and photo-sensor patch on screen, and every tone
 		// played on the audio output.
 		[Fact]
@@ -64,7 +64,7 @@ namespace Ralvidor.ERP.Tests
 			}
 		}
 
-		// Job 14: the control service's answers, and Pause taking effect at the next trial start.
+		// The control service's answers, and Pause taking effect at the next trial start.
 		[Fact]
 		public void ServiceAnswersTrialQueriesAndDefersPauseToTheNextTrial()
 		{
@@ -113,7 +113,7 @@ namespace Ralvidor.ERP.Tests
 			Directory.Delete(folder, true);
 		}
 
-		// Job 15: Space resumes from Init, V pauses at the next trial, Escape ends the window.
+		// Space resumes from Init, V pauses at the next trial, Escape ends the window.
 		[Fact]
 		public void SpaceResumesVPausesAndEscapeEndsTheWindow()
 		{
@@ -132,7 +132,7 @@ namespace Ralvidor.ERP.Tests
 			}
 		}
 
-		// Job 16: started with no argument, the program takes the session and the protocol's files
+		// Started with no argument, the program takes the session and the protocol's files
 		// through UploadTest on TCP at 127.0.0.1 and runs them.
 		[Fact]
 		public void SeparatePcModeRunsTheProtocolUploadedOverTcp()

@@ -71,12 +71,19 @@ namespace Ralvidor.CommonData.Composite
 
 
         /// <summary>
-        /// Only a null argument has an effect, and it resets ID to 0. A non-null group copies
-        /// nothing.
+        /// A null argument resets ID to 0. A non-null group's settings are copied, the colours
+        /// by value.
         /// </summary>
         public void Assign(ElectrodeGroup group)
         {
-            if (group == null) Reset();
+            if (group == null) { Reset(); return; }
+            this.State = group.State;
+            this.ID = group.ID;
+            this.GlyphPattern = group.GlyphPattern;
+            this.GlyphLetter = group.GlyphLetter;
+            this.BaseName = group.BaseName;
+            GlyphColor.Set(group.GlyphColor.ToUint());
+            LineColor.Set(group.LineColor.ToUint());
         }
 
         public ElectrodeGroup(ElectrodeGroup group)

@@ -119,6 +119,9 @@ namespace Ralvidor.ERP.Example
 			catch (System.Net.Sockets.SocketException)
 			{
 			}
+			catch (TimeoutException)
+			{
+			}
 			return fallback;
 		}
 	}

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace CommonData.Tests
 {
-	public class UtilityJobsTests
+	public class UtilityTests
 	{
 		[Fact]
 		public void LocateInflection_ReportsAlternatingExtremaAcrossSegments()
@@ -53,18 +53,18 @@ namespace CommonData.Tests
 				Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(options, source).Errors);
 				return options.OutputAssembly;
 			}
-			string plugin = Build("JobPlugin", "[assembly: System.Reflection.AssemblyVersion(\"1.2.3.0\")] " +
-				"[System.ComponentModel.Composition.Export(typeof(System.ICloneable))] public class JobPlugin : System.ICloneable { public object Clone() { return \"plugin\"; } }");
-			string helper = Build("JobHelper", "public class JobHelper { }");
+			string plugin = Build("MefPlugin", "[assembly: System.Reflection.AssemblyVersion(\"1.2.3.0\")] " +
+				"[System.ComponentModel.Composition.Export(typeof(System.ICloneable))] public class MefPlugin : System.ICloneable { public object Clone() { return \"plugin\"; } }");
+			string helper = Build("MefHelper", "public class MefHelper { }");
 
 			InstanceFactory.AssemblyPath = dir;
 			Assert.False(InstanceFactory.RegisterType<ICloneable>(plugin, new Version(1, 2, 4), false, false));
 			Assert.True(InstanceFactory.RegisterType<ICloneable>(plugin, new Version(1, 2, 3), true, false));
 			Assert.Equal("plugin", InstanceFactory.CreateInstance<ICloneable>().Clone());
-			Assert.Equal("plugin", InstanceFactory.CreateInstance<ICloneable>("JobPlugin").Clone());
+			Assert.Equal("plugin", InstanceFactory.CreateInstance<ICloneable>("MefPlugin").Clone());
 			Assert.Null(InstanceFactory.CreateInstance<IFormattable>());
 			// The folder is outside the probing path: a load by name goes through the factory's resolve handler.
-			Assert.Equal(helper, Assembly.Load("JobHelper").Location);
+			Assert.Equal(helper, Assembly.Load("MefHelper").Location);
 
 			Assert.Equal("plugin", new GenericMEFPluginLoader<ICloneable>(dir).Plugins.Single().Clone());
 			Assert.Null(new GenericMEFPluginLoader<ICloneable>(Path.Combine(dir, "missing")).Plugins);
@@ -109,6 +109,9 @@ namespace CommonData.Tests
 			Assert.True(done.Wait(5000));
 			queue.Stop();
 			Assert.Equal(new[] { 5 }, got);
+			// A Stop right after Start ends the worker before it has run.
+			for (int i = 0; i < 10; i++)
+				Assert.True(System.Threading.Tasks.Task.Run(() => { queue.Start(); queue.Stop(); }).Wait(5000));
 		}
 	}
 }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CommonData.Tests
 {
-	public class LibraryJobsTests
+	public class BandSetTests
 	{
 		[Fact]
 		public void BandSet_XmlRoundTripAndLibraryPaths()
