@@ -345,7 +345,7 @@ namespace bemitsar
                     foreach(EmitterDescription ed in resource.EmitterList)
                     {
                         ed.HardNotch = notchFrequency;
-                        ed.SamplingFrequency = sampleRate;
+                        ed.SamplingFrequency = nominalFrequency;
                     }
                 }
 
@@ -544,8 +544,9 @@ namespace bemitsar
                 // previous value, or the borrowed one set below.
                 EmitterDescription ed = null;
                 // The channel-to-emitter map is built on the first correlation read and reused
-                // afterwards. A later change in channel count or emitter list does not rebuild it.
-                if (channelEmitters == null)
+                // afterwards. A later change in channel count rebuilds it; a change in the emitter
+                // list alone does not.
+                if (channelEmitters == null || channelEmitters.Length != channelCount)
                 {
                     channelEmitters = new EmitterDescription[channelCount];
                     // Channels are scanned from the highest index down, so a missing emitter can
@@ -586,7 +587,7 @@ namespace bemitsar
                         // The offset and gain from calibration are applied only when the emitter
                         // has a calibration entry. Otherwise the raw value goes straight to
                         // impedance conversion.
-                        if (ed.CalEntryLink != null)
+                        if (ed != null && ed.CalEntryLink != null)
                         {
                             value = (value - ed.CalEntryLink.ITOffset)
                                 * ed.CalEntryLink.ITGain;
