@@ -121,9 +121,6 @@ namespace Ralvidor.CommonData.Audio
                         int block_count = 2;
                         for (int block = 0; block < block_count; block++)
                         {
-                            if (block == 0 && !DrawLeftEnabled) continue;
-                            if (block == 1 && !DrawRightEnabled) continue;
-
                             int bl2 = block;
 
                             // TopChannel 1 swaps which channel is read for each pass.
@@ -138,6 +135,9 @@ namespace Ralvidor.CommonData.Audio
                                     bl2 = 0;
                                 }
                             }
+
+                            if (bl2 == 0 && !DrawLeftEnabled) continue;
+                            if (bl2 == 1 && !DrawRightEnabled) continue;
 
                             // shift_down chooses the byte offset of the channel inside a frame: 0
                             // for left, 2 for right.
