@@ -114,12 +114,15 @@ namespace Ralvidor.CommonData.Composite
 
 
         /// <summary>
-        /// MemberwiseClone copies the ColorStorage references, so a clone shares its colour objects
-        /// with the source.
+        /// MemberwiseClone copies the fields, and the clone then gets its own ColorStorage objects
+        /// holding the same colour values.
         /// </summary>
         public object Clone()
         {
-            return this.MemberwiseClone() as ElectrodeGroup;
+            ElectrodeGroup copy = this.MemberwiseClone() as ElectrodeGroup;
+            if (GlyphColor != null) copy.GlyphColor = new ColorStorage(GlyphColor.ToUint());
+            if (LineColor != null) copy.LineColor = new ColorStorage(LineColor.ToUint());
+            return copy;
         }
 
 
@@ -364,9 +367,10 @@ namespace Ralvidor.CommonData.Composite
                     else
                     {
                         ElectrodeGroup newGroup = item.Clone() as ElectrodeGroup;
-                        // A new copy gets an ID that is unused in the pool, so the pool ID can
-                        // differ from the source ID.
-                        newGroup.ID = GroupDepoLink.GetUnusedID();
+                        // A new copy keeps the source ID, which is unused in the pool; only an ID
+                        // that is not electrode-related is replaced with an unused one.
+                        if (!GroupCommon.IsElectrodeRelated(id))
+                            newGroup.ID = GroupDepoLink.GetUnusedID();
                         GroupDepoLink.Groups.Insert(0, newGroup);
                     }
                 }
