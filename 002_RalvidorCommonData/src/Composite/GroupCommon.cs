@@ -61,7 +61,7 @@ namespace Ralvidor.CommonData.Composite
             switch (type)
             {
                 case GroupCommonType.Standard:
-                    return (int)(baseID & GroupIDStandardMask);
+                    return (int)(baseID % GroupIDStandardMask) + 1;
                 case GroupCommonType.ElectrodeRelated:
                     // Bit 0x10 (DefaultGroupCommutation) is cleared; for example 0x1234 gives
                     // 0x1220.
