@@ -120,7 +120,7 @@ namespace Ralvidor.CommonData
       // Setting null past the last entry means the next CurrentEntry read falls back to the first
       // enabled entry.
       this.CurrentEntry = newCurrentEntry;
-      return CurrentEntry;
+      return newCurrentEntry;
     }
 
     public override void ValidateParameters()
