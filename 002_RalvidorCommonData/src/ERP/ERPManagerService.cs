@@ -16,6 +16,8 @@ namespace Ralvidor.CommonData.ERP
     {
         private PCData pcdata;
 
+        private readonly object startLock = new object();
+
         public ERPManagerService()
         {
             pcdata = new PCData { MachineName = Environment.MachineName, OS = LanComputersInfo.GetPCFriendlyName() };
@@ -34,34 +36,37 @@ namespace Ralvidor.CommonData.ERP
         /// </summary>
         public bool TryStart()
         {
-            // Only one ERP process is allowed. If one already runs, nothing starts and the result
-            // is false.
-            if (Process.GetProcessesByName("ERP").Any())
+            lock (startLock)
             {
-                return false;
-            }
-            try
-            {
-                Process.Start(ERPPath);
-                // Polls every second until the ERP process appears, then waits 500 ms more. If the
-                // process never appears, this loop never ends.
-                while (true)
+                // Only one ERP process is allowed. If one already runs, nothing starts and the result
+                // is false.
+                if (Process.GetProcessesByName("ERP").Any())
                 {
-                    if (Process.GetProcesses().Any(x => x.ProcessName == "ERP"))
-                    {
-                        Thread.Sleep(500);
-                        break;
-                    }
-                    Thread.Sleep(1000);
+                    return false;
                 }
-            }
-            catch (Exception)
-            {
-            }
+                try
+                {
+                    Process.Start(ERPPath);
+                    // Polls every second until the ERP process appears, then waits 500 ms more. If the
+                    // process never appears, this loop never ends.
+                    while (true)
+                    {
+                        if (Process.GetProcesses().Any(x => x.ProcessName == "ERP"))
+                        {
+                            Thread.Sleep(500);
+                            break;
+                        }
+                        Thread.Sleep(1000);
+                    }
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
 
-            // Returns true even when Process.Start threw, so true means only that no ERP process
-            // was running beforehand.
-            return true;
+                // Returns false when Process.Start threw; true means the ERP process was started.
+                return true;
+            }
         }
 
         public void CheckError() {}
