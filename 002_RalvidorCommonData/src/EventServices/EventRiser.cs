@@ -42,6 +42,7 @@ namespace Ralvidor.CommonData.EventServices
             // MinValue left by Reset.
             if (DateTimeOffset.Now.AddTicks(time.Ticks) - DateTimeOffset.Now <= TimeSpan.Zero) throw new ArgumentException("DateTimeOffset.Now.AddTicks(time.Ticks) - DateTimeOffset.Now <= TimeSpan.Zero");
             IsStarted = true;
+            resetEvent.Reset();
             ThreadPool.QueueUserWorkItem(_ => Method(new Tuple<DateTimeOffset, Action>(time, onEnd)));            
         }
 
@@ -59,6 +60,7 @@ namespace Ralvidor.CommonData.EventServices
             IsInit = true;
             this.time = DateTimeOffset.Now.AddTicks(time.Ticks);
             this.onEnd = onEnd;
+            resetEvent.Reset();
             ThreadPool.QueueUserWorkItem(_ => Method(new Tuple<DateTimeOffset, Action>(this.time, onEnd)));
         }
          
@@ -94,7 +96,7 @@ namespace Ralvidor.CommonData.EventServices
         public void Stop()
         {
             // Sets the event so the waiting worker returns without calling the callback; with
-            // nothing waiting, the next run's Reset clears it.
+            // nothing waiting, the next Start clears it.
             resetEvent.Set();
         }
 
