@@ -426,13 +426,12 @@ namespace Ralvidor.CommonData
             return buffSize32f[0];
         }
         /// <summary>
-        /// The result is allocated as Rows x Rows, while the indexing below uses m.Cols as the row
-        /// length, so only a square m fills it consistently. A column with zero norm stays all
-        /// zero.
+        /// The result is allocated as Rows x Cols, and the indexing below uses m.Cols as the row
+        /// length. A column with zero norm stays all zero.
         /// </summary>
         public DataMatrix<double> Normalize(DataMatrix<double> m)
         {
-            DataMatrix<double> ret = new DataMatrix<double>(m.Rows, m.Rows);
+            DataMatrix<double> ret = new DataMatrix<double>(m.Rows, m.Cols);
             for (int i = 0; i < m.Cols; i++)
             {
                 double norm = 0;
@@ -901,7 +900,7 @@ namespace Ralvidor.CommonData
         }
         public DataMatrix<float> Normalize(DataMatrix<float> m)
         {
-            DataMatrix<float> ret = new DataMatrix<float>(m.Rows, m.Rows);
+            DataMatrix<float> ret = new DataMatrix<float>(m.Rows, m.Cols);
             for (int i = 0; i < m.Cols; i++)
             {
                 float norm = 0;
