@@ -110,7 +110,9 @@ namespace Ralvidor.CommonData.Lan
 					// Freed on every pass. PtrToStructure has already copied the strings into
 					// managed memory.
 					NetApiBufferFree(pUnmanagedAddresses);
-				} while (dwEntriesread < dwTotalentries && dwEntriesread != 0);
+				// The resume handle of NetServerEnum is reserved, so a repeated call would return
+				// the same first entries; one call with prefmaxlen -1 gives all that is available.
+				} while (false);
 			}
 			catch
 			{
