@@ -87,7 +87,7 @@ namespace Ralvidor.CommonData
 						//      used.There is a latency time to enable the source,
 						//      it should be created prior to executing the application
 						//      that uses the source.
-						EventLog.CreateEventSource(objException.Message, logName);
+						EventLog.CreateEventSource(logName, logName);
 					// Create an EventLog instance and assign its source.
 					EventLog eveLog = new EventLog();
 					eveLog.Source = logName;
@@ -102,18 +102,19 @@ namespace Ralvidor.CommonData
 					{
 						// Opened in append mode on every call and closed right after the write, so
 						// the file is not held between calls.
-						sw = new StreamWriter(strPathName, true);
-
-						// Write a message to the file.
-						sw.WriteLine("Source: " + objException.Source.ToString().Trim());
-						sw.WriteLine("Method: " + objException.TargetSite.Name.ToString());
-						sw.WriteLine("DateTime: " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString());
-						sw.WriteLine("Error: " + objException.Message.ToString().Trim());
-						sw.WriteLine("Stack Trace: " + objException.StackTrace.ToString().Trim());
-						sw.WriteLine("-------------------------------------------------------------------");
-						// Close the stream
-						sw.Flush();
-						sw.Close();
+						using (sw = new StreamWriter(strPathName, true))
+						{
+							// Write a message to the file.
+							sw.WriteLine("Source: " + objException.Source.ToString().Trim());
+							sw.WriteLine("Method: " + objException.TargetSite.Name.ToString());
+							sw.WriteLine("DateTime: " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString());
+							sw.WriteLine("Error: " + objException.Message.ToString().Trim());
+							sw.WriteLine("Stack Trace: " + objException.StackTrace.ToString().Trim());
+							sw.WriteLine("-------------------------------------------------------------------");
+							// Close the stream
+							sw.Flush();
+							sw.Close();
+						}
 
 					}
 				}
@@ -160,7 +161,7 @@ namespace Ralvidor.CommonData
 						//      used.There is a latency time to enable the source,
 						//      it should be created prior to executing the application
 						//      that uses the source.
-						EventLog.CreateEventSource(text, logName);
+						EventLog.CreateEventSource(logName, logName);
 					// Create an EventLog instance and assign its source.
 					EventLog eveLog = new EventLog();
 					eveLog.Source = logName;
