@@ -109,12 +109,14 @@ namespace Ralvidor.CommonData.MEFPlugin
 		{
 			var InterfaceType = typeof(T);
 			bool res = false;
-			// Only the first implementation registered for T is removed. If several were
-			// registered, the rest stay, and the check below treats T as already registered.
+			// Every implementation registered for T is removed, so the check below treats T as
+			// not registered.
 			if (RemovePrevious && Dict.ContainsValue(InterfaceType))
 			{
-				var prev = Dict.Where(i => i.Value == typeof(T)).Select(i => i.Key).FirstOrDefault();
-				Dict.Remove(prev);
+				foreach (var prev in Dict.Where(i => i.Value == typeof(T)).Select(i => i.Key).ToList())
+				{
+					Dict.Remove(prev);
+				}
 			}
 			if (!Dict.ContainsValue(InterfaceType))
 			{
