@@ -56,13 +56,13 @@ namespace Ralvidor.CommonData
 
         /// <summary>
         /// The playlist objects are shared rather than cloned, so later edits show up in both;
-        /// Flags takes the source's secondary flags.
+        /// SecondaryFlags takes the source's secondary flags.
         /// </summary>
         public void InheritSecondaryPlayLists(PresenterParametersFileList2 Pars)
         {
             SecondaryAudioPlayList = Pars.SecondaryAudioPlayList;
             SecondaryPicturePlayList = Pars.SecondaryPicturePlayList;
-            Flags = Pars.SecondaryFlags;
+            SecondaryFlags = Pars.SecondaryFlags;
         }
     }
 }
