@@ -312,9 +312,9 @@ namespace Ralvidor.CommonData
                             }
 
                             // The value text starts right after the letter box. Its width comes
-                            // from Rect.Width, which can be zero when the parent width is being
-                            // used.
-                            Rectangle valuerect = new Rectangle(BandRect.X + BaseWidth + 2, BandRect.Top, Rect.Width - BaseWidth, BandRect.Height);
+                            // from the effective width, which is the parent width when Rect.Width
+                            // is zero.
+                            Rectangle valuerect = new Rectangle(BandRect.X + BaseWidth + 2, BandRect.Top, A_Rect.Width - BaseWidth, BandRect.Height);
 
                             using (SolidBrush textbrush = new SolidBrush(TotalTextColor))
                             {
