@@ -39,8 +39,8 @@ namespace Ralvidor.CommonData.Trends
         }
 
         /// <summary>
-        /// TOPO_FP1 and TOPO_FP2 get two tracks, other channels one; SetDefaults on each track then
-        /// runs last and overwrites the 200 set for UpperMax and LowerMax.
+        /// TOPO_FP1 and TOPO_FP2 get two tracks, other channels one; for other channels the track
+        /// defaults are applied first and UpperMax and LowerMax are then set to 200.
         /// </summary>
         public void SetDefaults()
         {
@@ -55,10 +55,11 @@ namespace Ralvidor.CommonData.Trends
                     default:
                         {
                              var track = AddNewAmpTracking();
+                             track.SetDefaults();
                              track.UpperMax = 200;
                              track.LowerMax = 200;
                         }
-                        break;
+                        return;
 
                 }
             foreach (AmpChaseTrackParameters track in TrackParList)
