@@ -232,6 +232,7 @@ namespace Ralvidor.CommonData
                 case MeasureUnits.voltPerMillimitr:
                     return GetUnitFactor(value, UnitFactor.Micro, UnitFactor.Micro, UnitFactor.Original, UnitFactor.Nano);
                 case MeasureUnits.Volts_squared:
+                    return GetUnitFactor(value, UnitFactor.Micro, UnitFactor.Micro, UnitFactor.Micro, UnitFactor.Nano, true);
                 case MeasureUnits.Amper:
                     return GetUnitFactor(value, UnitFactor.Micro, UnitFactor.Micro, UnitFactor.Kilo, UnitFactor.Nano, true);
                 case MeasureUnits.hz:
@@ -275,7 +276,7 @@ namespace Ralvidor.CommonData
                 case MeasureUnits.voltPerMillimitr:
                     return UnitFactorConvert.FormatValue(value, UnitFactor.Micro, factorIndex, UnitsFormat, UnitFormatMode.Automatic, ShowUnits);
                 case MeasureUnits.Volts_squared:
-                    return UnitFactorConvert.FormatValue(value, UnitFactor.Micro, factorIndex, UnitsFormat, 
+                    return UnitFactorConvert.FormatValue(value / UnitFactorConvert.UnitFactorList[factorIndex].Div, UnitFactor.Micro, factorIndex, UnitsFormat, 
                         UnitFormatMode.FixedFloating2, ShowUnits);
                 case MeasureUnits.Amper:
                     if (ShowUnits)
