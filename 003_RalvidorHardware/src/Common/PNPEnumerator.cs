@@ -116,8 +116,8 @@ namespace Ralvidor.Hardware.Common
 		}
 
 		/// <summary>
-		/// Mode is a by-value parameter, so the CDC case switches it to USB_SERIAL_NOWAIT for that
-		/// port and every later port in the loop.
+		/// The CDC case switches the mode to USB_SERIAL_NOWAIT for that port only; other ports
+		/// use the given Mode.
 		/// </summary>
 		public static List<DeviceDescription> PortListToDevicedescriptionList(List<PNPPort> portList, ProtocolClassID protocolClass, ProtocolMode Mode)
 		{
@@ -128,6 +128,7 @@ namespace Ralvidor.Hardware.Common
 				foreach (PNPPort mPNPPort in portList)
 				{
 					VendorID mVendorID = VendorID.Unknown;
+					ProtocolMode mMode = Mode;
 
 					switch (mPNPPort.VIDPID)
 					{
@@ -137,7 +138,7 @@ namespace Ralvidor.Hardware.Common
 							} break;
 						case VIDPID_CDC:
 							mVendorID = VendorID.Ralvidor;
-							Mode = ProtocolMode.USB_SERIAL_NOWAIT;
+							mMode = ProtocolMode.USB_SERIAL_NOWAIT;
 							break;
 						case VIDPID_SHIMMER:
 							{
@@ -153,9 +154,9 @@ namespace Ralvidor.Hardware.Common
 						HardwareClassID mHardwareClass = HardwareClassID.DEVICE_EEG_ELECTRODE;
 						// A NOWAIT port counts as an EEG cap; every other port counts as an
 						// electrode.
-						if(Mode == ProtocolMode.USB_SERIAL_NOWAIT) mHardwareClass = HardwareClassID.DEVICE_EEG_CAP;
+						if(mMode == ProtocolMode.USB_SERIAL_NOWAIT) mHardwareClass = HardwareClassID.DEVICE_EEG_CAP;
 
-						DeviceDescription mResultDevDesc = new DeviceDescription(mHardwareClass, protocolClass, Mode);
+						DeviceDescription mResultDevDesc = new DeviceDescription(mHardwareClass, protocolClass, mMode);
 						mResultDevDesc.Resource.Vendor = mVendorID;
 						mResultDevDesc.DriverName = mPNPPort.BusDeviceDescription;
 						if (string.IsNullOrEmpty(mResultDevDesc.DriverName))
