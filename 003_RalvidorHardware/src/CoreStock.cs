@@ -225,9 +225,10 @@ namespace Ralvidor.Hardware
                 else // если стока нет добавляем
                     List.Add(new StockedCoreObject(Core));
 
-                // The packet list is cleared on every call regardless of ClearPacketListEnabled,
-                // both for new and already stocked cores.
-                Core.ClearPacketList(-1);
+                // The packet list is cleared only when ClearPacketListEnabled is set, both for new
+                // and already stocked cores.
+                if (ClearPacketListEnabled)
+                    Core.ClearPacketList(-1);
             }
             return true;
         }
