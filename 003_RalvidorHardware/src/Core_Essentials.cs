@@ -59,8 +59,8 @@ namespace Ralvidor.Hardware
 		private KillTimerCallBack CallBack;
 
 		/// <summary>
-		/// Starting again replaces the timer reference without stopping the previous one, which can
-		/// still fire.
+		/// Starting again replaces the timer reference; a previous timer that still fires is
+		/// disabled by KillTimerEvent and does nothing.
 		/// </summary>
 		internal void StartKillTimer(KillTimerCallBack CallBack, int Interval = StandardInterval)
 		{
@@ -78,6 +78,15 @@ namespace Ralvidor.Hardware
 		/// </summary>
 		private void KillTimerEvent(Object Obj, System.EventArgs Args)
 		{
+			System.Timers.Timer firing = Obj as System.Timers.Timer;
+			if (firing != killtimer)
+			{
+				if (firing != null)
+				{
+					firing.Enabled = false;
+				}
+				return;
+			}
 			if (killtimer != null)
 			{
 				killtimer.Enabled = false;
