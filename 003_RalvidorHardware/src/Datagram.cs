@@ -113,6 +113,7 @@ namespace Ralvidor.Hardware
                     // Reserved entries are skipped two bytes at a time, and the previous extractor
                     // is not used for them.
                     default:
+                        Extractor = null;
                         Data.Pop();
                         Data.Pop();
                         break;
