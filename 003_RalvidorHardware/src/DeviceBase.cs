@@ -1158,6 +1158,7 @@ namespace Ralvidor.Hardware
                 if (ActiveDeviceDescription == null)
                 {
                     SetError(HALErrorCode.DescriptionFail, null);
+                    Close(true);
                     return false;
                 }
 
@@ -1166,6 +1167,7 @@ namespace Ralvidor.Hardware
                 if (flasher == null)
                 {
                     SetError(HALErrorCode.ProtocolFail, ActiveDeviceDescription);
+                    Close(true);
                     return false;
                 }
 
@@ -1188,12 +1190,14 @@ namespace Ralvidor.Hardware
                             else
                             {
                                 ConvertError(HALError.CoreCode);
+                                Close(true);
                                 return false;
                             }
                         }
                         else
                         {
                             SetError(HALErrorCode.FWUpdate_Init_ParamStatusError, ActiveDeviceDescription);
+                            Close(true);
                             return false;
                         }
                     }
@@ -1202,6 +1206,7 @@ namespace Ralvidor.Hardware
                         // An identification failure here is reported with the power-on code,
                         // unlike FirmwareReset, which reports FWUpdate_Init_IdentifyError.
                         SetError(HALErrorCode.FWUpdate_Init_PowerOnError, ActiveDeviceDescription);
+                        Close(true);
                         return false;
                     }
 
@@ -1211,6 +1216,7 @@ namespace Ralvidor.Hardware
                 else
                 {
                     SetError(HALErrorCode.FWUpdate_Init_PowerOnError, ActiveDeviceDescription);
+                    Close(true);
                     return false;
                 }
             }
