@@ -42,15 +42,15 @@ namespace Ralvidor.Hardware
             this.DefaultAppearanceName = null;
         }
         /// <summary>
-        /// TryParse writes 0 on failure, so a non-numeric name such as "Fp1" yields index 0, not
-        /// -1, and the earlier -1 assignment is overwritten in every case.
+        /// A non-numeric name such as "Fp1" yields index -1, meaning no number.
         /// </summary>
         public ElectrodeAppearance(UID uid, string Name, string NumericName)
         {
             this.uid = uid;
             this.Name = Name;
             NumericIndex = -1;
-            int.TryParse(NumericName, out NumericIndex);
+            if (!int.TryParse(NumericName, out NumericIndex))
+                NumericIndex = -1;
             this.DefaultAppearanceName = null;
 
         }
