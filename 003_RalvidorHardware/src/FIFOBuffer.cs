@@ -46,8 +46,7 @@ namespace Ralvidor.Hardware
             long NewStop = ByteStop + BytesCount;
             // Reports false when the write wraps past the start position, meaning unread bytes
             // were overwritten. The data is still written and ByteStop still advances.
-            if (((NewStop / (Length)) > (ByteStart / (Length)))
-            && ((NewStop % (Length)) > (ByteStart % (Length))))
+            if ((NewStop - ByteStart) > Length)
             {
                 RebootSignal = true;
             }
