@@ -251,7 +251,7 @@ namespace Ralvidor.Hardware
                 if (vcounter == 1)
                 {
                     if (emitter.UID == UID.REF)
-                        emitter.ImpedanceResultValue = res - Afactor;
+                        emitter.ImpedanceResultValue = res - Aload;
                     else if (emitter.ImpedancePreliminaryValue != 9999)
                         emitter.ImpedanceResultValue = emitter.ImpedancePreliminaryValue - Afactor;
                 }
