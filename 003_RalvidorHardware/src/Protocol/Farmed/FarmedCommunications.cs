@@ -366,7 +366,14 @@ namespace Ralvidor.Hardware.Protocol.Farmed
             }
             total_sample_count = 0;
             sendBuffer[3] = Convert.ToByte('B');
-            WriteToPort(Encoding.UTF8.GetString(sendBuffer, 0, sendBuffer.Length));
+            try
+            {
+                // Binary write, since channel and gain bytes can go above 0x7F.
+                if (_serialPort.IsOpen) { _serialPort.Write(sendBuffer, 0, sendBuffer.Length); }
+            }
+            catch (Exception)
+            {
+            }
 
             return true;
         }
@@ -383,7 +390,14 @@ namespace Ralvidor.Hardware.Protocol.Farmed
             dataGathering_flag = false;
 
             sendBuffer[3] = Convert.ToByte('E');
-            WriteToPort(Encoding.UTF8.GetString(sendBuffer, 0, sendBuffer.Length));
+            try
+            {
+                // Binary write, since channel and gain bytes can go above 0x7F.
+                if (_serialPort.IsOpen) { _serialPort.Write(sendBuffer, 0, sendBuffer.Length); }
+            }
+            catch (Exception)
+            {
+            }
 
             Disconnect();
             return true;
