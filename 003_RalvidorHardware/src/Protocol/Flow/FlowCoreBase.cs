@@ -160,11 +160,11 @@ namespace Ralvidor.Hardware.Protocol.Flow
 		}
 
 		/// <summary>
-		/// Waits up to 500 ms for the ACK that carries the current command counter.
+		/// Waits up to 500 ms for the ACK that carries the counter of the last sent command.
 		/// </summary>
 		public bool WaitAckPacket(CmdID CommandID, ref byte[] answer)
 		{
-			return WaitAckPacket(CommandID, CommandCounter, 500, ref answer);
+			return WaitAckPacket(CommandID, (CommandCounter + 255) % 256, 500, ref answer);
 		}
 		/// <summary>
 		/// Any other packet, a NAK, a CRC mismatch or another counter is dropped while waiting. An
