@@ -63,13 +63,13 @@ namespace Ralvidor.Hardware.Protocol.MKS
 
 		/// <summary>
 		/// Data is always written, even over unread values. The method returns false when the new
-		/// Stop has lapped Start into a later cycle past Start's slot.
+		/// Stop is more than one full length ahead of Start.
 		/// </summary>
 		public bool Write(int[] data, int BytesCount)
 		{
 			bool res = false;
 			long n = Stop + BytesCount;
-			if ((n / FIFO.Length > Start / FIFO.Length) && (n % FIFO.Length > Start % FIFO.Length)) res = true;
+			if (n - Start > FIFO.Length) res = true;
 			for (int i = 0; i < BytesCount; i++)
 			{
 				int pos = (int)((Stop + i) % FIFO.Length);
