@@ -219,10 +219,9 @@ namespace Ralvidor.Hardware.Protocol.MKS
             [FieldOffset(20)]
             public Int32 YDisplayResolution;
             /// <summary>
-            /// UserMemorySize shares offset 20 with YDisplayResolution, so both fields read the
-            /// same four bytes.
+            /// UserMemorySize follows YDisplayResolution at offset 24, in its own four bytes.
             /// </summary>
-            [FieldOffset(20)]
+            [FieldOffset(24)]
             public Int32 UserMemorySize;
         }
 
