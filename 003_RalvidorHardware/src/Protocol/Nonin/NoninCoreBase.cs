@@ -185,7 +185,7 @@ namespace Ralvidor.Hardware.Protocol.Nonin
                                 if (DebugMode) Debug.WriteLine("NAK");
                                 fifo.ScanStart++;
                                 //special case of result BlueToothConnectionFailure for OpSetBluetoothTimeout operation answer
-                                if (startPos + 1 <= fifo.ScanStop && (fifo.GetBYTE(startPos + 1) == (byte)NoninConst.PacketType.ACK))
+                                if (startPos + 1 < fifo.ScanStop && (fifo.GetBYTE(startPos + 1) == (byte)NoninConst.PacketType.ACK))
                                 {
                                     fifo.ScanStart++;
                                     return new PacketOperationAnswer(NoninConst.PacketType.ACK);
@@ -199,8 +199,9 @@ namespace Ralvidor.Hardware.Protocol.Nonin
 
                                 NoninConst.PacketType PacketType = NoninConst.PacketType.OperationAnswer;
 
-                                // The byte after the header is read here before any length check,
-                                // so this read can come before the packet is fully buffered.
+                                // The opcode and length bytes are read only once both are buffered;
+                                // until then the scan stops and waits for more bytes.
+                                if (startPos + 3 > fifo.ScanStop) break;
                                 byte opCodeByte = fifo.GetBYTE(startPos + 1);
                                 if (NoninConst.OperationCodeValid(opCodeByte))
                                 {
