@@ -150,10 +150,11 @@ namespace Ralvidor.Hardware.Protocol
                     this.CheckBuffer[0] = 6;
                     bStatus = this.TestData();
                 }
-
-                // Overwrites what TestData returned, so a sync play that fails its check still
-                // reports success.
-                bStatus = true;
+                else
+                {
+                    // Without PlaySync the accepted play command alone counts as success.
+                    bStatus = true;
+                }
             }
             return bStatus;
         }
