@@ -398,12 +398,19 @@ namespace Ralvidor.Hardware.Protocol
             // Waits for one full read of 11 bytes before streaming starts; the bytes read are
             // thrown away.
             Int32 scanReq = 11, scanned;
+            Int32 sequenceBeginMark = Environment.TickCount;
 
-            // This loop has no timeout and never ends if the device never returns 11 bytes.
+            // This loop gives up after one second if the device never returns 11 bytes.
             do
             {
                 scanned = BmrReadData(buf, scanReq);
                 if (scanned == scanReq) break;
+                if (Environment.TickCount - sequenceBeginMark > 1000)
+                {
+                    // The module was started above, and a failed Start is not followed by Stop.
+                    DiscStopModule();
+                    return false;
+                }
             }
             while (true);
 
@@ -531,6 +538,8 @@ namespace Ralvidor.Hardware.Protocol
             if (HALError.CoreCode == HALCoreErrorCode.TickMiss)
             {
                 SkipTicks();
+                // The next tick starts a new marker sequence.
+                RequiredTickIndicator = 0;
                 // Setting this to 0 stops ticks decoded before the miss from being used.
                 data.DataBuffer.TicksReceived = 0;
             }
@@ -608,7 +617,11 @@ namespace Ralvidor.Hardware.Protocol
                                 RequiredTickIndicator += 32;
                                 if (RequiredTickIndicator == 0) RequiredTickIndicator = 32;
                             }
-                            else RequiredTickIndicator = b;
+                            else
+                            {
+                                RequiredTickIndicator = (Byte)(b + 32);
+                                if (RequiredTickIndicator == 0) RequiredTickIndicator = 32;
+                            }
                         }
                         else
                         {
