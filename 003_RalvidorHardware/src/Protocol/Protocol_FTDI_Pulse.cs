@@ -304,8 +304,8 @@ namespace Ralvidor.Hardware.Protocol
                 data.DataBuffer.DataOut[outputCounter] = heartbeatPerMinute;
 
                 int oxymetry = DataStorage.Oxymetry;
-                // Oxygen readings outside 20..99 are written as 0.
-                if (oxymetry < 20 || oxymetry > 99) oxymetry = 0;
+                // Oxygen readings outside 20..100 are written as 0.
+                if (oxymetry < 20 || oxymetry > 100) oxymetry = 0;
                 data.DataBuffer.DataOut[outputCounter + 1] = oxymetry;
                 data.DataBuffer.DataOut[outputCounter + 2] = 0;
 
