@@ -353,7 +353,7 @@ namespace Ralvidor.Hardware.Protocol
             HALError.AssignCoreCode(errCode);
 
 
-            return true;
+            return b;
         }
 
 
@@ -370,9 +370,13 @@ namespace Ralvidor.Hardware.Protocol
 
             HALCoreErrorCode errCode = HALCoreErrorCode.OK;
 
-            var ec = bleDevice.ErrorState;
+            var ec = bleDevice != null ? bleDevice.ErrorState : default(DeviceErrorState);
 
-            if (BLECommon.IsConnectionError(bleDevice.ErrorState))
+            if (bleDevice == null)
+            {
+                errCode = HALCoreErrorCode.OK;
+            }
+            else if (BLECommon.IsConnectionError(bleDevice.ErrorState))
             {
                 errCode = HALCoreErrorCode.CloseFail;
             }
