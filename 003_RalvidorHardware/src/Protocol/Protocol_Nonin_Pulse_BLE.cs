@@ -140,7 +140,13 @@ namespace Ralvidor.Hardware.Protocol
             {
                 // ScanDispose runs in finally, so the scanner is released even when discovery
                 // throws.
-                scanner.ScanDispose();
+                if (scanner != null)
+                    scanner.ScanDispose();
+            }
+            if (scanner == null)
+            {
+                HALError.AssignCoreCode(HALCoreErrorCode.AdapterFail);
+                return false;
             }
             // ErrorState is read after ScanDispose, so a scan that is still active after the
             // timeout ends up in the failure branch as EnumerateFail.
