@@ -368,7 +368,7 @@ internal class Protocol_Nonin_Pulse_BLE2 : Protocol_Base, IConnectable, IDiscrim
 
             HALError.AssignCoreCode(coreErrorCode);
 
-            return true;
+            return coreErrorCode == HALCoreErrorCode.OK;
         }
 
         bool IConnectable.Close(bool ShutDown)
@@ -379,12 +379,12 @@ internal class Protocol_Nonin_Pulse_BLE2 : Protocol_Base, IConnectable, IDiscrim
             }
             HALCoreErrorCode coreErrorCode = HALCoreErrorCode.OK;
 
-            if (IsConnectionError(bleDevice.ErrorState))
+            if (bleDevice != null && IsConnectionError(bleDevice.ErrorState))
             {
                 coreErrorCode = HALCoreErrorCode.CloseFail;
 
             }
-            else
+            else if (bleDevice != null)
             {
                 MessageBox.Show("unknown ERROR " + bleDevice.ErrorState.ToString());
                 coreErrorCode = HALCoreErrorCode.CloseFail;
@@ -580,7 +580,7 @@ internal class Protocol_Nonin_Pulse_BLE2 : Protocol_Base, IConnectable, IDiscrim
 
 
                             short r = 0;
-                            if ((t0 + PlesmDelayTicks_) % StreamBufferLength >= 0)
+                            if (plesmLength > 0 && (t0 + PlesmDelayTicks_) % StreamBufferLength >= 0)
                             {
                                 r = pplesm.pdata[0];
                             }
