@@ -213,9 +213,9 @@ namespace Ralvidor.Hardware.Protocol
             Resource_MultiChannel resource = Description.Resource as Resource_MultiChannel;
             bool NeedIdentify = true;
             // Re-identification is skipped only for a brief check on a restored core that already
-            // has a known model version. On this path, resource is dereferenced before Core is
-            // null-checked.
-            if (!Detailed && Core.Restored && resource.Version != 0)
+            // has a known model version. Without an attached core, identification is attempted
+            // and fails.
+            if (!Detailed && Core != null && Core.Restored && resource.Version != 0)
                 NeedIdentify = false;
 
             if (NeedIdentify)
@@ -987,8 +987,9 @@ namespace Ralvidor.Hardware.Protocol
                 // Only positive entries from the start of the array are averaged, and the loop
                 // stops at the first entry that is zero or negative. The result is that average
                 // plus 10 ticks, so entries 40, 42, 44 give 52. If the first entry is not
-                // positive, count stays 0 and the floating-point division does not produce a
-                // usable delay.
+                // positive, count stays 0 and only the 10-tick margin is returned.
+                if (count == 0)
+                    return 10;
                 return (int)(sum / count + 10.0);
             }
         }
