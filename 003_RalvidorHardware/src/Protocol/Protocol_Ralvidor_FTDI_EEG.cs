@@ -879,6 +879,7 @@ namespace Ralvidor.Hardware.Protocol
 
                     for (int i = 0; i < SizeToFix; i++)
                         r.DataBuffer.DataIn[i] = b[i + TStartIndex];
+                    TickTransfer = (uint)SizeToFix;
 
                     if (SizeToFix != NeededBytes)
                     {
