@@ -437,7 +437,7 @@ namespace Ralvidor.Hardware.Protocol
 					bufArray);
 
 			var Sent = tmp != -1;
-			var Result = true;
+			var Result = false;
 			if (Sent)
 			{
 				byte[] retBuffer = null;
