@@ -88,10 +88,10 @@ namespace Ralvidor.Hardware.Protocol
                 AvailableForRead = 0;
                 if (ftdi.GetRxBytesAvailable(ref AvailableForRead) != FTDI.FT_STATUS.FT_OK)
                 {
-                    // A failed status query is recorded as GetRxFail, yet the method still reports
-                    // success; only the timeout path returns false.
+                    // A failed status query is recorded as GetRxFail and the method reports
+                    // failure.
                     HALError.AssignCoreCode(HALCoreErrorCode.GetRxFail);
-                    return true;
+                    return false;
                 }
                 // Any received byte counts as the device answering; the bytes are not examined
                 // here and stay in the queue for Scan.
