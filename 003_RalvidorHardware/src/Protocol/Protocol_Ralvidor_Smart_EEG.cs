@@ -217,7 +217,7 @@ namespace Ralvidor.Hardware.Protocol
                 return false;
 
             // Imp allocation
-            if (Resource.IsImpedanceAlternateProbingSupported && (Resource.FirmwareVersionMajor >= 4 && Resource.FirmwareVersionMinor >= 24))
+            if (Resource.IsImpedanceAlternateProbingSupported && (Resource.FirmwareVersionMajor > 4 || (Resource.FirmwareVersionMajor == 4 && Resource.FirmwareVersionMinor >= 24)))
                 SetupImpedanceProbingMode();
 
             return true;
@@ -329,8 +329,8 @@ namespace Ralvidor.Hardware.Protocol
             //send
             C.Purge();
             // The loop waits until the device confirms BlockReceived or Ready, fails on any other
-            // confirm, and gives up after about 3 s. A failed write records FW_WriteFail but still
-            // returns true.
+            // confirm, and gives up after about 3 s. A failed write records FW_WriteFail and
+            // returns false.
             if (C.Write((byte[])B, Count))
             {
                 System.Diagnostics.Stopwatch S = new System.Diagnostics.Stopwatch();
@@ -354,7 +354,10 @@ namespace Ralvidor.Hardware.Protocol
                 }
             }
             else
+            {
                 HALError.AssignCoreCode(HALCoreErrorCode.FW_WriteFail);
+                return false;
+            }
             return true;
         }
 
