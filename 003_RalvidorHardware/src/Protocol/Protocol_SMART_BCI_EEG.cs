@@ -858,7 +858,7 @@ namespace Ralvidor.Hardware.Protocol
                         {
                             //start
                             SmartStartHeader StartHeader = new SmartStartHeader();
-                            StartHeader.HeaderDateTime = DateTime.Now;
+                            StartHeader.HeaderDateTime = HeaderDateTime_;
                             if (RecordSecondsTimeOut == -1 /*Enless record*/)
                             {
                                 // -1 means a record with no end, which is sent as 0xFFFFFFFE. Any
