@@ -568,11 +568,13 @@ namespace Ralvidor.Hardware.Protocol
 				}
 				else
 				{
-					// A single 500 ms read with no confirmation already ends the wait as a
-					// failure, so the 3000 ms check only applies after a confirmation for some
-					// other command.
-					HALError.AssignCoreCode(HALCoreErrorCode.FW_CommandFail);
-					return false;
+					// A 500 ms read with no confirmation keeps the wait going until the
+					// 3000 ms limit is passed.
+					if (stopWatch.ElapsedMilliseconds > 0xBB8)
+					{
+						HALError.AssignCoreCode(HALCoreErrorCode.FW_CommandFail);
+						return false;
+					}
 				}
 				if (stopWatch.ElapsedMilliseconds > 0xBB8)
 				{
