@@ -232,11 +232,8 @@ namespace Ralvidor.Hardware.Protocol
 				return false;
 			}
 
-			// выключатся будем, если включено
-			currentStimAuxType = Settings.StimAuxType;
-
 			// проверить на наличие нужного устройства в составе
-			HardwareClassID hid = StimulationSettings.StimAuxTypeToHardwareClass(currentStimAuxType);
+			HardwareClassID hid = StimulationSettings.StimAuxTypeToHardwareClass(Settings.StimAuxType);
 
 			var abnormal = false;
 			// A missing aux device blocks turning on, but a turn-off request still runs as a
@@ -271,6 +268,8 @@ namespace Ralvidor.Hardware.Protocol
 			{
 				ret = true;
 			}
+
+			currentStimAuxType = Settings.StimAuxType;
 
 			// запуск
 			SmartCoreBase SmartCore = Core as SmartCoreBase;
@@ -329,9 +328,6 @@ namespace Ralvidor.Hardware.Protocol
 								ret = true;
 							}
 						}
-
-						b_ensure = true;
-						ret = true;
 					}
 
 					if (b_ensure)
