@@ -201,6 +201,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
 
 			_ptrRead = 0;
 			_ptrWrite = 0;
+			_bytesBalance2 = 0;
 			_bufRaw = new byte[c_lenRawBuf];
 			_header = new byte[PACKET_HEADER_LEN];
 		}
@@ -219,7 +220,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
 		{
 			lock (objLock)
 			{
-				if (_ptrRead == _ptrWrite) return true;
+				if (_ptrRead == _ptrWrite && _bytesBalance2 <= 0) return false;
 				_ptrRead = (uint)(_ptrRead + n) & c_lenRawBufMask;
 				_bytesBalance2 -= n;
 				return !(_ptrRead == _ptrWrite);
@@ -315,7 +316,7 @@ namespace Ralvidor.Hardware.Protocol.Smart
 			{
 				receivebuffer[i++] = _bufRaw[_ptrRead];
 				result++;
-			} while (IncrementReadPtr(1));
+			} while (IncrementReadPtr(1) && i < TargetByteCount);
 
 			if (TransferToFIFO && result > 0)
 			{
