@@ -23,6 +23,7 @@ namespace Ralvidor.Hardware
 	{
 		HttpChannel clientremotechannel = null;
 		RemoteProtocolController Controller = null;
+		bool bPowerUpReported = false;
 		public Protocol_Remote(DeviceDescription Description) : base(Description)
 		{
 			// Only a multichannel resource gets the larger buffer and the 1000 intervals; the
@@ -76,9 +77,13 @@ namespace Ralvidor.Hardware
 		}
 		bool IPowerable.PowerUp()
 		{
-			// Powering up is not supported remotely: a message box is shown and true is still
+			// Powering up is not supported remotely: a message box is shown once and true is still
 			// returned.
-			MessageBox.Show("FATAL ERROR: Remote trying to Power up");
+			if(!bPowerUpReported)
+			{
+				bPowerUpReported = true;
+				MessageBox.Show("FATAL ERROR: Remote trying to Power up");
+			}
 			return true;
 		}
 		bool IDiscriminable.Identify(DeviceDescription Description)
