@@ -248,14 +248,13 @@ namespace Ralvidor.Hardware
                         x.ImpedancePreliminaryValue = ValueToImpedance(x.UID, x.AmplitudeValue);
 
                         if (x.UID == UID.ReferentCommon)
-                            referent = x.ImpedancePreliminaryValue;
+                            referent = x.ImpedancePreliminaryValue > 1000 ? 9999 : x.ImpedancePreliminaryValue;
                     }
 
                 foreach (EmitterDescription x in Resource.EmitterFactory)
                     if (x.HardwareIndex >= 0 && x.UID != UID.ReferentLeftEar && x.UID != UID.ReferentRightEar)
                     {
-                        // The clamp runs after referent was captured in the first pass, so a
-                        // referent above 1000 is subtracted unclamped from the other channels.
+                        // The referent was clamped the same way when captured in the first pass.
                         if (x.ImpedancePreliminaryValue > 1000)
                             x.ImpedancePreliminaryValue = 9999;
 
