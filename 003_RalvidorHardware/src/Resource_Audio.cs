@@ -104,7 +104,7 @@ namespace Ralvidor.Hardware
             {
                 // Only the sixth entry of the catalogue (Windows multimedia) counts as a real
                 // device, so reordering the list built in Reset changes this result.
-                return this.VersionResourceIndex == 4;
+                return this.VersionResourceIndex == 5;
             }
         }
     }
