@@ -52,6 +52,7 @@ namespace Ralvidor.ERP
 
                     while (Play)
                     {
+                        lock (sounds_to_Play_new)
                         if (sounds_to_Play_new.Any())
                         {
                             //get current sound to play froim queue
@@ -144,7 +145,7 @@ namespace Ralvidor.ERP
 
         internal void AddSounds(IEnumerable<SoundTuple> sounds)
         {
-            sounds_to_Play_new.AddRange(sounds);
+            lock (sounds_to_Play_new) sounds_to_Play_new.AddRange(sounds);
             resetEvent.Set();
         }
 
