@@ -112,6 +112,11 @@ namespace Ralvidor.ERP
                 // In separate-PC mode this does not return until the remote side reports the test
                 // as loaded.
                 var serviceHost = this.StartService();
+                if (serviceHost == null)
+                {
+                    Application.Exit();
+                    return;
+                }
 
                 if (this.DebugEnabled)
                 {
