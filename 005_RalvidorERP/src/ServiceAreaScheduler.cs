@@ -49,7 +49,8 @@ namespace Ralvidor.ERP
 		/// <returns>true - рисовать, false - не надо</returns>
 		public bool MustDrawServiceAreaOrNot()
 		{
-			// Read without the lock; the flag is never reset to false here once set.
+			// Read without the lock; UpdateFlagsControlingServiceAreaDrawing clears the flag once
+			// the drawing duration has passed.
 			return drawServiceArea;
 		}
 
@@ -101,6 +102,10 @@ namespace Ralvidor.ERP
 				{
 					isAlreadyDrawServiceArea = true;
 					drawServiceAreaStartTime = gameTime.TotalGameTime;
+				}
+				else if ( gameTime.TotalGameTime - drawServiceAreaStartTime > drawingServiceAreaDuration )
+				{
+					drawServiceArea = false;
 				}
 			}
 		}
