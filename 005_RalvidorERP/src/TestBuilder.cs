@@ -444,7 +444,7 @@ namespace Ralvidor.ERP
                 else if (soundDescription.Length.TotalMilliseconds - exposition < 0)
                 {
                     
-                    WriteEmpty(writer, exposition - soundDescription.Length.TotalMilliseconds, writer.WaveFormat);
+                    IOFile.WriteAllBytes(tmpPath, soundDescription.ResultWavStream.ToArray());
                 }
                 else
                     IOFile.WriteAllBytes(tmpPath, soundDescription.ResultWavStream.ToArray());
@@ -466,6 +466,7 @@ namespace Ralvidor.ERP
             {
                 if (waveFileWriter != null)
                     waveFileWriter.Dispose();
+                throw;
             }
             finally
             {
@@ -479,8 +480,9 @@ namespace Ralvidor.ERP
                 return;
             double averageBytesPerMS = waveFormat.AverageBytesPerSecond / 1000.0;
             // Rounding up means a gap always gets at least the requested time. At 352800 B/s, 1 ms
-            // gives 352.8, rounded up to 353 bytes.
+            // gives 352.8, rounded up to 353 bytes and then to 360, a whole number of frames.
             int byteLen = (int)Math.Ceiling(averageBytesPerMS * silenceTime);
+            byteLen = ((byteLen + waveFormat.BlockAlign - 1) / waveFormat.BlockAlign) * waveFormat.BlockAlign;
 
             byte[] buffer = new byte[byteLen];
             // The buffer is all zeros, and zero is silence for 16-bit PCM.
