@@ -27,7 +27,7 @@ namespace Ralvidor.Hardware
                 case 0xE1: // PARAM_SPO2_VAL
                     {
                         //Autocorrection...
-                        if (B < 20 || B > 99) { B = 0; }
+                        if (B < 20 || B > 100) { B = 0; }
                         DataStorage.Oxymetry = B;
                     }
                     break;
