@@ -39,6 +39,10 @@ namespace CommonData.Tests
 			Assert.Equal(F2(3) + " √" + uV, UnitFactorConvert.ShowValue(3, MeasureUnits.Amper));
 			Assert.Equal(F2(3), UnitFactorConvert.ShowValue(3, ShowUnits: false));
 			Assert.Equal(7, UnitFactorConvert.GetStandardUnitFactorIndex(2e6, MeasureUnits.ohms));
+			// A prefix step of V² is a factor of a million: 2500 µV² stays in µV², and forced to
+			// milli, 2.5e6 µV² is 2.5 mV².
+			Assert.Equal(F2(2500) + " " + CommonStrings.Micro + CommonStrings.Volt_sqr, UnitFactorConvert.ShowValue(2500, MeasureUnits.Volts_squared));
+			Assert.Equal(F2(2.5) + " " + CommonStrings.Milli + CommonStrings.Volt_sqr, UnitFactorConvert.ShowValue(2.5e6, MeasureUnits.Volts_squared, 6));
 
 			Assert.Equal(CommonStrings.Milli + CommonStrings.Sec, UnitFactorConvert.FormatUnitsForTableHeAder(MeasureUnits.seconds));
 			Assert.Equal("√" + uV, UnitFactorConvert.FormatUnitsForTableHeAder(MeasureUnits.Amper));

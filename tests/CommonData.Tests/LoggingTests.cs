@@ -63,6 +63,10 @@ namespace CommonData.Tests
 			try
 			{
 				CaptureConsole(() => Assert.False(Logger.Write(new Exception("never thrown"), EnumLoggerType.Output)));
+				// A failed file record leaves the file free for the next one.
+				Assert.False(Logger.Write(new Exception("never thrown"), EnumLoggerType.LogFile));
+				Assert.True(Logger.Write("after", EnumLoggerType.LogFile));
+				Assert.Contains("Text: after", File.ReadAllText(file));
 			}
 			finally
 			{

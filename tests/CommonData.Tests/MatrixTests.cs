@@ -86,5 +86,13 @@ namespace CommonData.Tests
 			File.Delete(file);
 			Assert.Equal(m.data, back.data);
 		}
+
+		[Fact]
+		public void Normalize_ScalesEachColumnOfANonSquareMatrix()
+		{
+			// Columns (3,4), (0,0) and (1,0): the zero column stays zero.
+			Near(new double[] { 0.6, 0, 1, 0.8, 0, 0 }, new MD(2, 3, new double[] { 3, 0, 1, 4, 0, 0 }).Normalize().data);
+			Near(new double[] { 0.6, 0, 1, 0.8, 0, 0 }, new MF(2, 3, new float[] { 3, 0, 1, 4, 0, 0 }).Normalize().data);
+		}
 	}
 }

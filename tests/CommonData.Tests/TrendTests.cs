@@ -174,6 +174,8 @@ namespace CommonData.Tests
 			ElectrodeGroup stored = electrodes.AddNew(red);
 			red.GlyphLetter = "X";
 			Assert.Equal("R", stored.GlyphLetter);
+			red.GlyphColor.Set(Color.Blue);
+			Assert.Equal(Color.Red.ToArgb(), stored.GlyphColor.ToColor().ToArgb());
 			var copy = new ElectrodeGroup(stored);
 			Assert.Equal(new object[] { 0x120, "R", stored.LineColor.ToUint() }, new object[] { copy.ID, copy.GlyphLetter, copy.LineColor.ToUint() });
 			Assert.Equal("?", electrodes.GetExistingGroup(0x340, true, -1).BaseName);
@@ -186,6 +188,11 @@ namespace CommonData.Tests
 			Assert.Equal(20, pool.Count);
 			Assert.Equal(new[] { "g3", "g22", "g21" }, pool.Take(3).Select(g => g.BaseName).ToArray());
 			Assert.DoesNotContain(pool, g => g.BaseName == "g2");
+			// The same document group added twice is pooled once.
+			var twice = new ElectrodeGroup(0x230, "B", Color.Blue) { BaseName = "twice" };
+			electrodes.AddToDepository(twice);
+			electrodes.AddToDepository(twice);
+			Assert.Single(electrodes.GroupDepoLink.Groups, g => g.BaseName == "twice");
 
 			var leads = new LeadGroupManager(true);
 			LeadGroup master = leads.GetMasterGroup();
@@ -205,6 +212,15 @@ namespace CommonData.Tests
 			leads.UpdateGroup(11, other);
 			Assert.True(leads.GetGroup(11, false).Inverted);
 			Assert.True(GroupCommon.IsIndividual(leads.GenerateIndividualID()));
+		}
+
+		[Fact]
+		public void AmpChaseChannel_DefaultsKeepTheChannelLimitsOf200()
+		{
+			var channel = new Ralvidor.CommonData.Trends.AmpChaseChannelParameters(UID.C3, UID.UID_NONE);
+			channel.SetDefaults();
+			Assert.Equal(200, channel.TrackParList.Single().UpperMax);
+			Assert.Equal(200, channel.TrackParList.Single().LowerMax);
 		}
 
 		[Fact]

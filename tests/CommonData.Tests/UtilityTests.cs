@@ -94,6 +94,13 @@ namespace CommonData.Tests
 			initialised.Init(TimeSpan.FromMilliseconds(50), later.Set);
 			initialised.Start();
 			Assert.True(later.Wait(5000));
+
+			// A Stop with nothing pending does not cancel the next run.
+			var idle = new EventRiser();
+			idle.Stop();
+			var next = new ManualResetEventSlim();
+			idle.Start(TimeSpan.FromMilliseconds(50), next.Set);
+			Assert.True(next.Wait(5000));
 		}
 
 		[Fact]
@@ -112,6 +119,16 @@ namespace CommonData.Tests
 			// A Stop right after Start ends the worker before it has run.
 			for (int i = 0; i < 10; i++)
 				Assert.True(System.Threading.Tasks.Task.Run(() => { queue.Start(); queue.Stop(); }).Wait(5000));
+		}
+
+		[Fact]
+		public void ScenarioProgram_NextEntry_IsNullPastTheLastEntry()
+		{
+			var program = new ScenarioProgram();
+			program.Entries.Add(new ScenarioProgramEntry { Name = "open" });
+			program.Entries.Add(new ScenarioProgramEntry { Name = "closed" });
+			Assert.Equal("closed", program.NextEntry().Name);
+			Assert.Null(program.NextEntry());
 		}
 	}
 }

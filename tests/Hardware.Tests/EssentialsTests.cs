@@ -280,5 +280,28 @@ namespace Hardware.Tests
 			new DCElementArray(arr.GetOutData(), 4).UpdateOutData(bat.ArrangeIndex, bat.GetHighPartData() | bat.GetLowPartData());
 			Assert.Equal((1u << 24) | InfoChannelElementArrayOutData.ActiveFlag | InfoChannelElementArrayOutData.ChargingFlag | 80u, arr.GetOutData(1));
 		}
+
+		// A pulse datagram of the given body: header type 1, number 0, and its flag byte last, so
+		// that it is popped first.
+		static Ralvidor.Hardware.Datagram PulseDatagram(params byte[] body)
+		{
+			var s = new Stack<byte>();
+			foreach (byte b in body.Concat(new byte[] { 0, 0, (byte)body.Length, 0, 1, (byte)-(1 + body.Length) }))
+				s.Push(b);
+			return new Ralvidor.Hardware.Datagram(s);
+		}
+
+		[Fact]
+		public void PulseDatagram_SkipsReservedEntries_AndKeepsFullSaturation()
+		{
+			var cache = new Ralvidor.Hardware.FTDI_Pulse_DataCache();
+			// A trend entry, then a reserved one, which the trend extractor must not read.
+			Ralvidor.Hardware.Datagram d = PulseDatagram(0xD0, 1, 2, 3, 4, 0xF0, 0x00);
+			Assert.True(d.isValid);
+			d.Extract(cache);
+			// PARAM_SPO2_VAL of 100 %.
+			PulseDatagram(0xE1, 100).Extract(cache);
+			Assert.Equal((byte)100, cache.Oxymetry);
+		}
 	}
 }

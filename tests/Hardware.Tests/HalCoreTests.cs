@@ -240,5 +240,60 @@ namespace Hardware.Tests
 			Assert.Equal(2f, read.GetCalEntry(UID.FP1).Gain);
 			Assert.Equal(Ralvidor.Calibration.AcquiredState.LoadedFromFile, read.Parameters.State);
 		}
+
+		[Fact]
+		public void PnpPortList_CdcPortDoesNotTurnALaterFarmedPortIntoACap()
+		{
+			var ports = new List<Ralvidor.Hardware.Common.PNPEnumerator.PNPPort>
+			{
+				new Ralvidor.Hardware.Common.PNPEnumerator.PNPPort { VIDPID = "VID_1FC9&PID_0094", PortName = "COM3" },
+				new Ralvidor.Hardware.Common.PNPEnumerator.PNPPort { VIDPID = "VID_0483&PID_5740", PortName = "COM4" },
+			};
+			var l = Ralvidor.Hardware.Common.PNPEnumerator.PortListToDevicedescriptionList(ports, ProtocolClassID.EEG, ProtocolMode.Hybrid);
+			Assert.Equal(new[] { HardwareClassID.DEVICE_EEG_CAP, HardwareClassID.DEVICE_EEG_ELECTRODE }, l.Select(d => d.HardwareClass).ToArray());
+			Assert.Equal(new[] { ProtocolMode.USB_SERIAL_NOWAIT, ProtocolMode.Hybrid }, l.Select(d => d.ProtocolMode).ToArray());
+		}
+
+		[Fact]
+		public void FifoBuffer_SecondFullWriteWithoutReading_ReportsTheOverwrite()
+		{
+			var fifo = new FIFOBuffer(16);
+			// Exactly full loses nothing; a second full lap overwrites all 16 unread bytes.
+			Assert.True(fifo.Write(new byte[16], 16));
+			Assert.False(fifo.Write(new byte[16], 16));
+		}
+
+		[Fact]
+		public void StockedCore_RestartedKillTimer_KillsOnceAtTheNewTime()
+		{
+			int kills = 0;
+			var stocked = new StockedCoreObject(null);
+			stocked.StartKillTimer(o => System.Threading.Interlocked.Increment(ref kills), 100);
+			stocked.StartKillTimer(o => System.Threading.Interlocked.Increment(ref kills), 1500);
+			System.Threading.Thread.Sleep(600);
+			Assert.Equal(0, kills);
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => kills == 1, 5000));
+			stocked.PreventKillTimer();
+		}
+
+		class AmplitudeIsImpedance : ImpedanceModelBase
+		{
+			public AmplitudeIsImpedance() : base(0, 0) { }
+			public override double ValueToImpedance(UID uid, double XValue) { return XValue; }
+		}
+
+		[Fact]
+		public void Impedance_ReferentAboveTheCap_IsNotSubtractedFromTheOtherChannels()
+		{
+			var r = new Resource_EEG();
+			r.EmitterFactory.ClearEmitters();
+			var rf = new EmitterDescription(UID.ReferentCommon) { HardwareIndex = 0, AmplitudeValue = 5000 };
+			var fp1 = new EmitterDescription(UID.FP1) { HardwareIndex = 1, AmplitudeValue = 20 };
+			r.EmitterFactory.Add(rf);
+			r.EmitterFactory.Add(fp1);
+			new AmplitudeIsImpedance().AmplitudesToImpedances(r);
+			Assert.Equal(9999, rf.ImpedanceResultValue);
+			Assert.Equal(20, fp1.ImpedanceResultValue);
+		}
 	}
 }

@@ -27,5 +27,15 @@ namespace Hardware.Tests
 			Assert.Empty(list);
 			Assert.Equal(expected, device.HALError.Code);
 		}
+
+		[Fact]
+		public void MksEmgBle_OpenWithNoAdapterFails_AndCloseWithoutOpenSucceeds()
+		{
+			var d = new DeviceDescription(HardwareClassID.Signal_BLE, ProtocolClassID.MKS_EMG16, Ralvidor.Essentials.ProtocolMode.EEG) { Address = "123456789" };
+			Assert.False(((IConnectable)new Ralvidor.Hardware.Protocol.Protocol_MKS_EMG_BLE(d)).Open());
+
+			var unopened = new DeviceDescription(HardwareClassID.Signal_BLE, ProtocolClassID.MKS_EMG16, Ralvidor.Essentials.ProtocolMode.EEG);
+			Assert.True(((IConnectable)new Ralvidor.Hardware.Protocol.Protocol_MKS_EMG_BLE(unopened)).Close(false));
+		}
 	}
 }

@@ -166,6 +166,28 @@ namespace bemitsar.Tests
 		}
 
 		[Fact]
+		public void ImpedanceMode_ReadBeforeChannelCount_ConvertsEveryChannel()
+		{
+			var b = new BERalvidor();
+			Assert.Null(b.open());
+			try
+			{
+				Assert.Null(b.start(BERalvidor.EARS_JOINED, 0, 1, 50));
+				// The first read comes before getChannelCount, while the count is still zero.
+				Assert.True(ReadBlock(b) > 0);
+				b.getData();
+				int channels = b.getChannelCount();
+				int ticks = ReadBlock(b);
+				Assert.True(ticks > 0);
+				Assert.All(b.getData().Take(ticks * channels), v => Assert.InRange(v, 0, 32767));
+			}
+			finally
+			{
+				b.close();
+			}
+		}
+
+		[Fact]
 		public void ChannelInfo_NotchAndStopStartAgain_ThenClose()
 		{
 			var b = new BERalvidor();
