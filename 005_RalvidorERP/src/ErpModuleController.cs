@@ -305,7 +305,7 @@ namespace Ralvidor.ERP
 
                 // Polls every 100 ms with no time limit; startup stays here until TestLoaded
                 // becomes true.
-                WaitTastLoaded(this.ManagerService);
+                WaitTestLoaded(this.ManagerService);
             }
             else
             {
@@ -315,7 +315,7 @@ namespace Ralvidor.ERP
             return serviceHost;
         }
 
-        private void WaitTastLoaded(ManagerService managerService)
+        private void WaitTestLoaded(ManagerService managerService)
         {
             while (!managerService.TestLoaded)
             {
