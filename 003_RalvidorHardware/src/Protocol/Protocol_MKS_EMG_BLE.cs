@@ -328,8 +328,6 @@ namespace Ralvidor.Hardware.Protocol
             }
             else if (!b)
             {
-                var ec = bleDevice.ErrorState;
-
                 if (bleDevice.ErrorState == DeviceErrorState.Open_NativeFail)
                 {
                     errCode = HALCoreErrorCode.AdapterFail;
@@ -369,8 +367,6 @@ namespace Ralvidor.Hardware.Protocol
 
 
             HALCoreErrorCode errCode = HALCoreErrorCode.OK;
-
-            var ec = bleDevice != null ? bleDevice.ErrorState : default(DeviceErrorState);
 
             if (bleDevice == null)
             {
