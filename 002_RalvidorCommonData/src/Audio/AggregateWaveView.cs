@@ -121,35 +121,35 @@ namespace Ralvidor.CommonData.Audio
                         int block_count = 2;
                         for (int block = 0; block < block_count; block++)
                         {
-                            int bl2 = block;
+                            int channel = block;
 
                             // TopChannel 1 swaps which channel is read for each pass.
                             if (TopChannel == 1)
                             {
                                 if (block == 0)
                                 {
-                                    bl2 = 1; //right channel on top
+                                    channel = 1; //right channel on top
                                 }
                                 else
                                 {
-                                    bl2 = 0;
+                                    channel = 0;
                                 }
                             }
 
-                            if (bl2 == 0 && !DrawLeftEnabled) continue;
-                            if (bl2 == 1 && !DrawRightEnabled) continue;
+                            if (channel == 0 && !DrawLeftEnabled) continue;
+                            if (channel == 1 && !DrawRightEnabled) continue;
 
                             // shift_down chooses the byte offset of the channel inside a frame: 0
                             // for left, 2 for right.
-                            var shift_down = bl2;
+                            var shift_down = channel;
 
                             if (Reversed) //Reverse Right and Left Channels
                             {
                                 if (block_count == 2)
-                                    shift_down = 1 - bl2;
+                                    shift_down = 1 - channel;
                             }
 
-                            using (var pen = new Pen(bl2 == 1 ? BottomColor : TopColor))
+                            using (var pen = new Pen(channel == 1 ? BottomColor : TopColor))
                             {
                                 if (x_factor > 0.5)
                                 {
