@@ -89,11 +89,9 @@ namespace Ralvidor.Hardware.Protocol.Farmed
                 return false;
             }
 
-            // Frames are sent as text through UTF8; bytes 0x80 and above would become multi-byte
-            // sequences. This frame stays in ASCII.
             byte[] tempSendBuffer = GetDefaultSendBuffer();
             tempSendBuffer[3] = Convert.ToByte('R');
-            WriteToPort(Encoding.UTF8.GetString(tempSendBuffer, 0, tempSendBuffer.Length));
+            WriteToPort(tempSendBuffer);
             // Gives the device time to take the command before the port closes.
             Thread.Sleep(100);
 
@@ -167,7 +165,7 @@ namespace Ralvidor.Hardware.Protocol.Farmed
 
             byte[] tempSendBuffer = GetDefaultSendBuffer();
             tempSendBuffer[3] = Convert.ToByte('s');
-            WriteToPort(Encoding.UTF8.GetString(tempSendBuffer, 0, tempSendBuffer.Length));
+            WriteToPort(tempSendBuffer);
 
             bool result = false;
             int _size = 32;
@@ -280,8 +278,8 @@ namespace Ralvidor.Hardware.Protocol.Farmed
             //============================================================================================
             if (_serialPort.IsOpen)
             {
-                // The binary Write is used here because gain bytes can go above 0x7F, which the
-                // UTF8 text path would change.
+                // The binary Write is used here because gain bytes can go above 0x7F, which a
+                // text write would change.
                 _serialPort.Write(sendBuffer, 0, sendBuffer.Length);
             }
 
@@ -366,14 +364,7 @@ namespace Ralvidor.Hardware.Protocol.Farmed
             }
             total_sample_count = 0;
             sendBuffer[3] = Convert.ToByte('B');
-            try
-            {
-                // Binary write, since channel and gain bytes can go above 0x7F.
-                if (_serialPort.IsOpen) { _serialPort.Write(sendBuffer, 0, sendBuffer.Length); }
-            }
-            catch (Exception)
-            {
-            }
+            WriteToPort(sendBuffer);
 
             return true;
         }
@@ -390,14 +381,7 @@ namespace Ralvidor.Hardware.Protocol.Farmed
             dataGathering_flag = false;
 
             sendBuffer[3] = Convert.ToByte('E');
-            try
-            {
-                // Binary write, since channel and gain bytes can go above 0x7F.
-                if (_serialPort.IsOpen) { _serialPort.Write(sendBuffer, 0, sendBuffer.Length); }
-            }
-            catch (Exception)
-            {
-            }
+            WriteToPort(sendBuffer);
 
             Disconnect();
             return true;
@@ -496,16 +480,17 @@ namespace Ralvidor.Hardware.Protocol.Farmed
         }
 
         /// <summary>
-        /// Returns false without writing when the port is closed; exceptions are swallowed.
+        /// Writes the frame as bytes, since channel and gain bytes can go above 0x7F. Returns false
+        /// without writing when the port is closed; exceptions are swallowed.
         /// </summary>
-        private bool WriteToPort(string Text)
+        private bool WriteToPort(byte[] Buffer)
         {
             bool ok = false;
             try
             {
                 if (_serialPort.IsOpen)
                 {
-                    _serialPort.Write(Text);
+                    _serialPort.Write(Buffer, 0, Buffer.Length);
                     ok = true;
                 }
             }
