@@ -437,15 +437,10 @@ namespace Ralvidor.ERP
          
             try
             {
-                // A sound longer than the exposition is cut to the exposition length. An equal
-                // length copies the whole stream.
+                // A sound longer than the exposition is cut to the exposition length. A shorter or
+                // equal one copies the whole stream.
                 if (soundDescription.Length.TotalMilliseconds - exposition>0)
                     WavFileUtils.TrimWavFile(soundDescription.ResultWavStream, tmpPath, TimeSpan.Zero, TimeSpan.FromMilliseconds(exposition));
-                else if (soundDescription.Length.TotalMilliseconds - exposition < 0)
-                {
-                    
-                    IOFile.WriteAllBytes(tmpPath, soundDescription.ResultWavStream.ToArray());
-                }
                 else
                     IOFile.WriteAllBytes(tmpPath, soundDescription.ResultWavStream.ToArray());
                 using (WaveFileReader reader = new WaveFileReader(tmpPath))
