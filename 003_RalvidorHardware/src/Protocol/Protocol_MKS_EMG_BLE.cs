@@ -368,16 +368,12 @@ namespace Ralvidor.Hardware.Protocol
 
             HALCoreErrorCode errCode = HALCoreErrorCode.OK;
 
-            if (bleDevice == null)
-            {
-                errCode = HALCoreErrorCode.OK;
-            }
-            else if (BLECommon.IsConnectionError(bleDevice.ErrorState))
+            if (bleDevice != null && BLECommon.IsConnectionError(bleDevice.ErrorState))
             {
                 errCode = HALCoreErrorCode.CloseFail;
             }
 
-            else
+            else if (bleDevice != null)
             {
                 MessageBox.Show("unknown ERROR " + bleDevice.ErrorState.ToString());
 
