@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Ralvidor.CommonData.BinarySerialization;
@@ -40,6 +41,13 @@ namespace CommonData.Tests
 
 	public class Note { public string Text; public int[] Marks; }
 
+	// A stream that hands out at most five bytes per read, as network streams may.
+	class Trickle : MemoryStream
+	{
+		public Trickle(byte[] data) : base(data) { }
+		public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 5)); }
+	}
+
 	public class SerializationTests
 	{
 		[Fact]
@@ -68,6 +76,11 @@ namespace CommonData.Tests
 			Assert.Equal("AB", back.Code);
 			Assert.Equal(1000, h.Length);
 			Assert.Equal(250.5, h.Rate);
+
+			// Records and structures arrive whole from a stream that returns them in parts.
+			var parts = new Trickle(bytes.Take(48).Concat(bytes).ToArray());
+			Assert.Equal(new[] { "Fp1", "Fp1" }, parts.ReadClasses<Record>(2, Encoding.ASCII).Select(r => r.Name));
+			Assert.Equal(250.5, parts.ReadStruct<Header>().Rate);
 		}
 
 		[Fact]
@@ -87,6 +100,13 @@ namespace CommonData.Tests
 			back = ms.ReadClass<Record>(Encoding.ASCII);
 			Assert.Equal("", back.Name);
 			Assert.Null(back.Code);
+
+			// A multi-byte encoding writes only the characters whose bytes fit the field.
+			ms = new MemoryStream();
+			ms.WriteClass(new Record { Name = "Ж", Code = "ЖЖЖ", Levels = new int[0], More = new Stamp[0] }, Encoding.UTF8);
+			ms.Position = 0;
+			back = ms.ReadClass<Record>(Encoding.UTF8);
+			Assert.Equal("ЖЖ", back.Code);
 		}
 
 		[Fact]
@@ -97,6 +117,8 @@ namespace CommonData.Tests
 			Assert.Contains("4", Assert.Throws<Exception>(() => ms.ReadClass<TooSmall>()).Message);
 			Assert.Contains("StringAttribute", Assert.Throws<Exception>(() => new MemoryStream().WriteClass(new NoStringLength())).Message);
 			Assert.Throws<Exception>(() => new MemoryStream(new byte[47]).ReadClass<Record>());
+			Assert.Throws<Exception>(() => new MemoryStream(new byte[12]).ReadStruct<Header>());
+			Assert.Throws<Exception>(() => new MemoryStream(new byte[20]).ReadStructs<Header>(2));
 		}
 
 		[Fact]

@@ -32,6 +32,8 @@ namespace Ralvidor.CommonData.BinarySerialization
 
         private const string ARRAY_ATTRIBUTE_LENGTH_NEG = "Свойство \"Length\" атрибута \"ArrayAttribute\" члена \"{0}\" класса \"{1}\" должно быть положительным числом.";
 
+        private const string STREAM_TOO_SHORT = "Из потока было прочитано меньше байтов, чем ожидалось.";
+
         /// <summary>
         /// Validates the layout of a type before any bytes are moved: each marked member, including
         /// nested classes and arrays of them, must fit inside the declared Size. Offsets are not
@@ -242,8 +244,8 @@ namespace Ralvidor.CommonData.BinarySerialization
             return ReadClass<T>(s, Encoding.Default);
         }
         /// <summary>
-        /// Reads exactly one record of Size bytes. A single Stream.Read may return fewer bytes than
-        /// requested before the end of the stream, and that also raises the error here.
+        /// Reads exactly one record of Size bytes, also from a stream that returns it in parts; a
+        /// stream that ends first raises the error.
         /// </summary>
         public static T ReadClass<T>(this Stream s, Encoding enc) where T : class, new()
         {
@@ -251,8 +253,7 @@ namespace Ralvidor.CommonData.BinarySerialization
             BinaryLayoutAttribute attrLayout = Attribute.GetCustomAttribute(typeof(T), typeof(BinaryLayoutAttribute)) as BinaryLayoutAttribute;
 
             byte[] data = new byte[attrLayout.Size];
-            if (s.Read(data, 0, data.Length) < data.Length)
-                throw new Exception("Из потока было прочитано меньше байтов, чем ожидалось.");
+            ReadExactly(s, data);
             
             return ReadClass(typeof(T), data, 0, enc) as T;
         }
@@ -262,8 +263,8 @@ namespace Ralvidor.CommonData.BinarySerialization
             return ReadClasses<T>(s, count, Encoding.Default);
         }
         /// <summary>
-        /// Reads count records in a single read; record i starts at byte i * Size. A count of 0
-        /// returns an empty array.
+        /// Reads count records at once; record i starts at byte i * Size. A count of 0 returns an
+        /// empty array.
         /// </summary>
         public static T[] ReadClasses<T>(this Stream s, int count, Encoding enc) where T : class, new()
         {
@@ -271,8 +272,7 @@ namespace Ralvidor.CommonData.BinarySerialization
             BinaryLayoutAttribute attrLayout = Attribute.GetCustomAttribute(typeof(T), typeof(BinaryLayoutAttribute)) as BinaryLayoutAttribute;
 
             byte[] data = new byte[attrLayout.Size * count];
-            if (s.Read(data, 0, data.Length) < data.Length)
-                throw new Exception("Из потока было прочитано меньше байтов, чем ожидалось.");
+            ReadExactly(s, data);
 
             var ret = new T[count];
             for (int i = 0; i < count; ++i)
@@ -282,15 +282,16 @@ namespace Ralvidor.CommonData.BinarySerialization
         }
 
         /// <summary>
-        /// Writes at most maxLength characters and pads the rest of the field with lastBytes; a
-        /// null string becomes a field made wholly of lastBytes. The character count limits the
-        /// input, not the byte count, so a multi-byte encoding can write past maxLength.
+        /// Writes as many characters as fit in maxLength bytes and pads the rest of the field with
+        /// lastBytes; a null string becomes a field made wholly of lastBytes.
         /// </summary>
         private static void WriteString(string str, byte[] data, int offset, int maxLength, Encoding enc, byte lastBytes)
         {
             if (str != null)
             {
                 int str_to_write = str.Length > maxLength ? maxLength : str.Length;
+                while (enc.GetByteCount(str.Substring(0, str_to_write)) > maxLength)
+                    str_to_write--;
                 int n = enc.GetBytes(str, 0, str_to_write, data, offset);
                 for (int n2 = offset + n; n2 < offset + maxLength; n2++)
                     data[n2] = lastBytes;
@@ -405,6 +406,18 @@ namespace Ralvidor.CommonData.BinarySerialization
         }
 
         /// <summary>
+        /// Fills data from the stream, reading again after a read that returns only a part.
+        /// </summary>
+        private static void ReadExactly(Stream s, byte[] data)
+        {
+            int read = 0, n;
+            while (read < data.Length && (n = s.Read(data, read, data.Length - read)) > 0)
+                read += n;
+            if (read < data.Length)
+                throw new Exception(STREAM_TOO_SHORT);
+        }
+
+        /// <summary>
         /// Pinning keeps the byte array from moving while PtrToStructure reads from its address;
         /// the handle is freed straight after the copy.
         /// </summary>
@@ -427,7 +440,7 @@ namespace Ralvidor.CommonData.BinarySerialization
         {
             int size = Marshal.SizeOf(typeof(T));
             byte[] data = new byte[size];
-            s.Read(data, 0, data.Length);
+            ReadExactly(s, data);
 
             GCHandle dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
             var rezult = (T)ReadStruct(typeof(T), data, 0);
@@ -478,7 +491,15 @@ namespace Ralvidor.CommonData.BinarySerialization
             var dest_ptr = Marshal.UnsafeAddrOfPinnedArrayElement<T>( dest, offset );
 
             for( int i = 0; i < bytelength; i++ ) 
-                Marshal.WriteByte( dest_ptr, i, (byte)s.ReadByte( ) );
+            {
+                int b = s.ReadByte( );
+                if (b < 0)
+                {
+                    hDest.Free( );
+                    throw new Exception(STREAM_TOO_SHORT);
+                }
+                Marshal.WriteByte( dest_ptr, i, (byte)b );
+            }
             
             hDest.Free( );
             return;
