@@ -201,7 +201,7 @@ namespace Ralvidor.CommonData
 
 		HAL_DescriptionFail     = 0x01000021,
 
-		HAL_SerialFail          = 0x01000023,
+		HAL_SerialFail          = 0x01000020,
 
 		HAL_OpenFail            = 0x01000022,
 		HAL_CloseFail           = 0x01000023,
