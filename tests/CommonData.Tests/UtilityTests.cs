@@ -9,6 +9,7 @@ using System.Threading;
 using Microsoft.CSharp;
 using Ralvidor.CommonData;
 using Ralvidor.CommonData.EventServices;
+using Ralvidor.CommonData.Extentions;
 using Ralvidor.CommonData.MEFPlugin;
 using Xunit;
 
@@ -119,6 +120,19 @@ namespace CommonData.Tests
 			// A Stop right after Start ends the worker before it has run.
 			for (int i = 0; i < 10; i++)
 				Assert.True(System.Threading.Tasks.Task.Run(() => { queue.Start(); queue.Stop(); }).Wait(5000));
+		}
+
+		[Fact]
+		public void InvokeOnUIThread_FromAWorkerThread_QueuesTheActionWithoutWaiting()
+		{
+			var control = new System.Windows.Forms.Control();
+			control.CreateControl();
+			bool ran = false;
+			Assert.True(System.Threading.Tasks.Task.Run(() => control.InvokeOnUIThread(() => ran = true)).Wait(5000));
+			Assert.False(ran);
+			System.Windows.Forms.Application.DoEvents();
+			Assert.True(ran);
+			control.Dispose();
 		}
 
 		[Fact]

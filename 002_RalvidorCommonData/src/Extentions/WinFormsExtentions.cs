@@ -10,7 +10,7 @@ namespace Ralvidor.CommonData.Extentions
         /// </summary>
         /// <param name="control">the control for which the update is required</param>
         /// <param name="action">action to be performed on the control</param>
-        public static void Invoke(this Control control, Action action)
+        public static void InvokeOnUIThread(this Control control, Action action)
         {
             if (control == null) throw new ArgumentNullException("control");
             if (action == null) throw new ArgumentNullException("action");
