@@ -20,8 +20,8 @@ namespace Ralvidor.Hardware.Protocol.Smart
 
         /// <summary>
         /// Opens by serial number when one is set, else by driver description, then applies port
-        /// parameters and takes the device lock. Returns true even when the lock fails; errorCode
-        /// then holds OpenConnectFail.
+        /// parameters and takes the device lock. When the lock fails the port is closed again and
+        /// errorCode holds OpenConnectFail.
         /// </summary>
         public override bool Connect()
         {
@@ -57,9 +57,10 @@ namespace Ralvidor.Hardware.Protocol.Smart
                     return false;
                 }
             }
-            bool connRes = true;
+            bool connRes = InternalConnect();
 
-            InternalConnect();
+            if (!connRes)
+                ftdi.Close();
 
             return connRes;
         }
