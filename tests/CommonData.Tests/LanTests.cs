@@ -89,5 +89,17 @@ namespace CommonData.Tests
 			Assert.False(IpAdressHelper.IsOwnIp("127.000.000.001"));
 			Assert.All(IpAdressHelper.GetPhysicalIPAdresses(), ip => Assert.Equal(AddressFamily.InterNetwork, IPAddress.Parse(ip).AddressFamily));
 		}
+
+		[Fact]
+		public void ErpManagerService_TryStart_TakesTheStartedProgramUnderAnyName()
+		{
+			string program = Path.GetTempFileName();
+			File.WriteAllText(program, "#!/bin/sh\nsleep 5\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + program).WaitForExit();
+			var service = new ERPManagerService { ERPPath = program };
+			var start = System.Threading.Tasks.Task.Run(() => service.TryStart());
+			Assert.True(start.Wait(3000));
+			Assert.True(start.Result);
+		}
 	}
 }

@@ -46,16 +46,19 @@ namespace Ralvidor.CommonData.ERP
                 }
                 try
                 {
-                    Process.Start(ERPPath);
-                    // Polls every second until the ERP process appears, then waits 500 ms more. If the
-                    // process never appears, this loop never ends.
+                    Process started = Process.Start(ERPPath);
+                    // Polls every second until the ERP process appears, then waits 500 ms more. The
+                    // started program counts as that process whatever its name; once it has ended
+                    // with no ERP process running, the result is false.
                     while (true)
                     {
-                        if (Process.GetProcesses().Any(x => x.ProcessName == "ERP"))
+                        if (!started.HasExited || Process.GetProcesses().Any(x => x.ProcessName == "ERP"))
                         {
                             Thread.Sleep(500);
                             break;
                         }
+                        if (started.HasExited)
+                            return false;
                         Thread.Sleep(1000);
                     }
                 }
@@ -64,7 +67,8 @@ namespace Ralvidor.CommonData.ERP
                     return false;
                 }
 
-                // Returns false when Process.Start threw; true means the ERP process was started.
+                // Returns false when Process.Start threw or the program ended; true means the ERP
+                // process was started.
                 return true;
             }
         }
