@@ -50,10 +50,10 @@ namespace Ralvidor.CommonData
         }
 
         /// <summary>
-        /// Sorts the ranges, then merges those that overlap or touch within Threshold, changing the
-        /// input Range objects in place. Negative starts are clamped to 0 and reversed ranges are
-        /// swapped. Ranges whose Stop is 0 or less after that are dropped. On a merge, the kept
-        /// range takes the larger Attributes value.
+        /// Clamps negative starts to 0 and swaps reversed ranges, sorts the ranges, then merges those
+        /// that overlap or touch within Threshold, changing the input Range objects in place.
+        /// Ranges whose Stop is 0 or less after that are dropped. On a merge, the kept range takes
+        /// the larger Attributes value.
         /// </summary>
         public static void Compact(List<Range> ranges, ref List<Range> resultranges, int Threshold = 0)
         {
@@ -69,8 +69,6 @@ namespace Ralvidor.CommonData
             {
                 resultranges.Clear();
             }
-            ranges.Sort();
-            int num4 = 0;
             foreach (Range range2 in ranges)
             {
                 if (range2.Start < 0L)
@@ -83,6 +81,11 @@ namespace Ralvidor.CommonData
                     range2.Start = range2.Stop;
                     range2.Stop = num;
                 }
+            }
+            ranges.Sort();
+            int num4 = 0;
+            foreach (Range range2 in ranges)
+            {
                 if (range2.Stop > 0L)
                 {
                     flag = false;

@@ -44,6 +44,8 @@ namespace CommonData.Tests
 		{
 			RangeList odd = Hidden(8, 4, -5, 2, -3, -1, 50, 40);
 			Assert.Equal(new[] { "[0-2] cpx 0", "[4-8] cpx 2", "[40-50] cpx 6" }, odd.Cast<Range>().Select(r => r.ToString()).ToArray());
+			// A reversed range that spans others merges with all of them.
+			Assert.Equal(new[] { "[0-30] cpx 0" }, Hidden(0, 5, 10, 15, 20, 25, 30, 3).Cast<Range>().Select(r => r.ToString()).ToArray());
 
 			var loose = new List<Range> { new Range(12, 20, 1), new Range(0, 10, 3), new Range(23, 30) };
 			List<Range> merged = null;
