@@ -40,8 +40,8 @@ namespace Ralvidor.Hardware
             }
         }
 
-        [XmlIgnore]
         private Resource_MultiChannel resource_ = null;
+        [XmlIgnore]
         public Resource_MultiChannel Resource
         {
             get { return (resource_); }
@@ -283,7 +283,7 @@ namespace Ralvidor.Hardware
                             }
                             if (V == 0)
                             {
-                                if (SplittedString.Count > 17)
+                                if (SplittedString.Count > 18)
                                 {
                                     _FSN = SplittedString[17];
                                     if (!ExtractFloatValue(SplittedString[18], ref V, nfi, 0f, BandCorrectionLowPassMax))

@@ -230,10 +230,12 @@ namespace Hardware.Tests
 		[Fact]
 		public void CalibrationFile_ReadsBackWhatItWrote()
 		{
-			var cal = new CalibrationFile();
+			var cal = new CalibrationFile { Resource = new Resource_EEG(VendorID.Ralvidor, 73, "SN") };
 			cal.GetCalEntry(UID.FP1, true).Gain = 2;
 			string file = System.IO.Path.GetTempFileName() + ".calx";
 			CalibrationFile.WriteXML(cal, file);
+			// The device resource the profile is linked to is not part of the file.
+			Assert.DoesNotContain("<Resource", System.IO.File.ReadAllText(file));
 			var read = new CalibrationFile();
 			Assert.True(CalibrationFile.Read(ref read, file));
 			System.IO.File.Delete(file);
