@@ -34,8 +34,8 @@ namespace Ralvidor.Hardware
                 }
             }
 
-            // Copying a Stack reverses its order, so the body is read starting from the byte
-            // nearest the header.
+            // Copying a Stack reverses its order, so the body is read in the order it arrived,
+            // starting from the byte farthest from the trailing header.
             this.Data = new Stack<byte>(Data);
 
             if (this.Data.Count != Length)
