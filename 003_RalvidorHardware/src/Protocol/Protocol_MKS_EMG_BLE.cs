@@ -373,7 +373,7 @@ namespace Ralvidor.Hardware.Protocol
                 errCode = HALCoreErrorCode.CloseFail;
             }
 
-            else if (bleDevice != null)
+            else if (bleDevice != null && bleDevice.ErrorState != BLEErrorState.OK)
             {
                 MessageBox.Show("unknown ERROR " + bleDevice.ErrorState.ToString());
 

@@ -384,7 +384,7 @@ internal class Protocol_Nonin_Pulse_BLE2 : Protocol_Base, IConnectable, IDiscrim
                 coreErrorCode = HALCoreErrorCode.CloseFail;
 
             }
-            else if (bleDevice != null)
+            else if (bleDevice != null && bleDevice.ErrorState != BLEErrorState.OK)
             {
                 MessageBox.Show("unknown ERROR " + bleDevice.ErrorState.ToString());
                 coreErrorCode = HALCoreErrorCode.CloseFail;
