@@ -559,11 +559,11 @@ namespace Ralvidor.Hardware.Protocol
             }
             else if (DataStorage.BatteryLevel > 60)
             {
-                BatteryLevel = PowerSupplyMode.BatteryDepleted;
+                BatteryLevel = PowerSupplyMode.BatteryWeaklyCharged;
             }
             else if (DataStorage.BatteryLevel > 50)
             {
-                BatteryLevel = PowerSupplyMode.BatteryWeaklyCharged;
+                BatteryLevel = PowerSupplyMode.BatteryDepleted;
             }
             else
             {
