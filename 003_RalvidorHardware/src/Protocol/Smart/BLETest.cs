@@ -98,6 +98,9 @@ namespace Ralvidor.Hardware.Protocol.Smart
             return; // no device found
          }
          Console.WriteLine("Connecting");
+         // The buffers are created before connecting, because notifications may arrive and
+         // write into them as soon as the device is online.
+         Init();
          device = new BLEDevice(TargetD);
          device.Connect(CharacteristicsChanged, 3000, false);
          Console.WriteLine("Connecting out ");
@@ -108,9 +111,6 @@ namespace Ralvidor.Hardware.Protocol.Smart
          }
          Console.WriteLine("!!!!CONNECT SUCCESS!!!!!!!!!!!!!!!!!!!!!!!!!!");
          Thread.Sleep(2000);
-         // The buffers are created only here, after connecting, while notifications may already
-         // arrive and write into them.
-         Init();
          Console.WriteLine("****** CHECK VERSION");
          CheckVersion();
          Console.WriteLine("****** RESULTS *******************");
