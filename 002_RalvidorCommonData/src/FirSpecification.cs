@@ -210,8 +210,8 @@ namespace Ralvidor.CommonData
         {
             // With a file name set, Order follows the file: it is the number of loaded values, or
             // 0 if loading failed. That makes IsValid reject a filter whose file could not be
-            // read.
-            if (CoeffFilename != null)
+            // read. An empty name or the reserved word NONE means no file.
+            if (!string.IsNullOrEmpty(CoeffFilename) && CoeffFilename != "NONE")
             {
                 // The name is appended directly to GetFullPath(), so that path is expected to end
                 // with a separator.
@@ -456,7 +456,7 @@ namespace Ralvidor.CommonData
         public override void UpdateDependentFiles(List<string> FileList)
         {
             if (FileList == null) return;
-            if (!string.IsNullOrEmpty(CoeffFilename))
+            if (!string.IsNullOrEmpty(CoeffFilename) && CoeffFilename != "NONE")
             {
                 var fullpath = GetFullPath() + CoeffFilename;
                 FileList.Add(fullpath);

@@ -473,7 +473,7 @@ namespace Ralvidor.CommonData.Filtering
 				{	L = (LowCutFilter)filterGroup[ChannelIndex].HighFilter;
 					// On first use the low-cut state starts at the mean of up to 200 leading
 					// samples with zero output, so a DC offset does not produce a long initial
-					// swing. If StartTic equals StopTic, IC stays 0 and S/IC gives NaN.
+					// swing. A call with no samples leaves that to the next call.
 					if (L.State == FilterState.Flustrated)
 					{	long ION = Index;
 						float S = 0;
@@ -487,9 +487,11 @@ namespace Ralvidor.CommonData.Filtering
 							if (ION >= Count) ION -= Count;
 							IC++;
 						}
-						L.m_PrevX1	= S/IC;
-						L.m_PrevY1	= 0;
-						L.State = FilterState.Adapted;
+						if (IC > 0)
+						{	L.m_PrevX1	= S/IC;
+							L.m_PrevY1	= 0;
+							L.State = FilterState.Adapted;
+						}
 					}
 				}
 			}

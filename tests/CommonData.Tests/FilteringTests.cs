@@ -48,6 +48,8 @@ namespace CommonData.Tests
 			var fm = OneChannel(N);
 			fm.filterGroup[0].HighFilter = FilterManager.ComputeHigh(Fs, 0.5);
 			fm.filterGroup[0].NotchFilter[0] = FilterManager.ComputeNotch(Fs, FilterManager.GetCertifiedNotch(1));
+			// A first call with no samples leaves the low-cut to start on the next one.
+			fm.ProcessDataChannel(data, 0, 0, 0, 0, false, true, true);
 			fm.ProcessDataChannel(data, 0, 0, 0, N, false, true, true);
 
 			int settled = N - 2 * Fs;
@@ -103,6 +105,14 @@ namespace CommonData.Tests
 			copy.Coef[0] = 1;
 			copy.preloadedCoef[0] = 1;
 			Assert.Equal(new[] { 0.25, 0.25 }, new[] { loaded.Coef[0], loaded.preloadedCoef[0] });
+
+			// An empty name or NONE means no file: the taps are computed.
+			foreach (string none in new[] { "", "NONE" })
+			{
+				var computed = new FirSpecification(8, 12, 640) { BaseLibraryPath = dir, CoeffFilename = none };
+				computed.ValidateParameters();
+				Assert.True(computed.RecalculateCoefficients(Fs));
+			}
 
 			var missing = new FirSpecification { BaseLibraryPath = dir, CoeffFilename = "none.txt" };
 			missing.ValidateParameters();
