@@ -47,20 +47,12 @@ namespace Ralvidor.CommonData.ERP
                 try
                 {
                     Process started = Process.Start(ERPPath);
-                    // Polls every second until the ERP process appears, then waits 500 ms more. The
-                    // started program counts as that process whatever its name; once it has ended
-                    // with no ERP process running, the result is false.
-                    while (true)
-                    {
-                        if (!started.HasExited || Process.GetProcesses().Any(x => x.ProcessName == "ERP"))
-                        {
-                            Thread.Sleep(500);
-                            break;
-                        }
-                        if (started.HasExited)
-                            return false;
-                        Thread.Sleep(1000);
-                    }
+                    // The started program counts as the ERP process whatever its name. Once it has
+                    // ended with no ERP process running, the result is false; otherwise it gets
+                    // 500 ms to come up.
+                    if (started.HasExited && !Process.GetProcesses().Any(x => x.ProcessName == "ERP"))
+                        return false;
+                    Thread.Sleep(500);
                 }
                 catch (Exception)
                 {
