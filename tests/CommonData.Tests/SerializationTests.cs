@@ -101,6 +101,16 @@ namespace CommonData.Tests
 			Assert.Equal("", back.Name);
 			Assert.Null(back.Code);
 
+			// A null array, nested record or array entry is written as missing: its bytes stay zero.
+			ms = new MemoryStream();
+			ms.WriteClass(new Record { Name = "Fp1", First = null, More = new[] { null, new Stamp { Tick = 9 } } }, Encoding.ASCII);
+			ms.Position = 0;
+			back = ms.ReadClass<Record>(Encoding.ASCII);
+			Assert.Equal(new[] { 0, 0, 0 }, back.Levels);
+			Assert.Equal(0, back.First.Tick);
+			Assert.Equal(new[] { 0, 9 }, back.More.Select(m => m.Tick));
+			Assert.Equal("Fp1", back.Name);
+
 			// A multi-byte encoding writes only the characters whose bytes fit the field.
 			ms = new MemoryStream();
 			ms.WriteClass(new Record { Name = "Ж", Code = "ЖЖЖ", Levels = new int[0], More = new Stamp[0] }, Encoding.UTF8);

@@ -304,7 +304,7 @@ namespace Ralvidor.CommonData.BinarySerialization
         /// <summary>
         /// Mirror of the reading method: members are written at offset plus their own Offset. Array
         /// entries beyond the attribute Length are dropped, and missing ones leave the buffer bytes
-        /// as they were (zero in a fresh buffer).
+        /// as they were (zero in a fresh buffer), as does a null array, nested record or entry.
         /// </summary>
         private static void WriteClass(object obj, byte[] data, int offset, Encoding enc)
         {
@@ -343,6 +343,8 @@ namespace Ralvidor.CommonData.BinarySerialization
                     {
                         Type etype = mtype.GetElementType();
                         Array a = val as Array;
+                        if (a == null)
+                            continue;
                         if (etype.IsValueType)
                         {
                             int el_size = Marshal.SizeOf(etype);
@@ -358,10 +360,11 @@ namespace Ralvidor.CommonData.BinarySerialization
                         {
                             BinaryLayoutAttribute _attrLayout = Attribute.GetCustomAttribute(etype, typeof(BinaryLayoutAttribute)) as BinaryLayoutAttribute;
                             for (int i = 0; i < attrArr.Length && i < a.Length; i++)
-                                WriteClass(a.GetValue(i), data, offset + attrFld.Offset + _attrLayout.Size * i, enc);
+                                if (a.GetValue(i) != null)
+                                    WriteClass(a.GetValue(i), data, offset + attrFld.Offset + _attrLayout.Size * i, enc);
                         }
                     }
-                    else
+                    else if (val != null)
                     {
                         WriteClass(val, data, offset + attrFld.Offset, enc);
                     }
